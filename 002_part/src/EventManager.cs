@@ -1,0 +1,194 @@
+using UnityEngine;
+using System.Collections.Generic;
+using SimpleJSON;
+using UnityScript.Lang;
+
+public class CallableHandler : Boo.Lang.ICallable {
+	public readonly System.Delegate target;
+	
+	public CallableHandler(System.Delegate target) {
+		this.target = target;
+	}
+	
+	public object Call(object[] args) {
+		int parameterCount = target.Method.GetParameters().Length;
+		// Extra trigger arguments beyond the delegate's parameter count are dropped, so a handler
+		// with no parameters can take a topic that carries data.
+		if(args.Length > parameterCount) System.Array.Resize(ref args, parameterCount);
+		return target.DynamicInvoke(args);
+	}
+	
+	/// <summary>
+	/// Equality is based on the wrapped delegate, which lets trigger recognise web view
+	/// subscriptions by comparing them with a fresh wrapper of triggerToJS.
+	/// </summary>
+	public override bool Equals(object other) {
+		CallableHandler handler = other as CallableHandler;
+		return handler != null && object.Equals(target, handler.target);
+	}
+	
+	public override int GetHashCode() {
+		return target.GetHashCode();
+	}
+}
+
+[System.Serializable]
+public class Subscription {
+	public Boo.Lang.ICallable handler;
+	public object context;
+	public Array args;
+		
+	public Subscription(Boo.Lang.ICallable handler, object context, Array args) {
+		this.handler = handler;
+		this.context = context;
+		this.args = args;
+	}
+}
+
+[System.Serializable]
+public class EventManager : MonoBehaviour { 
+	
+	[System.NonSerialized] 
+	static WebViewObject webViewObject;
+	
+	[System.NonSerialized] 
+	static Dictionary<string, Array> _topicList = new Dictionary<string, Array>();
+	
+	public virtual void Start() {
+		//just hacking the proxy
+		EventManagerProxy.registerActualManager(new EMImplementation());
+		
+		EventManager.subscribe("getPlayerPref", new CallableHandler(new System.Action<JSONNode>(this.onGetPlayerPref)), this);
+	}
+	
+	public virtual void Update() {
+		if(webViewObject == null) {
+			webViewObject = FindObjectOfType(typeof(WebViewObject)) as WebViewObject;
+			// The web view may appear after this manager, so the lookup repeats every frame until
+			// the first match and hooks up only once.
+			if(webViewObject != null) webViewObject.onMessageFromWebView += onMessageFromWebView;
+		}
+	}
+	
+	public virtual void onGetPlayerPref(JSONNode message) {
+		string key = message["data"]["key"];
+		string type = message["data"]["type"];		
+		
+		if(PlayerPrefs.HasKey(key)) {
+			switch(type) {
+				case "string":
+					string stringPref = null;
+					stringPref = PlayerPrefs.GetString(key);
+					WebViewObject.send("onGetPlayerPref"+key, new JSONData(stringPref));
+					break;
+				case "int":
+					int intPref;
+					intPref = PlayerPrefs.GetInt(key);
+					WebViewObject.send("onGetPlayerPref"+key, new JSONData(intPref));
+					break;
+				case "float":
+					float floatPref;
+					floatPref = PlayerPrefs.GetFloat(key);
+					WebViewObject.send("onGetPlayerPref"+key, new JSONData(floatPref));
+					break;
+			}
+		} else {
+			string nullValue = null;
+			nullValue = "null";
+			// A missing key is answered with the string "null", so the web side always gets a
+			// reply on onGetPlayerPref<key>.
+			WebViewObject.send("onGetPlayerPref"+key, new JSONData(nullValue));
+		}
+	}
+
+	public static void subscribe(string topicName, Boo.Lang.ICallable handler, object context) { 
+		EventManager.subscribe(topicName, handler, context, new Array()); 
+	}
+	
+	public static void subscribe(string topicName, Boo.Lang.ICallable handler, object context, Array args) { 
+		Subscription subscriber = new Subscription(handler, context, args);
+		// Subscriptions are never removed, and subscribing twice means the handler is called
+		// twice.
+		if(!_topicList.ContainsKey(topicName)) _topicList.Add(topicName, new Array()); 
+		_topicList[topicName].push(subscriber);
+	}
+	
+	public static void trigger(string topicName) { 
+		EventManager.trigger(topicName, new Array());
+	}
+	
+	public static void trigger(string topicName, float arg) {
+		Array args = new Array();
+		args.Push(arg);
+		EventManager.trigger(topicName, args);
+	}
+	
+	public static void trigger(string topicName, Array args) { 
+		EventManager.trigger(topicName, args, false);
+	}
+	
+	public static void trigger(string topicName, Array args, bool fromWeb) {	
+	    if(_topicList.ContainsKey(topicName)) {
+			foreach (Subscription handlerObj in _topicList[topicName]) {
+				// Trigger arguments come before the subscriber's own bound arguments.
+				Array allArgs = args.Concat(handlerObj.args);
+				//if the subscriber is the web view and the trigger did not come from it, relay it to the other side
+				if(object.Equals(handlerObj.handler, new CallableHandler(new System.Action<string, Array>(triggerToJS))) && !fromWeb) triggerToJS(topicName, args);
+				
+				//otherwise invoke handlers that have a context
+				else if(handlerObj.context != null) {					
+					switch(allArgs.length) {
+						case 0 : handlerObj.handler.Call(new object[0]); break;
+						case 1 : handlerObj.handler.Call(new object[] { allArgs[0] }); break;
+						case 2 : handlerObj.handler.Call(new object[] { allArgs[0], allArgs[1] }); break;
+						case 3 : handlerObj.handler.Call(new object[] { allArgs[0], allArgs[1], allArgs[2] }); break;
+						default : Debug.LogError("Trying to invoke event handler for "+topicName+" with more than 3 args. Please add more cases to EventManager.trigger");
+							Debug.LogWarning("Args are: "+allArgs);
+							break;
+					}
+				}
+			}
+	    }
+	} 
+	
+	public static void onMessageFromWebView(JSONNode messageObject) {
+		Array msgArgs = new Array();
+		if(messageObject["what"].Value == "emulateUnityTrigger") {
+			// Takes at most three args and skips empty ones, which matches the three-argument
+			// limit in trigger.
+			for(int i = 0;i<3;i++) {
+				if(messageObject["data"]["args"][i].Value != string.Empty) msgArgs.Push(messageObject["data"]["args"][i]);
+			}
+			EventManager.trigger(messageObject["data"]["topic"].Value, msgArgs, true);
+		} else if(messageObject["what"].Value == "subscribe") {
+			Debug.Log("Subscribing JS to "+messageObject["data"]["topic"].Value);
+			EventManager.subscribe(messageObject["data"]["topic"].Value, new CallableHandler(new System.Action<string, Array>(triggerToJS)), null);
+		}
+		else {
+			msgArgs.push(messageObject);
+			EventManager.trigger(messageObject["what"].Value, msgArgs, true);
+		}
+	}
+	
+	
+	//............	
+	//Generic handlers, like relay
+	//............
+	public static void triggerToJS (string topic, Array argsFromTrigger) {
+		JSONClass triggerObitem = new JSONClass();
+		JSONNode argsObject = null;
+		triggerObitem["what"] = topic;
+		triggerObitem["data"] = new JSONArray();
+		
+		if (argsFromTrigger != null)
+			for (int i = 0; i < argsFromTrigger.length; i++) {
+				// Each argument is parsed as JSON text by wrapping it in brackets, so plain
+				// strings without quotes may not parse as intended.
+				argsObject =  JSON.Parse("[" + argsFromTrigger[i].ToString() + "]").AsArray[0];
+				triggerObitem["data"].Add(argsObject);
+			}
+			
+		//stringify and send
+		WebViewObject.send(triggerObitem, true);
+	}
+}

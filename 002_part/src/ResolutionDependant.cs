@@ -1,0 +1,31 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Sets camera zoom from target width; resolutionFactor 1000 means a 2000-wide target zooms 2.
+/// </summary>
+[Serializable]
+public class ResolutionDependant : MonoBehaviour
+{
+	private int resolutionFactor;
+	private tk2dCamera cameraComponent;
+	
+	public ResolutionDependant()
+	{
+		resolutionFactor = 1000;
+	}
+	
+	public virtual void Start()
+	{
+		var zoomFactor = new float();
+		cameraComponent = (tk2dCamera)GetComponent(typeof(tk2dCamera));
+		zoomFactor = cameraComponent.TargetResolution.x;
+		cameraComponent.ZoomFactor = zoomFactor / resolutionFactor;
+		Debug.Log(System.String.Concat("this.cameraComponent.ZoomFactor = ", cameraComponent.ZoomFactor));
+	}
+	
+	public virtual void Update()
+	{
+	}
+	
+}
