@@ -219,4 +219,43 @@ public partial class Config : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Copies each setting onto the instance's public field or property of that name, converted to
+	/// its type. A key with no such member is skipped.
+	/// </summary>
+	public void applyOverridesNow(UnityEngine.Object instance, JSONClass settings)
+	{
+		foreach (System.Collections.Generic.KeyValuePair<string, JSONNode> setting in settings)
+		{
+			System.Reflection.FieldInfo field = instance.GetType().GetField(setting.Key);
+			System.Reflection.PropertyInfo property = instance.GetType().GetProperty(setting.Key);
+			if (field != null)
+				field.SetValue(instance, settingValue(setting.Value, field.FieldType));
+			else if (property != null && property.CanWrite)
+				property.SetValue(instance, settingValue(setting.Value, property.PropertyType), null);
+		}
+	}
+
+	static object settingValue(JSONNode value, Type type)
+	{
+		if (type == typeof(int)) return value.AsInt;
+		if (type == typeof(float)) return value.AsFloat;
+		if (type == typeof(double)) return (double)value.AsFloat;
+		if (type == typeof(bool)) return value.AsBool;
+		if (type == typeof(string)) return value.Value;
+		if (type.IsEnum) return Enum.Parse(type, value.Value);
+		if (type == typeof(Vector3)) return value.AsVector3;
+		if (type == typeof(Color32)) return value.AsColor32;
+		if (type == typeof(JSONClass)) return value.AsObject;
+		if (type == typeof(JSONArray)) return value.AsArray;
+		if (type.IsArray)
+		{
+			Array items = Array.CreateInstance(type.GetElementType(), value.Count);
+			for (int i = 0; i < value.Count; i++)
+				items.SetValue(settingValue(value[i], type.GetElementType()), i);
+			return items;
+		}
+		return value;
+	}
+
 }

@@ -13,8 +13,8 @@ public class ActionCallable : ICallable
 	
 	public object Call(object[] args)
 	{
-		// Arguments are passed positionally to the wrapped delegate, so their count and types must
-		// match its signature or the call throws.
-		return handler.DynamicInvoke(args);
+		// Arguments are passed positionally to the wrapped delegate, fitted to its signature as
+		// CallableHandler fits them.
+		return new CallableHandler(handler).Call(args);
 	}
 }

@@ -73,9 +73,9 @@ public class Annotation : MonoBehaviour
 
     public virtual void Start()
     {
-        EventManager.subscribe("hideOverlay", new Callback(this.hide), this);
-        EventManager.subscribe("showLightBox", new Callback(this.showLightBox), this);
-        EventManager.subscribe("hideLightBox", new Callback(this.hideLightBox), this);
+        EventManager.subscribe("hideOverlay", new CallableAction(this.hide), this);
+        EventManager.subscribe("showLightBox", new CallableAction(this.showLightBox), this);
+        EventManager.subscribe("hideLightBox", new CallableAction(this.hideLightBox), this);
     }
 
     public virtual void Update()

@@ -108,6 +108,10 @@ public class ContentManager : MonoBehaviour {
 		return item["title"];
 	}
 	
+	public static void iterateItems(bool includeLocked, System.Delegate iterator) {
+		iterateItems(includeLocked, new CallableHandler(iterator));
+	}
+	
 	public static void iterateItems(bool includeLocked, Boo.Lang.ICallable iterator) {
 		foreach(JSONClass contentItem in _contentItems) if(includeLocked || contentItem["isUnlocked"].AsBool) iterator.Call(new object[] { contentItem });
 	}

@@ -111,6 +111,11 @@ public class CurrencyManager : MonoBehaviour
     EventManager.trigger("currencyBalanceUpdated");
   }
 
+  public static void pay(int coinAmount, String itemType, System.Delegate callback)
+  {
+    pay(coinAmount, itemType, new CallableHandler(callback));
+  }
+
   public static void pay(int coinAmount, String itemType, Boo.Lang.ICallable callback)
   {
     if (coinAmount > 0 && coinAmount > _currentBalance)

@@ -48,6 +48,10 @@ public partial class CustomizationLogic : MonoBehaviour {
 	/// In pass-and-play the look of whoever's turn it is is returned; otherwise the local player's
 	/// saved look, parsed from PlayerPrefs.
 	/// </summary>
+	public static void getActiveMoonsterAppearance(System.Delegate callback, object context) {
+		getActiveMoonsterAppearance(new CallableHandler(callback), context);
+	}
+
 	public static void getActiveMoonsterAppearance(Boo.Lang.ICallable callback, object context) {
 		if (((Config)FindObjectOfType(typeof(Config))).passAndPlay) {
 			if (!replayManager) {
@@ -57,6 +61,10 @@ public partial class CustomizationLogic : MonoBehaviour {
 		} else {
 			callback.Call(new object[] { JSON.Parse(PlayerPrefs.GetString("myMoonsterAppearance")) });
 		}
+	}
+
+	public static void getAppearanceByPlayerNumber(int playerNumber, System.Delegate callback, object context) {
+		getAppearanceByPlayerNumber(playerNumber, new CallableHandler(callback), context);
 	}
 
 	public static void getAppearanceByPlayerNumber(int playerNumber, Boo.Lang.ICallable callback, object context) {

@@ -220,6 +220,15 @@ public partial class DragToMove : MonoBehaviour {
 		tailCircles.localPosition = initialTailCirclesPosition;
 	}
 	
+	// BulletTime: the game runs in slow motion while the tail is being aimed.
+	public virtual void activateBulletTime() {
+		TimeManager.setSlowMotion(true);
+	}
+	
+	public virtual void deActivateBulletTime() {
+		TimeManager.setSlowMotion(false);
+	}
+	
 	public virtual IEnumerator onPull() {
 		rigidbody.velocity = Vector3.zero;
 		framesNotMoving = 0;

@@ -94,6 +94,11 @@ public class EndTurnLogic : MonoBehaviour
 		})));
 	}
 
+	public virtual IEnumerator onTurnFinish(bool stashing, System.Delegate finishStashing)
+	{
+		return onTurnFinish(stashing, new CallableHandler(finishStashing));
+	}
+
 	public virtual IEnumerator onTurnFinish(bool stashing, ICallable finishStashing)
 	{
 		// Re-entry guard: a second call while a turn is already finishing, or while a replayed

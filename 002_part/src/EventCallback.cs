@@ -8,11 +8,23 @@ public class EventCallback : Boo.Lang.ICallable
     {
         this.handler = handler;
     }
+
+	public static EventCallback From(System.Action action) {
+		return new EventCallback(action);
+	}
+
+	/// <summary>
+	/// The typed form casts the first argument to T, so it throws if the event was triggered with
+	/// no arguments or with a value of another type.
+	/// </summary>
+	public static EventCallback From<T>(System.Action<T> action) {
+		return new EventCallback(action);
+	}
     /// <summary>
-    /// Arguments must match the delegate's parameters in count and type, or DynamicInvoke throws.
+    /// Arguments are fitted to the delegate's parameters as CallableHandler fits them.
     /// </summary>
     public object Call(object[] args)
     {
-        return handler.DynamicInvoke(args);
+        return new CallableHandler(handler).Call(args);
     }
 }

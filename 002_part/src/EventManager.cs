@@ -11,11 +11,20 @@ public class CallableHandler : Boo.Lang.ICallable {
 	}
 	
 	public object Call(object[] args) {
-		int parameterCount = target.Method.GetParameters().Length;
+		System.Reflection.ParameterInfo[] parameters = target.Method.GetParameters();
+		int parameterCount = parameters.Length;
 		// Extra trigger arguments beyond the delegate's parameter count are dropped, so a handler
 		// with no parameters can take a topic that carries data.
 		if(args.Length > parameterCount) System.Array.Resize(ref args, parameterCount);
-		return target.DynamicInvoke(args);
+		// Missing arguments get their type's default and numbers take the parameter's type, as the
+		// Boo runtime fitted them.
+		object[] fitted = new object[parameterCount];
+		for(int i = 0; i < parameterCount; i++) {
+			System.Type type = parameters[i].ParameterType;
+			object arg = i < args.Length ? args[i] : (type.IsValueType ? System.Activator.CreateInstance(type) : null);
+			fitted[i] = arg != null && arg.GetType().IsPrimitive && type.IsPrimitive ? System.Convert.ChangeType(arg, type) : arg;
+		}
+		return target.DynamicInvoke(fitted);
 	}
 	
 	/// <summary>
@@ -105,6 +114,14 @@ public class EventManager : MonoBehaviour {
 		EventManager.subscribe(topicName, handler, context, new Array()); 
 	}
 	
+	public static void subscribe(string topicName, System.Delegate handler, object context) {
+		EventManager.subscribe(topicName, new CallableHandler(handler), context);
+	}
+
+	public static void subscribe(string topicName, System.Delegate handler, object context, Array args) {
+		EventManager.subscribe(topicName, new CallableHandler(handler), context, args);
+	}
+	
 	public static void subscribe(string topicName, Boo.Lang.ICallable handler, object context, Array args) { 
 		Subscription subscriber = new Subscription(handler, context, args);
 		// Subscriptions are never removed, and subscribing twice means the handler is called
@@ -121,6 +138,10 @@ public class EventManager : MonoBehaviour {
 		Array args = new Array();
 		args.Push(arg);
 		EventManager.trigger(topicName, args);
+	}
+	
+	public static void trigger(string topicName, string arg) {
+		EventManager.trigger(topicName, new Array(arg));
 	}
 	
 	public static void trigger(string topicName, Array args) { 

@@ -66,11 +66,11 @@ public class ExtraPull : MonoBehaviour {
 		
 		
 		
-		EventManager.subscribe("actionModeStarted", delegate {
+		EventManager.subscribe("actionModeStarted", delegate() {
 			inActionMode = true;
 			updateVisiblity();
 		}, this);
-		EventManager.subscribe("actionModeDeactivated", delegate {
+		EventManager.subscribe("actionModeDeactivated", delegate() {
 			inActionMode = false;
 			updateVisiblity();
 		}, this);

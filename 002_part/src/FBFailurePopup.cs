@@ -13,7 +13,7 @@ public class FBFailurePopup : MonoBehaviour
     public virtual void Start()
     {
         fbManager = (FacebookConnector)UnityEngine.Object.FindObjectOfType(typeof(FacebookConnector));
-        EventManager.subscribe("FBLoginFailed", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onFBLoginFailed), this);
+        EventManager.subscribe("FBLoginFailed", (Boo.Lang.ICallable)new CallableAction(onFBLoginFailed), this);
     }
 
     public virtual void onFBLoginFailed()

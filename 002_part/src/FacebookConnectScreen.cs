@@ -21,11 +21,11 @@ public class FacebookConnectScreen : MonoBehaviour
     {
         fbConnectButton = (FBConnectButton)UnityEngine.Object.FindObjectOfType(typeof(FBConnectButton));
         fbManager = (FacebookConnector)UnityEngine.Object.FindObjectOfType(typeof(FacebookConnector));
-        EventManager.subscribe("FBLoginFailed", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onFBLoginFailed), this);
-        EventManager.subscribe("FBLoginSuccess", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onFBLoginSuccess), this);
-        EventManager.subscribe("fbFailurePopupDestroyed", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onPopupClosed), this);
-        EventManager.subscribe("skipFacebookButton", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onSkipButtonClick), this);
-        EventManager.subscribe("hardBackButtonPressed", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onSkipButtonClick), this);
+        EventManager.subscribe("FBLoginFailed", (Boo.Lang.ICallable)new CallableAction(onFBLoginFailed), this);
+        EventManager.subscribe("FBLoginSuccess", (Boo.Lang.ICallable)new CallableAction(onFBLoginSuccess), this);
+        EventManager.subscribe("fbFailurePopupDestroyed", (Boo.Lang.ICallable)new CallableAction(onPopupClosed), this);
+        EventManager.subscribe("skipFacebookButton", (Boo.Lang.ICallable)new CallableAction(onSkipButtonClick), this);
+        EventManager.subscribe("hardBackButtonPressed", (Boo.Lang.ICallable)new CallableAction(onSkipButtonClick), this);
         fbConnectButton.setEnabled(true);
         AnalyticsWrapper.sendEvent("fbConnect:enter", JSON.Parse("{\"sendToMixpanel\": true}").AsObject);
     }

@@ -211,6 +211,10 @@ public class FacebookConnector : MonoBehaviour {
 		return userData;
 	}
 	
+	public virtual IEnumerator getUserName(string fbUserId, System.Delegate callback) {
+		return getUserName(fbUserId, new CallableHandler(callback));
+	}
+	
 	public virtual IEnumerator getUserName(string fbUserId, ICallable callback) {
 		if (fbUserId == null) yield break;
 		Debug.Log("getting username for fbUserId = " + fbUserId);

@@ -135,13 +135,13 @@ public class FlowManager : MonoBehaviour
 		EventManager.subscribe("economySettings", onSettingsReceived, this);
 		EventManager.subscribe("resetApp", resetApp, this);
 		EventManager.subscribe("upToDate", onUpToDate, this);
-		EventManager.subscribe("restartLoginPlease", requestConnection, this);
+		EventManager.subscribe("restartLoginPlease", (Action)requestConnection, this);
 		EventManager.subscribe("levelLoadRequest", onLoadLevelRequest, this);
 		EventManager.subscribe("levelLoadRequestFromJS", onLoadLevelRequestFromJS, this);
 		EventManager.subscribe("webViewObjectInitialized", onWebviewInitialized, this);
 		EventManager.subscribe("quitApplication", onApplicationQuit, this);
 		EventManager.subscribe("webViewScreenChange", onWebViewScreenChange, this);
-		EventManager.subscribe("webViewPhaseChange", onWebViewPhaseChange, this);
+		EventManager.subscribe("webViewPhaseChange", (Action<JSONNode>)onWebViewPhaseChange, this);
 		EventManager.subscribe("sendFeedback", onSendFeedback, this);
 		EventManager.subscribe("clearSuggestionCounters", onClearSuggestionCounters, this);
 		// These two handlers bracket a visibility switch. The leaving event is read from the layer

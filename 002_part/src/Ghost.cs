@@ -15,8 +15,8 @@ public partial class Ghost : MonoBehaviour
     playerNumber = moonster.playerNumber;
     appearance = moonster.appearance;
     // During the off phase the creature is on the Ghost layer.
-    toggleTimer.onEnable = blinkOut;
-    toggleTimer.onDisable = blinkIn;
+    toggleTimer.onEnable = new CallableAction(blinkOut);
+    toggleTimer.onDisable = new CallableAction(blinkIn);
     StartCoroutine(toggleTimer.run());
   }
 

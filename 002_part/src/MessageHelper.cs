@@ -99,20 +99,3 @@ public class messageWithCb {
 	public string text;
 	public Boo.Lang.ICallable callback;
 }
-
-/// <summary>
-/// Wraps a plain Action so it can be passed wherever an ICallable is expected. Any arguments are
-/// ignored and the call returns null.
-/// </summary>
-public class ActionCallable : Boo.Lang.ICallable {
-	public ActionCallable(System.Action action) {
-		this.action = action;
-	}
-
-	public object Call(object[] args) {
-		action();
-		return null;
-	}
-
-	private readonly System.Action action;
-}

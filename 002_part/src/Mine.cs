@@ -143,7 +143,7 @@ public class Mine : MonoBehaviour
                         spawnGems(transform.position, damage);
                         // Negated so the collection event and updateQuantity treat it as a loss.
                         damage *= -1;
-                        EventManager.trigger("onGemCollection", damage, true, false);
+                        EventManager.trigger("onGemCollection", new UnityScript.Lang.Array(new object[] { damage, true, false }));
                     
 
                     moonster.updateQuantity(damage);

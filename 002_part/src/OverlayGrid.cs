@@ -58,8 +58,8 @@ public class OverlayGrid : MonoBehaviour
             ((FenralinInteractiveObject)(tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize = visibleSize;
             // Frame and white borders stay hidden until show() runs.
             mapFrame.renderer.enabled = false;
-            EventManager.subscribe("showOverlay", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(show), this);
-            EventManager.subscribe("powerupSelectedDone", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(hide), this);
+            EventManager.subscribe("showOverlay", (Boo.Lang.ICallable)new CallableAction(show), this);
+            EventManager.subscribe("powerupSelectedDone", (Boo.Lang.ICallable)new CallableAction(hide), this);
         }
     }
 

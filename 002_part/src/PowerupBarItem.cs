@@ -72,8 +72,8 @@ public class PowerupBarItem : MonoBehaviour
             // Stores the label's original color so deselect() can restore it after the white
             // highlight.
             labelColor = priceLabel.color;
-            EventManager.subscribe(RuntimeServices.op_Addition("powerupSelectorClick", powerupType.ToString()), (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(onPowerupSelectorClick), this);
-            EventManager.subscribe("powerupSelected", (Boo.Lang.ICallable)new CompilerGenerated.VoidCallable(deselect), this);
+            EventManager.subscribe(RuntimeServices.op_Addition("powerupSelectorClick", powerupType.ToString()), (Boo.Lang.ICallable)new CallableAction(onPowerupSelectorClick), this);
+            EventManager.subscribe("powerupSelected", (Boo.Lang.ICallable)new CallableAction(deselect), this);
         }
     }
 

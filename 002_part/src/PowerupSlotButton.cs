@@ -105,9 +105,9 @@ public class PowerupSlotButton : MonoBehaviour
     public virtual void setSpinButton()
     {
         // Spin buttons are turned back on when the reel stops and turned off by a skip.
-        EventManager.subscribe("spinComplete", (Boo.Lang.ICallable)new CompilerGenerated.hh(onSpinComplete), this);
-        EventManager.subscribe("skip", (Boo.Lang.ICallable)new CompilerGenerated.hn(setEnabled), this, new UnityScript.Lang.Array((object)false));
-        action = new CompilerGenerated.hh(onSpinClicked);
+        EventManager.subscribe("spinComplete", (Boo.Lang.ICallable)new CallableAction(onSpinComplete), this);
+        EventManager.subscribe("skip", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        action = new CallableAction(onSpinClicked);
         Config config = UnityEngine.Object.FindObjectOfType(typeof(Config)) as Config;
         // In pass-and-play spins cost nothing, whatever the economy settings say.
         if (config.passAndPlay)
@@ -131,7 +131,7 @@ public class PowerupSlotButton : MonoBehaviour
             return;
         }
         setEnabled(false);
-        EventManager.subscribe("levelComplete", (Boo.Lang.ICallable)new CompilerGenerated.hn(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        EventManager.subscribe("levelComplete", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
     }
 
     public virtual void setPlayButton()
@@ -142,19 +142,19 @@ public class PowerupSlotButton : MonoBehaviour
         // Icon and price go to the same layer hide() uses, since playing costs nothing.
         icon.gameObject.layer = 9;
         valueText.gameObject.layer = 9;
-        action = new CompilerGenerated.hh(onPlayClicked);
+        action = new CallableAction(onPlayClicked);
         Vector3 position = transform.position;
         position.y = position.y - 100f;
         transform.position = position;
         centerLabel();
         // The Play button turns itself off on the next spin.
-        EventManager.subscribe("spin", (Boo.Lang.ICallable)new CompilerGenerated.hn(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        EventManager.subscribe("spin", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
     }
 
     public virtual void setSkipButton()
     {
-        EventManager.subscribe("spin", (Boo.Lang.ICallable)new CompilerGenerated.hn(setEnabled), this, new UnityScript.Lang.Array((object)false));
-        action = new CompilerGenerated.hh(onSkipClicked);
+        EventManager.subscribe("spin", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        action = new CallableAction(onSkipClicked);
         setEnabled(true);
     }
 
@@ -171,7 +171,7 @@ public class PowerupSlotButton : MonoBehaviour
         // Disabled before paying so further clicks cannot start a second payment while this one is
         // pending.
         setEnabled(false);
-        CurrencyManager.pay(price, "purchase:powerupSpin", new CompilerGenerated.hr((object success) =>
+        CurrencyManager.pay(price, "purchase:powerupSpin", new CallableAction<object>((object success) =>
         {
             if (RuntimeServices.ToBool(success))
             {

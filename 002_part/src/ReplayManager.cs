@@ -119,7 +119,7 @@ public class ReplayManager : MonoBehaviour
 		EventManager.subscribe("suggestionData",onSuggestionData,this);
 
 		EventManager.subscribe("onTutorialStart",onManualTutorialStart,this);
-		EventManager.subscribe("chapterSuccess",delegate 
+		EventManager.subscribe("chapterSuccess",delegate() 
 		{
 			// After a chapter succeeds, the top redo state is destroyed and stateForRedo is set to
 			// null, so redo no longer reaches any saved state.

@@ -83,7 +83,7 @@ public class SlotMachine : MonoBehaviour
         originalPosition = rollingContent.transform.position;
         // Every chosen item is stopped at this height.
         initialItemY = GameObject.Find("UndefinedBottom").transform.position.y;
-        EventManager.subscribe("levelComplete", (Boo.Lang.ICallable)new CompilerGenerated.hh(onLevelComplete), this);
+        EventManager.subscribe("levelComplete", (Boo.Lang.ICallable)new CallableAction(onLevelComplete), this);
         updateRepeatedItemPosition();
         if ((bool)spinner)
         {
@@ -91,7 +91,7 @@ public class SlotMachine : MonoBehaviour
         }
         if ((bool)moonsterAppearance)
         {
-            CustomizationLogic.getActiveMoonsterAppearance(new CompilerGenerated.hj((SimpleJSON.JSONNode appearance) =>
+            CustomizationLogic.getActiveMoonsterAppearance(new CallableAction<SimpleJSON.JSONNode>((SimpleJSON.JSONNode appearance) =>
             {
                 moonsterAppearance.load(appearance);
                 moonsterAppearance.updateFace(MoonsterFaceStates.face_normal_front);

@@ -89,6 +89,36 @@ public partial class Terrain : MonoBehaviour
 		}	
 	}
 
+	/// <summary>
+	/// Walls take the clip of their shape at the index of their wallSize; islands take the array
+	/// that their size falls into by the thresholds, and a random clip from it.
+	/// </summary>
+	public virtual AudioClip getSoundClip ()
+	{
+		AudioClip[] clips;
+		int index = (int)wallSize;
+		if (terrainType == TerrainTypes.Island)
+		{
+			float size = Mathf.Max(sprite.visibleSize.x, sprite.visibleSize.y);
+			if (size <= smallIslandMaxThreshold)
+				clips = hitIslandSmallSound;
+			else if (size <= mediumIslandMaxThreshold)
+				clips = hitIslandMediumSound;
+			else
+				clips = hitIslandLargeSound;
+			index = UnityEngine.Random.Range(0, clips.Length);
+		}
+		else if (terrainType == TerrainTypes.StraightWall)
+			clips = hitStraightWallSound;
+		else if (terrainType == TerrainTypes.CurvedWall)
+			clips = hitCurvedWallSound;
+		else
+			clips = hitCraterWallSound;
+		if (clips == null || clips.Length == 0)
+			return null;
+		return clips[Mathf.Min(index, clips.Length - 1)];
+	}
+
 	public virtual void handleColoring (Moonster moonster)
 	{
 		// A repeat hit reuses the existing overlay and kills its tween, so overlays never stack

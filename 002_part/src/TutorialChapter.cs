@@ -72,7 +72,7 @@ public class TutorialChapter : MonoBehaviour {
 				}
 			}
 		}
-		EventManager.subscribe("coachSequenceDone", delegate {
+		EventManager.subscribe("coachSequenceDone", delegate() {
 			state = ChapterState.Waiting;
 			return state;
 		}, this);
@@ -82,6 +82,9 @@ public class TutorialChapter : MonoBehaviour {
 		EventManager.subscribe("onPullComplete", onPull, this);
 		EventManager.subscribe("moonsterNotMoving" + moonster.transform.parent.name, onMoonsterStop, this);
 		EventManager.subscribe("redo", onRedo, this);
+	}
+	
+	public virtual void Update () {
 	}
 	/// <summary>
 	/// Returns the analytics prefix of the current chapter (eg tutorial2).

@@ -20,7 +20,7 @@ public class TutorialChapterJackpots : TutorialChapter
 	public override void Start()
 	{
 		base.Start();
-		EventManager.subscribe("onGemCollection", ((quantity, subtract, theft) =>
+		EventManager.subscribe("onGemCollection", (System.Action<int, bool, bool>)((quantity, subtract, theft) =>
 		{	
 			if (quantity == 10)
 				jackpotCollected = true;

@@ -19,7 +19,7 @@ public class TutorialChapterSteal : TutorialChapter
 	public override void Start ()
 	{
 		base.Start();
-		EventManager.subscribe("onGemCollection", ((quantity, subtract, theft) => this.onGemCollection(quantity, subtract, theft)), this);
+		EventManager.subscribe("onGemCollection", (System.Action<int, bool, bool>)((quantity, subtract, theft) => this.onGemCollection(quantity, subtract, theft)), this);
 		
 		this.playerMoonster = (Moonster) GameObject.Find("Playground/Tutorial_Player/Moonster").GetComponent(typeof(Moonster));
 		this.targetMoonster = (Moonster) GameObject.Find("Playground/Target_Moonster/Moonster").GetComponent(typeof(Moonster));

@@ -49,7 +49,7 @@ public class TutorialLogic : MonoBehaviour
 
 		// The extra argument true is passed on to onTurnFinish, so a stashing event counts as a
 		// stashing turn end.
-		EventManager.subscribe("stashing", ((argument) => this.onTurnFinish(argument)), this, new UnityScript.Lang.Array(new object[]{true}));
+		EventManager.subscribe("stashing", (System.Action<bool>)((argument) => this.onTurnFinish(argument)), this, new UnityScript.Lang.Array(new object[]{true}));
 		EventManager.subscribe("coachDone", (() => this.checkIfQuantityComplete()), this);
 	}
 
@@ -79,7 +79,7 @@ public class TutorialLogic : MonoBehaviour
 
 		EventManager.trigger("currentPlayerSet");
 
-		EventManager.subscribe("playFeedbackSound", (argument) => this.playFeedbackSound(argument), this);
+		EventManager.subscribe("playFeedbackSound", (System.Action<bool>)((argument) => this.playFeedbackSound(argument)), this);
 		EventManager.subscribe("sendFailureReplay", (() => {
 			if (this.replayManager.currentHistoryItem && !Application.loadedLevelName.Contains("Replay")) {
 				WebViewObject.send("tutorialFailureHistoryItem", this.replayManager.currentHistoryItem.toJSON());

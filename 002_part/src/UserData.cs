@@ -25,9 +25,9 @@ public class UserData : MonoBehaviour {
 		
 		// The name arrives asynchronously; firstName and lastName stay null until the callback
 		// runs.
-		StartCoroutine(fbConnector.getUserName(fbUserId, delegate(object firstName, object lastName) {
-			this.firstName = firstName as string;
-			this.lastName = lastName as string;
+		StartCoroutine(fbConnector.getUserName(fbUserId, delegate(SimpleJSON.JSONNode user) {
+			this.firstName = user["first_name"];
+			this.lastName = user["last_name"];
 		}));
 		
 		createUserSprite();
