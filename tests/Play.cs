@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 // The engine stand-in and the game keep their state in statics, so tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -76,10 +77,34 @@ public class Play : IDisposable {
 	/// <summary>The web view, initialised as the page does it.</summary>
 	public WebViewObject webView() {
 		WebViewObject view = add<WebViewObject>("WebView");
-		view.Init();
 		Engine.frame();
-		view.CallFromJS("{\"what\":\"webViewObjectInitialized\"}");
+		page("{\"what\":\"webViewObjectInitialized\"}");
 		return view;
+	}
+
+	/// <summary>The app starts as the host starts it: the Loader scene, then the page says it is ready.</summary>
+	public void boot() {
+		Engine.levelLoading += scene;
+		Application.LoadLevel("Loader");
+		Engine.frames(3);
+		page("{\"what\":\"webViewObjectInitialized\"}");
+	}
+
+	static void scene(string level) {
+		GameObject camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		if (level == "Loader") {
+			add<Loader>("Loader");
+			add<tk2dSprite>("Background");
+			add<tk2dSprite>("Pattern");
+		} else if (level == "RestartApp") add<RestartApp>("RestartApp");
+	}
+
+	/// <summary>The page sends a message; the game takes it in a frame.</summary>
+	public void page(string json) {
+		((WebViewObject)Object.FindObjectOfType(typeof(WebViewObject))).CallFromJS(json);
+		Engine.frame();
 	}
 
 	/// <summary>The messages sent to the page with this "what", as JSON text.</summary>

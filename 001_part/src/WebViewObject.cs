@@ -12,6 +12,7 @@ public class WebViewObject : MonoBehaviour
     public bool shouldBeVisible;
     public static bool ignoreSend = false;
     public bool isInitialized;
+    public string url;
     private bool isHiddenByPopup;
 
 	private bool jsRequestedHide;
@@ -346,6 +347,13 @@ public class WebViewObject : MonoBehaviour
     {
         if (callback != null)
             callback(message);
+    }
+
+    void Start()
+    {
+        Init();
+        SetMargins(0, 0, 0, 0);
+        LoadURL(url);
     }
 
     void Update()

@@ -16,13 +16,12 @@ public class CallableHandler : Boo.Lang.ICallable {
 		// Extra trigger arguments beyond the delegate's parameter count are dropped, so a handler
 		// with no parameters can take a topic that carries data.
 		if(args.Length > parameterCount) System.Array.Resize(ref args, parameterCount);
-		// Missing arguments get their type's default and numbers take the parameter's type, as the
-		// Boo runtime fitted them.
+		// Missing arguments get their type's default and the others are coerced to the parameter's
+		// type (a float to an int, a JSON node to a string), as the Boo runtime fitted them.
 		object[] fitted = new object[parameterCount];
 		for(int i = 0; i < parameterCount; i++) {
 			System.Type type = parameters[i].ParameterType;
-			object arg = i < args.Length ? args[i] : (type.IsValueType ? System.Activator.CreateInstance(type) : null);
-			fitted[i] = arg != null && arg.GetType().IsPrimitive && type.IsPrimitive ? System.Convert.ChangeType(arg, type) : arg;
+			fitted[i] = i < args.Length ? Boo.Lang.Runtime.RuntimeServices.Coerce(args[i], type) : (type.IsValueType ? System.Activator.CreateInstance(type) : null);
 		}
 		return target.DynamicInvoke(fitted);
 	}

@@ -53,6 +53,8 @@ namespace Boo.Lang.Runtime {
 		// conversions, ToString for string, truthiness for bool, else a user-defined conversion.
 		public static object Coerce(object value, Type type) {
 			if (value == null || type.IsInstanceOfType(value)) return value;
+			MethodInfo conversion = FindConversion(value.GetType(), type);
+			if (conversion != null) return conversion.Invoke(null, new object[] { value });
 			if (type == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
 			if (type == typeof(bool)) return ToBool(value);
 			if (type.IsEnum) {
@@ -64,8 +66,6 @@ namespace Boo.Lang.Runtime {
 				if (IsFloating(value) && !IsFloatingType(type)) value = Math.Truncate(Convert.ToDouble(value, CultureInfo.InvariantCulture));
 				return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 			}
-			MethodInfo conversion = FindConversion(value.GetType(), type);
-			if (conversion != null) return conversion.Invoke(null, new object[] { value });
 			throw new InvalidCastException("Cannot coerce " + value.GetType().FullName + " to " + type.FullName + ".");
 		}
 

@@ -87,6 +87,7 @@ namespace UnityEngine {
 	public static class Application {
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		static LogCallback logCallback;
+		static bool inCallback;
 		public static string loadedLevelName { get; internal set; }
 		public static int loadedLevel { get { return Engine.levels.IndexOf(loadedLevelName); } }
 		public static bool isPlaying { get { return true; } }
@@ -109,8 +110,15 @@ namespace UnityEngine {
 		}
 		public static void OpenURL(string url) { Engine.openUrl(url); }
 		public static void RegisterLogCallback(LogCallback handler) { logCallback = handler; }
+		// What the callback itself logs does not come back to it.
 		internal static void log(string message, string stackTrace, LogType type) {
-			if (logCallback != null) logCallback(message, stackTrace, type);
+			if (logCallback == null || inCallback) return;
+			inCallback = true;
+			try {
+				logCallback(message, stackTrace, type);
+			} finally {
+				inCallback = false;
+			}
 		}
 		internal static void reset() { logCallback = null; loadedLevelName = null; }
 	}
@@ -171,7 +179,7 @@ namespace UnityEngine {
 			string file = path;
 			if (string.IsNullOrEmpty(file)) return;
 			using (MemoryStream stream = new MemoryStream()) {
-				using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = true })) {
+				using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping })) {
 					writer.WriteStartObject();
 					foreach (KeyValuePair<string, object> p in all) {
 						if (p.Value is string) writer.WriteString(p.Key, (string)p.Value);

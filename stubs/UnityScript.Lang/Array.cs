@@ -71,8 +71,10 @@ namespace UnityScript.Lang {
 			return string.Join(",", items);
 		}
 
+		// Enumerates the elements as they were when it began: what is added meanwhile waits for
+		// the next pass (EventManager.trigger relies on it when a handler subscribes).
 		public IEnumerator GetEnumerator() {
-			return items.GetEnumerator();
+			return items.ToArray().GetEnumerator();
 		}
 
 		int ICollection.Count {
