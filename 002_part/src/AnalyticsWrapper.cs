@@ -99,6 +99,8 @@ public class AnalyticsWrapper : MonoBehaviour {
 	/// </summary>
 	public static string parseEventName(string eventName) {
 		if (flowManager) eventName = eventName.Replace("<levelPrefix>", ((string) (turnTypePrefix() + flowManager.getCurrentScreen())));
+		ReplayManager replayManager = (ReplayManager) UnityEngine.Object.FindObjectOfType(typeof(ReplayManager));
+		if (replayManager) eventName = eventName.Replace("<sessionType>", replayManager.sessionType);
 		eventName = eventName.Replace("<screenPhase>", FlowManager.getScreenPhase());
 		if (userAcquiredVirally) eventName = eventName.Replace("<source>", "source:unknown:viral");
 		else eventName = eventName.Replace("<source>", "source:unknown");

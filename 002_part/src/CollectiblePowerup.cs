@@ -201,9 +201,9 @@ public class CollectiblePowerup : MonoBehaviour
 			}
 		}
 		
-		// Deals at most randomCollectiblesPerTurn, and never more than there are random instances.
-		// Each pick is removed so no instance is dealt twice.
-		for (int x=randomCollectiblesPerTurn; x>0 && randomInstances.Count>0; x--)
+		// Deals at most randomCollectiblesPerTurn, and never more than there are random instances
+		// or types left to draw. Each pick is removed so no instance is dealt twice.
+		for (int x=randomCollectiblesPerTurn; x>0 && randomInstances.Count>0 && availableTypes.Count>0; x--)
 		{
 			randomIndex = UnityEngine.Random.Range(0, randomInstances.Count);
 			power = randomInstances[randomIndex];

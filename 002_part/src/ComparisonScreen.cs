@@ -190,6 +190,7 @@ public class ComparisonScreen : MonoBehaviour
         config.winnerPlayerNumber = -1;
         foreach (ComparisonUser user in allPlayerObjects)
             user.uninit();
+        leadersObject = null;
         if (suggestionPanel)
             suggestionPanel.hide();
         // The summary is hidden and the labels restored only when the summary is visible. isDone

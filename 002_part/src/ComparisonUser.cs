@@ -134,6 +134,7 @@ public class ComparisonUser : MonoBehaviour
 		
 		// Non-animated reset also sets the label, filler, leader badge and star for a score of
 		// zero.
+		leader = false;
 		updateScore(0, false);
 		scoreLabel.color = Color.white;
     //position the score label to it's original Y position.  prior to animation confetti moves the score label on Y axis

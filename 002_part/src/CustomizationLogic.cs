@@ -182,7 +182,7 @@ public partial class CustomizationLogic : MonoBehaviour {
 		if (config.skipTutorial) {
 			PlayerPrefs.SetInt("current_tutorial_level", config.last_tutorial_level + 1);
 			PlayerPrefs.Save();
-			EventManager.trigger("levelLoadRequest", new UnityScript.Lang.Array("firstFacebookConnect"));
+			EventManager.trigger("levelLoadRequest", new UnityScript.Lang.Array("FirstFacebookConnect"));
 		} else {
 			PlayerPrefs.SetInt("current_tutorial_level", 0);
 			PlayerPrefs.SetString("tutorialPhase", "preTurn");

@@ -156,7 +156,7 @@ public class EventManager : MonoBehaviour {
 				if(object.Equals(handlerObj.handler, new CallableHandler(new System.Action<string, Array>(triggerToJS))) && !fromWeb) triggerToJS(topicName, args);
 				
 				//otherwise invoke handlers that have a context
-				else if(handlerObj.context != null) {					
+				else if(handlerObj.context is Object ? (bool)(Object)handlerObj.context : handlerObj.context != null) {					
 					switch(allArgs.length) {
 						case 0 : handlerObj.handler.Call(new object[0]); break;
 						case 1 : handlerObj.handler.Call(new object[] { allArgs[0] }); break;

@@ -300,7 +300,7 @@ public class FacebookConnector : MonoBehaviour {
 			inviteReward = inviteCount * config.pendingReward;
 			UserProfileBar userProfileBar = FindObjectOfType(typeof(UserProfileBar)) as UserProfileBar;
 			if (userProfileBar) userProfileBar.animateCurrency(config.pendingReward * inviteCount);
-			else CurrencyManager.award(config.pendingReward);
+			else CurrencyManager.award(inviteReward);
 			// Clearing the pending reward keeps a later dialog result from paying the same reward
 			// again.
 			config.pendingReward = 0;

@@ -261,9 +261,9 @@ public class Moonster : MonoBehaviour {
 			}
 		}
 		// collectiblePullsLeft is counted down in onPull and reset only in
-		// onCollectiblePowerupActivated. Once it reaches zero, Multiply expiry is raised on every
-		// physics step while the creature is at rest.
-		if (config && config.pullLimitCollectibles && collectiblePullsLeft == 0 && !moving) {
+		// onCollectiblePowerupActivated. Once it reaches zero, an active Multiply expires when the
+		// creature is at rest.
+		if (config && config.pullLimitCollectibles && isMultiplierActive && collectiblePullsLeft == 0 && !moving) {
 			onCollectiblePowerupExpired (PowerupTypes.Multiply);
 		}
 	}
@@ -304,6 +304,10 @@ public class Moonster : MonoBehaviour {
 		activePowerups.Add (powerup);
 		if (powerup == PowerupTypes.Multiply)
 			EventManager.trigger ("multiplyActivated");
+		if (powerup == PowerupTypes.Booster) {
+			remainingBoosts = config.boostsPerTurn;
+			booster.activate ();
+		}
 		if (powerup == PowerupTypes.Thief) {
 			showArenaCoach ("actionMode");
 			pullBar.activateActionMode ();

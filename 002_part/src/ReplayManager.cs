@@ -369,12 +369,12 @@ public class ReplayManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Always plays the first HistoryItem found; Unity gives no fixed order for FindObjectsOfType,
-	/// and an empty result throws.
+	/// Plays the first HistoryItem found in playing mode: the recording one just cleared is still
+	/// found until the frame ends. With none, this throws.
 	/// </summary>
 	public void playNextHistoryItem()
 	{		
-		currentHistoryItem = allHistoryItems[0];
+		currentHistoryItem = System.Array.Find(allHistoryItems, item => item.mode == HistoryItemMode.playing);
 		isPlaying = true;
 		currentHistoryItem.play();
 	}
@@ -476,6 +476,7 @@ public class ReplayManager : MonoBehaviour
 
 	public bool isOpponentAi()
 	{
+		if(config.passAndPlay) return false;
 		// Assumes exactly two players numbered 0 and 1: 0 gives 1, 1 gives 0.
 		int opponentNumber = 1 - config.loggedInPlayerNumber;
 		JSONClass opponent = participantsListJson[opponentNumber].AsObject;

@@ -133,7 +133,9 @@ namespace UnityEngine {
 	}
 
 	public struct LayerMask {
-		static List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "" };
+		// The game's code uses two of its layers by number: State.apply puts available gems on 11
+		// (Gem's Metallic) and taken ones on 9 (Gem's Disabled).
+		static List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "", "Disabled", "", "Metallic" };
 		// A layer name not yet known gets the next free user layer.
 		public static int NameToLayer(string name) {
 			if (string.IsNullOrEmpty(name)) return -1;

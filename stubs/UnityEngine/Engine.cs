@@ -277,6 +277,8 @@ namespace UnityEngine {
 			GameObject go = o as GameObject;
 			if (go != null) {
 				foreach (Transform child in go.transform.children.ToArray()) destroyNow(child.gameObject);
+				// As in Unity, the object's components are all still there while each is told it goes.
+				foreach (Component c in go.components.ToArray()) farewell(c);
 				foreach (Component c in go.components.ToArray()) destroyComponent(c);
 				if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
 				go.destroyed = true;
@@ -293,12 +295,17 @@ namespace UnityEngine {
 			o.destroyed = true;
 		}
 
-		static void destroyComponent(Component c) {
+		static void farewell(Component c) {
 			Behaviour b = c as Behaviour;
-			if (b != null && b.awoken && !c.gameObject.asset) {
+			if (b != null && b.awoken && !b.farewelled && !c.gameObject.asset) {
+				b.farewelled = true;
 				if (b.enabledFlag && c.gameObject.activeInHierarchy) send(b, "OnDisable");
 				send(b, "OnDestroy");
 			}
+		}
+
+		static void destroyComponent(Component c) {
+			farewell(c);
 			MonoBehaviour m = c as MonoBehaviour;
 			if (m != null) stopCoroutines(m, r => true);
 			c.destroyed = true;

@@ -45,7 +45,13 @@ namespace UnityEngine {
 			return null;
 		}
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object[] FindObjectsOfType(Type type) { return Engine.liveObjects(type).ToArray(); }
+		// As in Unity, the array is of the type asked for, so callers may cast it to that type's array.
+		public static Object[] FindObjectsOfType(Type type) {
+			List<Object> found = Engine.liveObjects(type);
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
+		}
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.liveObjects(typeof(T)).ConvertAll(o => (T)o).ToArray(); }
 	}
 
@@ -251,7 +257,7 @@ namespace UnityEngine {
 	}
 
 	public class Behaviour : Component {
-		internal bool enabledFlag = true, awoken, started;
+		internal bool enabledFlag = true, awoken, started, farewelled;
 		public bool enabled {
 			get { return enabledFlag; }
 			set {
