@@ -33,7 +33,7 @@ namespace Holoville.HOTween {
 					t.step(dt);
 				} catch (Exception e) {
 					t.done = true;
-					Console.Error.WriteLine("HOTween: tween dropped: " + e);
+					UnityEngine.Debug.LogException(e);
 				}
 			}
 			tweens.RemoveAll(t => t.done);

@@ -39,7 +39,7 @@ namespace Holoville.HOTween {
 			foreach (KeyValuePair<string, object> kv in p.props) {
 				PropTween pt = PropTween.make(target, kv.Key, kv.Value);
 				if (pt != null) props.Add(pt);
-				else Console.Error.WriteLine("HOTween: no tweenable \"" + kv.Key + "\" on " + target.GetType().Name + " for a " + (kv.Value == null ? "null" : kv.Value.GetType().Name));
+				else UnityEngine.Debug.LogWarning("HOTween: no tweenable \"" + kv.Key + "\" on " + target.GetType().Name + " for a " + (kv.Value == null ? "null" : kv.Value.GetType().Name));
 			}
 		}
 
@@ -126,7 +126,7 @@ namespace Holoville.HOTween {
 				if (plain != null) plain();
 				if (withParms != null) withParms(new TweenEvent(this, parms));
 			} catch (Exception e) {
-				Console.Error.WriteLine("HOTween: exception in a tween callback: " + e);
+				UnityEngine.Debug.LogException(e);
 			}
 		}
 	}
