@@ -12,7 +12,6 @@ namespace UnityEngine {
 		public Rect rect = new Rect(0, 0, 1, 1);
 		public Color backgroundColor;
 		public float depth;
-		public int cullingMask = -1;
 		public static Camera main {
 			get {
 				foreach (Object o in Engine.liveObjects(typeof(Camera))) {
@@ -54,7 +53,6 @@ namespace UnityEngine {
 	public class Collider : Component {
 		public bool enabled = true;
 		public bool isTrigger;
-		public Rigidbody attachedRigidbody { get { return rigidbody; } }
 	}
 	public class BoxCollider : Collider {
 		public Vector3 center;
@@ -75,7 +73,6 @@ namespace UnityEngine {
 		public GameObject gameObject { get { return collider.gameObject; } }
 		public Transform transform { get { return collider.transform; } }
 		public Rigidbody rigidbody { get { return collider.rigidbody; } }
-		public Vector3 relativeVelocity;
 		public ContactPoint[] contacts = new ContactPoint[0];
 	}
 	public struct ContactPoint {
@@ -92,7 +89,6 @@ namespace UnityEngine {
 		public float angularDrag = 0.05f;
 		public float mass = 1;
 		public bool isKinematic;
-		public bool useGravity;
 		public void WakeUp() { }
 		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 		public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
@@ -144,7 +140,6 @@ namespace UnityEngine {
 			names.Add(name);
 			return names.Count - 1;
 		}
-		public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
 	}
 
 	public class AudioClip : Object {
@@ -154,12 +149,10 @@ namespace UnityEngine {
 		public AudioClip clip;
 		public float volume = 1;
 		public bool loop;
-		public bool mute;
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 		public void Pause() { isPlaying = false; }
-		public void PlayOneShot(AudioClip clip) { }
 		public float time;
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
 		public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
@@ -177,11 +170,9 @@ namespace UnityEngine {
 		public float emissionRate;
 		public float startSpeed;
 		public float duration = 1;
-		public bool enableEmission = true;
 		public Color startColor = Color.white;
 		public void Play() { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
-		public void Emit(int count) { }
 	}
 
 	public class Light : Behaviour {
@@ -220,7 +211,6 @@ namespace UnityEngine {
 		public byte[] bytes { get { return new byte[0]; } }
 		public void LoadImageIntoTexture(Texture2D texture) { }
 		public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
-		public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
 	}
 
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }

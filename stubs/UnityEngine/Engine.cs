@@ -96,7 +96,6 @@ namespace UnityEngine {
 			Input.touches.Clear();
 			Input.touches.AddRange(touches);
 		}
-		public static void setAxis(string name, float value) { Input.axes[name] = value; }
 
 		internal static void log(string message, string stackTrace, LogType type) {
 			if (logged != null) logged(message, stackTrace, type);

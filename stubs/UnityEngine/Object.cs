@@ -12,7 +12,6 @@ namespace UnityEngine {
 		internal int id = ++lastId;
 		internal bool destroyed;
 		string objectName = "";
-		public HideFlags hideFlags;
 
 		public virtual string name { get { return objectName; } set { objectName = value; } }
 		public int GetInstanceID() { return id; }
@@ -55,7 +54,6 @@ namespace UnityEngine {
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.liveObjects(typeof(T)).ConvertAll(o => (T)o).ToArray(); }
 	}
 
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 
 	public sealed class GameObject : Object {
 		internal List<Component> components = new List<Component>();
@@ -154,7 +152,6 @@ namespace UnityEngine {
 			foreach (GameObject go in Engine.liveGameObjects()) if (go.tag == tag) return go;
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.liveGameObjects().FindAll(go => go.tag == tag).ToArray(); }
 	}
 
@@ -211,10 +208,8 @@ namespace UnityEngine {
 		}
 		public Transform root { get { return parentTransform == null ? this : parentTransform.root; } }
 		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 		public bool IsChildOf(Transform p) { return this == p || (parentTransform != null && parentTransform.IsChildOf(p)); }
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.parent = null; }
 		// A name finds a direct child; a path "a/b" goes down one child per part.
 		public Transform Find(string path) {
 			Transform t = this;
@@ -247,7 +242,6 @@ namespace UnityEngine {
 			Vector3 local = Quaternion.Inverse(rotation) * (p - position);
 			return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
 		}
-		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public void Translate(Vector3 d) { position += rotation * d; }
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 		public void Rotate(Vector3 euler) { localRotation = localRotation * Quaternion.Euler(euler); }
@@ -269,7 +263,6 @@ namespace UnityEngine {
 	}
 
 	public class MonoBehaviour : Behaviour {
-		public bool useGUILayout = true;
 		public Coroutine StartCoroutine(IEnumerator routine) { return Engine.startCoroutine(this, routine, null); }
 		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
@@ -281,7 +274,6 @@ namespace UnityEngine {
 		public void StopCoroutine(string methodName) { Engine.stopCoroutines(this, c => c.methodName == methodName); }
 		public void StopCoroutine(IEnumerator routine) { Engine.stopCoroutines(this, c => c.routine == routine); }
 		public void StopCoroutine(Coroutine routine) { Engine.stopCoroutines(this, c => c == routine); }
-		public void StopAllCoroutines() { Engine.stopCoroutines(this, c => true); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 

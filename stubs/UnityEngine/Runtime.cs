@@ -26,28 +26,24 @@ namespace UnityEngine {
 	public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323, Mouse1 = 324 }
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 	public struct Touch {
-		public int fingerId;
 		public Vector2 position;
-		public Vector2 deltaPosition;
 		public TouchPhase phase;
 	}
 
 	public static class Input {
 		internal static HashSet<KeyCode> keys = new HashSet<KeyCode>(), lastKeys = new HashSet<KeyCode>();
 		internal static bool[] buttons = new bool[3], lastButtons = new bool[3];
-		internal static Dictionary<string, float> axes = new Dictionary<string, float>();
 		internal static List<Touch> touches = new List<Touch>();
 		public static Vector3 mousePosition { get; internal set; }
 
-		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !lastKeys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !keys.Contains(key) && lastKeys.Contains(key); }
-		public static bool GetMouseButton(int b) { return buttons[b]; }
 		public static bool GetMouseButtonDown(int b) { return buttons[b] && !lastButtons[b]; }
 		public static bool GetMouseButtonUp(int b) { return !buttons[b] && lastButtons[b]; }
 		// Fire1 is the left mouse button or a touch.
 		public static bool GetButton(string name) { return name == "Fire1" && buttons[0]; }
-		public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0; }
+		// No axis is ever moved here.
+		public static float GetAxis(string name) { return 0; }
 		public static int touchCount { get { return touches.Count; } }
 		public static Touch GetTouch(int i) { return touches[i]; }
 
@@ -56,7 +52,7 @@ namespace UnityEngine {
 			Array.Copy(buttons, lastButtons, buttons.Length);
 		}
 		internal static void reset() {
-			keys.Clear(); lastKeys.Clear(); axes.Clear(); touches.Clear();
+			keys.Clear(); lastKeys.Clear(); touches.Clear();
 			buttons = new bool[3]; lastButtons = new bool[3];
 			mousePosition = Vector3.zero;
 		}
@@ -78,7 +74,6 @@ namespace UnityEngine {
 		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
 		public static int graphicsMemorySize { get { return 0; } }
 		public static int graphicsShaderLevel { get { return 0; } }
-		public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
 	}
 
 	public enum RuntimePlatform { OSXEditor, WindowsEditor, IPhonePlayer, Android }
@@ -91,9 +86,7 @@ namespace UnityEngine {
 		public static string loadedLevelName { get; internal set; }
 		public static int loadedLevel { get { return Engine.levels.IndexOf(loadedLevelName); } }
 		public static bool isPlaying { get { return true; } }
-		public static bool isEditor { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static string persistentDataPath { get { return Path.GetTempPath(); } }
 
 		public static void LoadLevel(string name) { Engine.loadLevel(name, null); }
 		public static void LoadLevel(int index) { LoadLevel(Engine.levels[index]); }
@@ -124,7 +117,6 @@ namespace UnityEngine {
 	}
 
 	public static class Debug {
-		public static bool isDebugBuild { get { return true; } }
 		public static void Log(object message) { Engine.log(text(message), "", LogType.Log); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Engine.log(text(message), "", LogType.Warning); }
@@ -135,8 +127,6 @@ namespace UnityEngine {
 		public static void DrawRay(Vector3 start, Vector3 dir) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 		static string text(object message) { return message == null ? "Null" : message.ToString(); }
 	}
 
