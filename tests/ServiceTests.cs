@@ -171,6 +171,24 @@ public class ServiceTests {
 		}
 	}
 
+	[Theory]
+	[InlineData("paying", 0)]
+	[InlineData("returning", 1)]
+	public void afterATurnTheComparisonScreenAsksForAnAdByTheProfileType(string profile, int ads) {
+		using (Play play = new Play()) {
+			Comparison.start(play);
+			UserProfileManager.setUserProfileType(profile);
+			int asked = 0;
+			EventManager.subscribe("showFullScreenAd", (System.Action)(() => asked++), new object());
+			play.page(Comparison.session(Comparison.history(Comparison.state(0, 0, 1, 1)) + ",\"finalState\":" + Comparison.state(0, 6, 0, 1)));
+			Engine.run(4);
+			Assert.True(Object.FindObjectOfType<BackButton>().GetComponent<tk2dUIItem>().simulateClick());
+			Engine.run(1);
+			Assert.Equal(ads, asked);
+			Assert.Single(play.sent("deselectSession"));
+		}
+	}
+
 	[Fact]
 	public void anInterstitialAdIsShownByTheFirstProvider() {
 		using (Play play = new Play()) {
