@@ -240,21 +240,11 @@ public partial class Config : MonoBehaviour {
 	{
 		if (type == typeof(int)) return value.AsInt;
 		if (type == typeof(float)) return value.AsFloat;
-		if (type == typeof(double)) return (double)value.AsFloat;
 		if (type == typeof(bool)) return value.AsBool;
 		if (type == typeof(string)) return value.Value;
 		if (type.IsEnum) return Enum.Parse(type, value.Value);
 		if (type == typeof(Vector3)) return value.AsVector3;
-		if (type == typeof(Color32)) return value.AsColor32;
 		if (type == typeof(JSONClass)) return value.AsObject;
-		if (type == typeof(JSONArray)) return value.AsArray;
-		if (type.IsArray)
-		{
-			Array items = Array.CreateInstance(type.GetElementType(), value.Count);
-			for (int i = 0; i < value.Count; i++)
-				items.SetValue(settingValue(value[i], type.GetElementType()), i);
-			return items;
-		}
 		return value;
 	}
 

@@ -14,8 +14,7 @@ public class EventCallback : Boo.Lang.ICallable
 	}
 
 	/// <summary>
-	/// The typed form casts the first argument to T, so it throws if the event was triggered with
-	/// no arguments or with a value of another type.
+	/// The typed form takes the first argument as T.
 	/// </summary>
 	public static EventCallback From<T>(System.Action<T> action) {
 		return new EventCallback(action);

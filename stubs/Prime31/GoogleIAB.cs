@@ -11,9 +11,6 @@ public static class GoogleIAB {
 	public static bool testPurchaseSucceeds;
 	/// <summary>The error text an unpaid purchase answers with.</summary>
 	public const string purchaseFailureMessage = "purchase not made: no billing in this build";
-	/// <summary>Test only: what queryInventory answers with; null gives an empty list.</summary>
-	public static List<GooglePurchase> inventoryPurchases;
-	public static List<GoogleSkuInfo> inventorySkus;
 
 	public static void init(string publicKey) {
 		Debug.Log("GoogleIAB.init");
@@ -22,9 +19,8 @@ public static class GoogleIAB {
 
 	public static void queryInventory(string[] skus) {
 		Debug.Log("GoogleIAB.queryInventory " + string.Join(", ", skus));
-		List<GooglePurchase> purchases = new List<GooglePurchase>(inventoryPurchases ?? new List<GooglePurchase>());
-		List<GoogleSkuInfo> found = new List<GoogleSkuInfo>(inventorySkus ?? new List<GoogleSkuInfo>());
-		P31Answers.later(() => GoogleIABManager.queryInventorySucceeded(purchases, found));
+		// Nothing has been bought and no product is known.
+		P31Answers.later(() => GoogleIABManager.queryInventorySucceeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>()));
 	}
 
 	public static void purchaseProduct(string sku) {

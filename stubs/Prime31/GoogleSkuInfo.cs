@@ -6,13 +6,6 @@ public class GoogleSkuInfo {
 	public long price_amount_micros;
 	public string price_currency_code;
 
-	public GoogleSkuInfo(string productId, string price, long priceAmountMicros, string currencyCode) {
-		this.productId = productId;
-		this.price = price;
-		price_amount_micros = priceAmountMicros;
-		price_currency_code = currencyCode;
-	}
-
 	public override string ToString() {
 		return "GoogleSkuInfo " + productId + " " + price + " (" + price_amount_micros + " " + price_currency_code + " micros)";
 	}

@@ -56,8 +56,6 @@ public class tk2dSpriteAnimator : MonoBehaviour {
 	public tk2dSpriteAnimationClip CurrentClip { get { return currentClip; } }
 	public tk2dSpriteAnimationClip DefaultClip { get { return Library == null ? null : Library.GetClipById(DefaultClipId); } }
 	public bool Playing { get { return playing; } }
-	/// <summary>The frame of the current clip being shown.</summary>
-	public int CurrentFrame { get { return frame; } }
 
 	tk2dSpriteAnimation library() {
 		if (Library == null) Library = new tk2dSpriteAnimation();
