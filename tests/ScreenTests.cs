@@ -216,12 +216,13 @@ public class ScreenTests {
 	}
 
 	/// <summary>A returning player at a level, with the items of lower levels unlocked, taps the XP bar on the daily reward screen.</summary>
-	static void toLevelUp(Play play, int level, bool levelupPending) {
+	static void toLevelUp(Play play, int level, bool levelupPending, bool levelupReward = true) {
 		Engine.levelLoading += dailyRewardScene;
 		Engine.levelLoading += levelUpScene;
 		returningPlayer(play, settings => {
 			settings["showDailyReward"] = new JSONData(true);
 			foreach (JSONNode item in settings["contentExposureItems"].Childs) if (item["unlocksAtLevel"].AsInt < level) item["isUnlocked"] = new JSONData(true);
+			if (!levelupReward) settings.AsObject.Remove("levelupReward");
 		});
 		play.page("{\"what\":\"updatedXpFromServer\",\"data\":{\"currentXp\":9000,\"xpInCurrentLevel\":0,\"currentLevel\":" + level + ",\"wonGems\":0}}");
 		find<Config>().levelupPending = levelupPending;
@@ -235,13 +236,14 @@ public class ScreenTests {
 	static bool relayed(Play play, string itemId) { return play.sent("relayToServer").Exists(js => js.Contains("\"what\":\"unlockContentItem\"") && js.Contains("\"contentItemId\":\"" + itemId + "\"")); }
 
 	[Theory]
-	[InlineData(2, null, 21000)]
-	[InlineData(8, "arena_roundAbouts", 20000)]
-	public void levelUpUnlocksTheLevelsItemOrGivesTheRewardThenGoesToTheSessionList(int level, string unlocked, int balance) {
+	[InlineData(2, null, true, 21000)]
+	[InlineData(2, null, false, 20100)]
+	[InlineData(8, "arena_roundAbouts", true, 20000)]
+	public void levelUpUnlocksTheLevelsItemOrGivesTheRewardThenGoesToTheSessionList(int level, string unlocked, bool levelupReward, int balance) {
 		using (Play play = new Play()) {
 			// Shared before: the suggestion after the level-up is the plain next button.
 			PlayerPrefs.SetString("SharedApp", "true");
-			toLevelUp(play, level, true);
+			toLevelUp(play, level, true, levelupReward);
 			Engine.run(8);
 			Assert.Equal(balance, CurrencyManager.getCurrentBalance());
 			Assert.Equal(unlocked != null, relayed(play, unlocked));

@@ -83,6 +83,14 @@ public class ServiceTests {
 			Assert.Equal(fails ? "" : "false", PlayerPrefs.GetString("facebookConnected"));
 			Assert.Equal(fails ? 0 : 1, play.sent("connectWithoutFbToken").Count);
 			Assert.Empty(play.sent("fbLoginSuccess"));
+			if (!fails) return;
+			// Closing the popup enables the connect button again, and a second try logs in.
+			click("CloseButton");
+			Assert.Null(GameObject.Find("FacebookErrorPopup(Clone)"));
+			click("FBConnectButton");
+			Assert.Single(play.sent("fbLoginSuccess"));
+			Assert.Equal("RequestPushPermission", play.levels.Last());
+			Assert.Empty(play.errors);
 		}
 	}
 
@@ -294,6 +302,24 @@ public class ServiceTests {
 			Assert.DoesNotContain("economySettings", GUI.labels);
 			Assert.DoesNotContain("winnerName", GUI.labels);
 			Assert.Equal(typed, System.Convert.ToString(typeof(Config).GetField(field).GetValue(config), System.Globalization.CultureInfo.InvariantCulture));
+		}
+	}
+
+	[Fact]
+	public void theInspectorLeavesAnUntouchedFloatAsItIsUnderACommaDecimalCulture() {
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		using (Play play = new Play()) {
+			Config config = start(play, true, true);
+			Inspector inspector = Play.add<Inspector>("Inspector");
+			inspector.target = config;
+			inspector.isEnabled = true;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try {
+				Engine.frames(2);
+			} finally {
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Equal(0.5f, config.respawnRate);
 		}
 	}
 }

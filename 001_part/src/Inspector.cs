@@ -45,7 +45,7 @@ public class Inspector : MonoBehaviour
 					else{
 						// Each field is written back every frame. Floats are parsed with the
 						// invariant culture, so "0.5" is read the same under any locale.
-						string dms = GUILayout.TextField (fi.GetValue (target).ToString (), GUILayout.Width (100));
+						string dms = GUILayout.TextField (Convert.ToString (fi.GetValue (target), System.Globalization.CultureInfo.InvariantCulture), GUILayout.Width (100));
 						if (fi.FieldType == typeof(System.Single))
 							fi.SetValue (target, float.Parse (dms, System.Globalization.CultureInfo.InvariantCulture));
 						else

@@ -237,7 +237,7 @@ public class MessageBanner : MonoBehaviour {
 
       if ( config && config.tutorial ) {
         rewardAmount = 5000;
-      } else if ( config && config.economySettings["levelupReward"].AsInt != null ){
+      } else if ( config && config.economySettings.HasKey("levelupReward") ){
         rewardAmount = config.economySettings["levelupReward"].AsInt;
       } else{
         rewardAmount = 100;
