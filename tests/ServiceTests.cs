@@ -322,4 +322,74 @@ public class ServiceTests {
 			Assert.Equal(0.5f, config.respawnRate);
 		}
 	}
+
+	[Theory]
+	[InlineData("pullsPerTurn", "")]
+	[InlineData("respawnRate", "-")]
+	public void theInspectorKeepsAValueWhileItsFieldIsNotANumberYet(string field, string typed) {
+		using (Play play = new Play()) {
+			Config config = start(play, true, true);
+			object before = typeof(Config).GetField(field).GetValue(config);
+			Inspector inspector = Play.add<Inspector>("Inspector");
+			inspector.target = config;
+			inspector.isEnabled = true;
+			GUI.typed[field] = typed;
+			Engine.frames(2);
+			Assert.Empty(play.errors);
+			Assert.Equal(before, typeof(Config).GetField(field).GetValue(config));
+		}
+	}
+
+	[Fact]
+	public void aButtonShowsItsTextFromItsFirstEnableAndADisabledOneStaysOffWhenShownAgain() {
+		using (Play play = new Play()) {
+			GameObject go = new GameObject("Button");
+			go.SetActive(false);
+			tk2dUIItem item = go.AddComponent<tk2dUIItem>();
+			FenralinButton button = go.AddComponent<FenralinButton>();
+			button.eventName = "pressed";
+			button.buttonText = "PLAY";
+			tk2dTextMesh label = Play.add<tk2dTextMesh>("Label");
+			label.transform.parent = go.transform;
+			go.SetActive(true);
+			Engine.frame();
+			Assert.Equal("PLAY", label.text);
+
+			int presses = 0;
+			EventManager.subscribe("pressed", (System.Action)(() => presses++), new object());
+			button.setEnabled(false);
+			go.SetActive(false);
+			go.SetActive(true);
+			item.simulateClick();
+			Assert.Equal(0, presses);
+			button.setEnabled(true);
+			item.simulateClick();
+			Assert.Equal(1, presses);
+		}
+	}
+
+	[Theory]
+	[InlineData("x")]
+	[InlineData("y")]
+	public void aDraggedKnobFollowsTheFingerAlongItsAxisWithinItsTrack(string axis) {
+		using (Play play = new Play()) {
+			Camera camera = Play.add<Camera>("Main Camera");
+			camera.tag = "MainCamera";
+			tk2dSlicedSprite track = Play.add<tk2dSlicedSprite>("Track");
+			track.dimensions = axis == "x" ? new Vector2(200, 20) : new Vector2(20, 200);
+			FenralinDraggableButton knob = Play.add<tk2dUIItem>("Knob").gameObject.AddComponent<FenralinDraggableButton>();
+			knob.axis = axis;
+			knob.track = track;
+			Engine.frame();
+			// Pressed 3 left of and 5 below the knob's centre, then moved by (30, 40), then far away.
+			Engine.setMouse(camera.WorldToScreenPoint(new Vector3(-3, -5, 0)), true);
+			Assert.True(knob.uiItem.simulatePress());
+			Engine.setMouse(camera.WorldToScreenPoint(new Vector3(27, 35, 0)), true);
+			Engine.frame();
+			Assert.Equal(axis == "x" ? new Vector3(30, 0, 0) : new Vector3(0, 40, 0), knob.transform.position);
+			Engine.setMouse(camera.WorldToScreenPoint(new Vector3(500, 500, 0)), true);
+			Engine.frame();
+			Assert.Equal(axis == "x" ? new Vector3(90, 0, 0) : new Vector3(0, 90, 0), knob.transform.position);
+		}
+	}
 }

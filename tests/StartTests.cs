@@ -54,6 +54,37 @@ public class StartTests {
 			Assert.Equal(tutorialLevel == 0, ((Config)Object.FindObjectOfType(typeof(Config))).tutorial);
 			// Logged in: the credentials go to the page.
 			Assert.Equal(level == null ? 1 : 0, play.sent("fbLoginSuccess").Count);
+			Assert.Single(play.sent("moonsterAppearanceSelected"));
+		}
+	}
+
+	[Fact]
+	public void aReturningPlayerWithoutAFacebookTokenConnectsWithoutIt() {
+		using (Play play = new Play()) {
+			returningPlayer();
+			PlayerPrefs.SetString("facebookConnected", "false");
+			play.boot();
+			Engine.frames(3);
+			Assert.Single(play.sent("connectWithoutFbToken"));
+			Assert.Empty(play.sent("fbLoginSuccess"));
+		}
+	}
+
+	[Fact]
+	public void aResumeBeforeThePageIsReadyThrowsNothingAndLeavesTheLaunchEventToIt() {
+		using (Play play = new Play()) {
+			// The Loader scene as Play.boot() builds it, without the page's message.
+			Engine.levelLoading += level => {
+				Play.add<Loader>("Loader");
+				Play.add<tk2dSprite>("Background");
+				Play.add<tk2dSprite>("Pattern");
+			};
+			Application.LoadLevel("Loader");
+			Engine.frames(3);
+			Engine.pause(false);
+			play.page("{\"what\":\"webViewObjectInitialized\"}");
+			Assert.DoesNotContain(play.errors, e => e.Contains("Exception"));
+			Assert.Single(play.sent("analyticsEvent"), js => js.Contains("\"eventName\":\"firstAppLaunch\""));
 		}
 	}
 
@@ -80,6 +111,22 @@ public class StartTests {
 			play.page("{\"what\":\"webViewPhaseChange\",\"data\":\"ready\"}");
 			Assert.Contains(play.sent("analyticsEvent"), js => js.Contains("\"leavingState\"") && js.Contains("\"screenName\":\"sessionList\",\"screenPhase\":\"\""));
 			Assert.Contains(play.sent("analyticsEvent"), js => js.Contains("\"enteringState\"") && js.Contains("\"screenName\":\"sessionList\",\"screenPhase\":\"ready\""));
+		}
+	}
+
+	[Fact]
+	public void aSubscribedTopicsFloatReachesThePageWholeUnderACommaDecimalCulture() {
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		using (Play play = new Play()) {
+			play.boot();
+			play.page("{\"what\":\"subscribe\",\"data\":{\"topic\":\"setHudOpacity\"}}");
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try {
+				EventManager.trigger("setHudOpacity", 0.5f);
+			} finally {
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+			Assert.Contains("{\"what\":\"setHudOpacity\",\"data\":[0.5]}", play.sent("setHudOpacity")[0]);
 		}
 	}
 

@@ -19,11 +19,19 @@ public class FenralinDraggableButton : tk2dUIDragItem
     {
         if (track)
         {
-            // The bounds sit 10 units inside each end of the track. For example, a track centred
-            // at x=0 that is 200 wide gives -90..90. They are computed once, so moving the track
-            // later has no effect.
-            minPosition = track.transform.position.x - (track.visibleSize.x / 2) + 10;
-            maxPosition = track.transform.position.x + (track.visibleSize.x / 2) - 10;
+            // The bounds sit 10 units inside each end of the track along the axis. For example, a
+            // track centred at x=0 that is 200 wide gives -90..90. They are computed once, so
+            // moving the track later has no effect.
+            if (axis == "x")
+            {
+                minPosition = track.transform.position.x - (track.visibleSize.x / 2) + 10;
+                maxPosition = track.transform.position.x + (track.visibleSize.x / 2) - 10;
+            }
+            else
+            {
+                minPosition = track.transform.position.y - (track.visibleSize.y / 2) + 10;
+                maxPosition = track.transform.position.y + (track.visibleSize.y / 2) - 10;
+            }
         }
     }
 
@@ -61,7 +69,7 @@ public class FenralinDraggableButton : tk2dUIDragItem
         if (axis == "x")
             transform.position = CalculateNewPosX();
         else
-            transform.position = CalculateNewPosX();
+            transform.position = CalculateNewPosY();
 
     }
 
@@ -126,7 +134,7 @@ public class FenralinDraggableButton : tk2dUIDragItem
         if (axis == "x")
             offset = transform.position - CalculateNewPosX();
         else
-            offset = transform.position - CalculateNewPosX();
+            offset = transform.position - CalculateNewPosY();
     }
 
     public void ButtonRelease()

@@ -44,12 +44,15 @@ public class Inspector : MonoBehaviour
 					}
 					else{
 						// Each field is written back every frame. Floats are parsed with the
-						// invariant culture, so "0.5" is read the same under any locale.
+						// invariant culture, so "0.5" is read the same under any locale. Text that
+						// is not a number yet ("" or "-") leaves the value as it was.
 						string dms = GUILayout.TextField (Convert.ToString (fi.GetValue (target), System.Globalization.CultureInfo.InvariantCulture), GUILayout.Width (100));
-						if (fi.FieldType == typeof(System.Single))
-							fi.SetValue (target, float.Parse (dms, System.Globalization.CultureInfo.InvariantCulture));
-						else
-							fi.SetValue (target, Convert.ToInt32 (dms));
+						float f;
+						int i;
+						if (fi.FieldType == typeof(System.Single) && float.TryParse (dms, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out f))
+							fi.SetValue (target, f);
+						else if (fi.FieldType == typeof(System.Int32) && int.TryParse (dms, out i))
+							fi.SetValue (target, i);
 					}
 					GUILayout.EndHorizontal();
 				}

@@ -203,8 +203,9 @@ public class EventManager : MonoBehaviour {
 		if (argsFromTrigger != null)
 			for (int i = 0; i < argsFromTrigger.length; i++) {
 				// Each argument is parsed as JSON text by wrapping it in brackets, so plain
-				// strings without quotes may not parse as intended.
-				argsObject =  JSON.Parse("[" + argsFromTrigger[i].ToString() + "]").AsArray[0];
+				// strings without quotes may not parse as intended. Numbers are written with the
+				// invariant culture, so 1.5 stays one number under any locale.
+				argsObject =  JSON.Parse("[" + System.Convert.ToString(argsFromTrigger[i], System.Globalization.CultureInfo.InvariantCulture) + "]").AsArray[0];
 				triggerObitem["data"].Add(argsObject);
 			}
 			

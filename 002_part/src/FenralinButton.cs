@@ -21,8 +21,8 @@ public class FenralinButton : MonoBehaviour
 	{
 		label = GetComponentInChildren(typeof(tk2dTextMesh)) as tk2dTextMesh;
 		
-		// Start runs after OnEnable, so a button flagged disabled in the editor is unsubscribed
-		// here even though the component stays active.
+		// Start runs after OnEnable, so a button flagged disabled in the editor gets its disable
+		// logic here even though the component stays active.
 		if (!isEnabled)
 			OnDisable();
 	}
@@ -42,6 +42,10 @@ public class FenralinButton : MonoBehaviour
 
 	public void OnEnable ()
 	{
+		// OnEnable can run before Start, so the label is also fetched here.
+		if (!label)
+			label = GetComponentInChildren(typeof(tk2dTextMesh)) as tk2dTextMesh;
+		
 		//if a label for this button was present then set the initial value
 		if (label && buttonText != null && buttonText != "")
 		{
@@ -52,6 +56,9 @@ public class FenralinButton : MonoBehaviour
 		// OnEnable can run before Start, so the item is fetched here rather than in Start.
 		if (!uiItem)
 			uiItem = (tk2dUIItem)GetComponent(typeof(tk2dUIItem));
+
+		// A button flagged disabled is left unsubscribed, also when its object is activated again.
+		if (!isEnabled) return;
 
 		uiItem.OnClickUIItem += onClick;
 		uiItem.OnDownUIItem += onDown;

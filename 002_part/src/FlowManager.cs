@@ -174,8 +174,8 @@ public class FlowManager : MonoBehaviour
 			EventManager.trigger("levelLoadRequest", new UnityScript.Lang.Array("Customize"));
 		} else {
 			Debug.Log("myMoonsterAppearance has been set in previous run to " + PlayerPrefs.GetString("myMoonsterAppearance"));
-			// This is queued for the next "webViewObjectInitialized" event. It does not run now.
-			EventManager.subscribe("webViewObjectInitialized", ()=>{sendAppearanceToJS();}, this);
+			// The web view has initialized by now, so the stored appearance is sent at once.
+			sendAppearanceToJS();
 
 			var currentTutorialLevel = getCurrentTutorialLevel();
 			Debug.Log("currentTutorialLevel = " + currentTutorialLevel);
@@ -203,7 +203,7 @@ public class FlowManager : MonoBehaviour
 				if(PlayerPrefs.GetString("facebookConnected") == "true") {
 					((FacebookConnector)GameObject.FindObjectOfType(typeof(FacebookConnector))).login();
 				} else {
-					EventManager.subscribe("webViewObjectInitialized", ()=>{requestConnection();}, this);
+					requestConnection();
 				}
 				if(!PlayerPrefs.HasKey("pushPermissionRejectedApp")) pushNotificationManager.register();
 			}
@@ -263,9 +263,10 @@ public class FlowManager : MonoBehaviour
 			PlayerPrefs.SetString("playing_level", Application.loadedLevelName);
 			PlayerPrefs.Save();
 			// Replace strips every ":background" in the phase, so a phase that was never suffixed
-			// comes back unchanged.
-			setScreenPhase(getScreenPhase().Replace(":background", String.Empty), "all");
-			sendAppLaunchEvent();
+			// comes back unchanged, and one never set comes back empty.
+			setScreenPhase((getScreenPhase() ?? String.Empty).Replace(":background", String.Empty), "all");
+			// Before the web view has initialized, onWebviewInitialized sends the launch event.
+			if(webViewInitialized) sendAppLaunchEvent();
 		}
 	}
 

@@ -25,7 +25,8 @@ public class PopupCloseButton : MonoBehaviour {
 
   public virtual void OnEnable() {
     uiItem = (tk2dUIItem)GetComponent(typeof(tk2dUIItem));
-    // The handler is added again on each enable; OnDisable removes one copy.
+    // A copy from an earlier enable is removed first, so the handler is attached once.
+    uiItem.OnClickUIItem -= onClick;
     uiItem.OnClickUIItem += onClick;
 
     show();
