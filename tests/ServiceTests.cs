@@ -322,4 +322,16 @@ public class ServiceTests {
 			Assert.Equal(0.5f, config.respawnRate);
 		}
 	}
+
+	// J20: a coin pack bought through Google Play is reported to GameAnalytics in cents.
+	[Fact]
+	public void aCoinPurchaseIsReportedWithItsPriceInCents() {
+		using (Play play = new Play()) {
+			start(play, true, true);
+			GoogleIAB.testPurchaseSucceeds = true;
+			play.page("{\"what\":\"coinPackSelected\",\"data\":{\"productId\":\"coinpack.10000\",\"coinsAmount\":10000,\"price\":1.99,\"currencyCode\":\"USD\"}}");
+			Engine.frames(3);
+			Assert.Contains("GA business event: purchase:10000coinPack:source:unknown 199 USD", play.logs);
+		}
+	}
 }

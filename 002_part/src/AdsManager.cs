@@ -83,8 +83,13 @@ public class AdsManager : MonoBehaviour
         // Get the priority of the next provider to show
         AdProviderTypes nextProvider = getProviderByIndex(currentProviderIndex);
 
-        // Get call method of the next provider
-        ICallable callback = adProviderCallbackByType[nextProvider];
+        // Get call method of the next provider; a name with no provider fails over to the next one
+        ICallable callback;
+        if (!adProviderCallbackByType.TryGetValue(nextProvider, out callback))
+        {
+            onShowFullScreenAdFail(nextProvider);
+            return;
+        }
 
         // Call function
         Debug.Log("showing ad for provider " + nextProvider.ToString() + " with providerIndex = " + currentProviderIndex);
@@ -127,7 +132,9 @@ public class AdsManager : MonoBehaviour
         AnalyticsWrapper.sendEvent("ads:displayByProvider:" + provider.ToString() + ":fail");
         AnalyticsWrapper.sendEvent("ads:display:fail");
         // Moves to the next provider in priority order before retrying. Once the index reaches the
-        // list size, showAd ends the request through noShow.
+        // list size, showAd ends the request through noShow. A fail after the request ended retries
+        // nothing.
+        if (!adShowing) return;
         currentProviderIndex++;
         showAd();
     }

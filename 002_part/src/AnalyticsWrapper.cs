@@ -173,8 +173,8 @@ public class AnalyticsWrapper : MonoBehaviour {
 		if (analyticsEnabled == false) return ;
 		eventName = parseEventName(eventName);
 		Debug.Log(((string) ((string) ((string) ((string) ((string) ("Sending business event: " + eventName) + ", currency = ") + currency) + ", value = ") + value)));
-		// The value is truncated toward zero, so 4.99 is sent as 4.
-		GA.API.Business.NewEvent(eventName, currency, ((int) value));
+		// The amount is sent in cents, rounded to the nearest, so 4.99 is sent as 499.
+		GA.API.Business.NewEvent(eventName, currency, ((int) Math.Round(value * 100)));
 	}
 	
 	public virtual void onAnalyticsEvent(JSONClass messageObject) {
@@ -200,9 +200,8 @@ public class AnalyticsWrapper : MonoBehaviour {
 		if (activeTimerStartTimes.ContainsKey(timerName)) activeTimerStartTimes[timerName] = epochTime;
 		else activeTimerStartTimes.Add(timerName, epochTime);
 		if (persistent) {
-			// Stored as float, which drops precision on epoch seconds; for example, around 1.7e9 a
-			// float steps by 128 s.
-			PlayerPrefs.SetFloat(((string) ("timer_" + timerName)), ((float) epochTime));
+			// Stored as a round-trip string, since a float steps by 128 s around 1.7e9 epoch seconds.
+			PlayerPrefs.SetString(((string) ("timer_" + timerName)), epochTime.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 			PlayerPrefs.Save();
 		}
 	}
@@ -213,15 +212,18 @@ public class AnalyticsWrapper : MonoBehaviour {
 	
 	public static double timeSinceStarted(string timerName, bool clearTimer) {
 		if (!(activeTimerStartTimes.ContainsKey(timerName))) {
-			// A persisted start time is loaded into memory on first use, and any later clear
-			// removes only the in-memory copy.
-			if (PlayerPrefs.HasKey(((string) ("timer_" + timerName)))) activeTimerStartTimes.Add(timerName, ((double) PlayerPrefs.GetFloat(((string) ("timer_" + timerName))))); else { 
+			// A persisted start time is loaded into memory on first use (one stored as a float by an
+			// earlier version is still read), and a clear removes it from both.
+			if (PlayerPrefs.HasKey(((string) ("timer_" + timerName)))) activeTimerStartTimes.Add(timerName, double.Parse(PlayerPrefs.GetString(((string) ("timer_" + timerName)), PlayerPrefs.GetFloat(((string) ("timer_" + timerName))).ToString("R", System.Globalization.CultureInfo.InvariantCulture)), System.Globalization.CultureInfo.InvariantCulture)); else { 
 				// A timer that was never started reads as 0.
 				return 0;
 			}
 		}
 		double duration = (getEpochTime() - ((double) activeTimerStartTimes[timerName]));
-		if (clearTimer) activeTimerStartTimes.Remove(timerName);
+		if (clearTimer) {
+			activeTimerStartTimes.Remove(timerName);
+			PlayerPrefs.DeleteKey(((string) ("timer_" + timerName)));
+		}
 		return duration;
 	}
 	

@@ -113,8 +113,8 @@ public class ErrorReporter : MonoBehaviour {
 			if (type == LogType.Exception || type == LogType.Error)
 				
 				if(!suppressReports && !(Time.time <= throttledUntil)) sendErrorReport(logString, stacktrace);					
-				// Prepare to send another error report when allowed
-				else 
+				// Prepare to send another error report when allowed; a suppressed one is not kept
+				else if (!suppressReports)
 				{ 			
 					pendingErrorMessage = logString; 
 					pendingErrorStack = stacktrace; 

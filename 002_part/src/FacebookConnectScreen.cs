@@ -39,9 +39,9 @@ public class FacebookConnectScreen : MonoBehaviour
         }
         Debug.Log("onSkipButtonClick");
         AnalyticsWrapper.sendEvent("<levelPrefix>:canceled", JSON.Parse("{\"sendToServer\": true}").AsObject);
-        // A stored "false" means login was skipped before, so this is a later attempt; the cancel
-        // event fires instead of loading the next screen.
-        if (PlayerPrefs.HasKey("facebookConnected") && PlayerPrefs.GetString("facebookConnected") == "false")
+        // A stored "false" means login was skipped on an earlier visit, so this is a later attempt;
+        // the cancel event fires instead of loading the next screen.
+        if (!guestUserIdRequested && PlayerPrefs.HasKey("facebookConnected") && PlayerPrefs.GetString("facebookConnected") == "false")
         {
             EventManager.trigger("onLateFacebookConnectCanceled");
         }

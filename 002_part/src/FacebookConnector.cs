@@ -63,7 +63,9 @@ public class FacebookConnector : MonoBehaviour {
 
 	public new void onShareFailed(P31Error error) {
 		Debug.LogError(error);
-		if (!string.IsNullOrEmpty(lastShareType)) AnalyticsWrapper.sendEvent(lastShareType+"Share:failed", JSON.Parse("{\"sendToServer\": true, \"error\": "+error+"}").AsObject);
+		JSONClass options = JSON.Parse("{\"sendToServer\": true}").AsObject;
+		options["error"] = error.ToString();
+		if (!string.IsNullOrEmpty(lastShareType)) AnalyticsWrapper.sendEvent(lastShareType+"Share:failed", options);
 		// Failure uses the same "shareCompleted" event, with "failed" in place of a gesture.
 		EventManager.trigger("shareCompleted", new UnityScript.Lang.Array("failed"));
 	}
@@ -294,7 +296,7 @@ public class FacebookConnector : MonoBehaviour {
 		// A dialog closed without recipients grants nothing and sends nothing to the server.
 		if (inviteCount == 0) return;
 		int inviteReward = 0;
-		if (config.pendingReward != 0 || config.pendingReward != null) {
+		if (config.pendingReward != 0) {
 			// The reward scales with the number of invitees. Three invitees with a pending reward
 			// of 10 give 30.
 			inviteReward = inviteCount * config.pendingReward;
@@ -318,7 +320,7 @@ public class FacebookConnector : MonoBehaviour {
 		messageObject["what"] = "fbInviteFail";
 		messageObject["data"]["error"] = fbDialogFailedMessage;
 		Debug.Log("sending to JS: fbInviteFailMessage");
-		webViewObject.sendToJS(messageObject);
+		WebViewObject.send(messageObject);
 	}
 
 	public new void setLoggedInPlayerNumber(JSONNode messageObject) {
@@ -333,9 +335,9 @@ public class FacebookConnector : MonoBehaviour {
 		UserData template = getUserDataById(fbUserId);
 		// clean up first
 		foreach (Component child in placeHolder.transform.GetComponentsInChildren(typeof(tk2dSprite))) {
-			// Old sprites are removed only when there is no HUD. With a HUD, children already in
-			// the placeholder stay.
-			if (playerHud == null) Destroy(child);
+			// Old images are removed only when there is no HUD (the placeholder's own sprite, not the
+			// placeholder). With a HUD, children already in the placeholder stay.
+			if (playerHud == null) Destroy(child.transform == placeHolder ? (Object)child : child.gameObject);
 		}
 		float waitTime = 0;
 		// Polls once per frame. Giving up after 15 seconds leaves the placeholder without an image

@@ -318,7 +318,7 @@ public class ShareHelper : MonoBehaviour
             if (shareButton)
                 shareButton.SetActive(false);
 
-            if (config.pendingReward != 0 || config.pendingReward != null)
+            if (config.pendingReward != 0)
             {
                 UserProfileBar userProfileBar = (UserProfileBar) FindObjectOfType(typeof(UserProfileBar));
                 if (userProfileBar)

@@ -100,6 +100,7 @@ public class UserData : MonoBehaviour {
 			}
 		}
 		textureWithAlpha.Apply();
+		Destroy(textureFromWeb);
 		textureWithAlpha.name = fbUserId;
 		tk2dSpriteFromTexture spriteMaker = (tk2dSpriteFromTexture)gameObject.AddComponent(typeof(tk2dSpriteFromTexture));
 		spriteMaker.Create (tk2dSpriteCollectionSize.ForTk2dCamera(), textureWithAlpha, tk2dBaseSprite.Anchor.MiddleCenter);
