@@ -68,6 +68,54 @@ public class TurnTests {
 		}
 	}
 
+	[Fact]
+	public void aMoveEndsAtTwoSlowFramesInARowNotAtTwoBounces() {
+		using (Play play = new Play()) {
+			Arena.start(play);
+			Arena.enter(play, Arena.session(1));
+			Arena.play();
+			Moonster me = Arena.moonster(1);
+			Vector3 at = Camera.main.WorldToScreenPoint(me.transform.position);
+			Engine.setMouse(at, true);
+			Engine.frame();
+			Engine.setMouse(at + new Vector3(-150, 0, 0), true);
+			Engine.frames(2);
+			Engine.setMouse(at + new Vector3(-150, 0, 0), false);
+			Engine.frames(3);
+			Vector3 velocity = me.rigidbody.velocity;
+			// A bounce: one frame nearly at rest, then on at speed, then another bounce.
+			foreach (Vector3 v in new[] { Vector3.zero, velocity, velocity, Vector3.zero }) {
+				me.rigidbody.velocity = v;
+				Engine.frame();
+			}
+			Assert.True(me.moving);
+			Engine.frame();
+			Assert.False(me.moving);
+		}
+	}
+
+	[Fact]
+	public void aSentMoveLoadedAgainIntoUsedObjectsWritesBackAsSent() {
+		using (Play play = new Play()) {
+			ReplayManager replayManager = threePulls(play);
+			Engine.run(2);
+			JSONNode move = sentMove(play);
+			replayManager.createHistoryItem();
+			HistoryItem item = replayManager.currentHistoryItem;
+			// Loaded twice, as the tutorial's rival recap loads its move again.
+			for (int i = 0; i < 2; i++) {
+				item.load(move["historyItem"]);
+				Engine.frame();
+			}
+			Assert.Equal(pullsAndEnds(move["historyItem"]), pullsAndEnds(item.toJSON()));
+			Assert.Equal(move["historyItem"]["steps"].Count, item.GetComponentsInChildren<HistoryStep>().Length);
+			State state = State.createState();
+			state.resetBoard();
+			state.load(move["finalState"].AsObject);
+			Assert.Equal(move["finalState"]["moonsterScores"].ToString(), state.toJSON()["moonsterScores"].ToString());
+		}
+	}
+
 	[Theory]
 	[InlineData(false)]
 	[InlineData(true)]
@@ -95,10 +143,13 @@ public class TurnTests {
 		}
 	}
 
-	[Fact]
-	public void aRedoAfterTheLastPullPaysRestoresTheBoardAndGivesThePullBack() {
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void aRedoAfterTheLastPullPaysRestoresTheBoardAndGivesThePullBack(bool finger) {
 		using (Play play = new Play()) {
 			redoPlayer(play, 1000);
+			if (!finger) Engine.levelLoading += level => Object.DestroyImmediate(GameObject.Find("RedoFinger"));
 			ReplayManager replayManager = Arena.enter(play, Arena.session(1));
 			Arena.play();
 			Moonster me = Arena.moonster(1);
@@ -155,18 +206,21 @@ public class TurnTests {
 	}
 
 	[Theory]
-	[InlineData(7, 3)]
-	[InlineData(0, 0)]
-	public void hittingTheRivalStealsItsShareOfGems(int rivalGems, int stolen) {
+	[InlineData(7, 3, true)]
+	[InlineData(0, 0, true)]
+	[InlineData(7, 3, false)]
+	public void hittingTheRivalStealsItsShareOfGems(int rivalGems, int stolen, bool recording) {
 		using (Play play = new Play()) {
 			Arena.start(play);
 			ReplayManager replayManager = Arena.enter(play, Arena.session(1, ",\"finalState\":" + Arena.state(1, rivalGems, 0)));
 			Arena.play();
 			Moonster me = Arena.moonster(1), rival = Arena.moonster(0);
+			// Without a history item (cleared as the Comparison screen clears it) the theft goes unrecorded.
+			if (!recording) replayManager.clearHistory();
 			Arena.collide(me, rival);
 			Assert.Equal(stolen, me.quantity);
 			Assert.Equal(rivalGems - stolen, rival.quantity);
-			Assert.Equal(rivalGems > 0, replayManager.currentHistoryItem.stringify().Contains("\"theft\""));
+			if (recording) Assert.Equal(rivalGems > 0, replayManager.currentHistoryItem.stringify().Contains("\"theft\""));
 		}
 	}
 

@@ -84,6 +84,7 @@ public partial class DragToMove : MonoBehaviour {
 			}
 		} else {
 			moonster.moving = true;
+			framesNotMoving = 0;
 		}
 		
 		if (velocity < slowThreshold) {

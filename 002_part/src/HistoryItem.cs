@@ -21,16 +21,13 @@ public class HistoryItem : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Only children named "State(Clone)" are destroyed, so a state renamed "InitialState" and
-	/// existing step children survive a reset.
+	/// Every child (the initial state and the steps) is destroyed, so nothing of an earlier load
+	/// survives a reset.
 	/// </summary>
 	public virtual void reset() {
 		foreach (Transform child in gameObject.transform)
 		{
-			if (child.gameObject.name == "State(Clone)")
-			{
-				Object.Destroy(child.gameObject);
-			}
+			Object.Destroy(child.gameObject);
 		}
 		state = null;
 		distanceTraveled = 0;
@@ -186,6 +183,7 @@ public class HistoryItem : MonoBehaviour {
 		reset();
 		state = State.createState();
 		state.transform.parent = transform;
+		state.gameObject.name = "InitialState";
 		state.load(json["initialState"].AsObject);
 		foreach (SimpleJSON.JSONNode list_json in json["steps"].Children)
 		{

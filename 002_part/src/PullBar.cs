@@ -80,7 +80,7 @@ public virtual void Start () {
 public virtual void Update () {
 	// The fill is not redrawn while a modal popup is open.
 	if (inActionMode && !config.modalPopupActive) {
-		setFillerPercentage(actionModeTimer.remainingTime / config.thiefDuration);
+		setFillerPercentage(actionModeTimer.remainingTime / actionModeTimer.duration);
 		// The about-to-end event fires once per action mode; updateVisiblity clears the flag for
 		// the next one.
 		if ((actionModeTimer.remainingTime < config.durationBeforeActionTimeCompleteToStartBlinking) && !isActionModeAboutToEndTriggered) {
@@ -215,6 +215,7 @@ public virtual void onAddPull() {
 			
 			switchCells(index);
 			
+			if (!config.tutorial) _moonster.collectedSomethingThisPull = true;
 			return;
 		}
 

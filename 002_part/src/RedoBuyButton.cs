@@ -178,13 +178,14 @@ public class RedoBuyButton : MonoBehaviour
 
 	public virtual void onShowRedoFinger ()
 	{
+		if (!redoFinger) return;
 		redoFinger.renderer.enabled = true;
 		animateRedoFinger();
 	}
 
 	public virtual void hideRedoFinger ()
 	{
-		redoFinger.renderer.enabled = false;
+		if (redoFinger) redoFinger.renderer.enabled = false;
 		
 		if (fingerAnimation != null) fingerAnimation.Kill();
 	}

@@ -97,6 +97,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.teleportIdOrigin = teleportOrigin.jsonId;
 			historyStep.teleportIdDestination = teleportDestination.jsonId;
 		}
@@ -107,6 +109,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.stealerId = stealer.playerNumber;
 			historyStep.victimId = victim.playerNumber;
 			historyStep.quantity = quantity;
@@ -118,6 +122,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.appliedState = appliedState;
 			historyStep.appliedState.transform.parent = historyStep.transform;
 			// Redo and turn-end steps push the item's distance forward by fixed multiples of
@@ -131,6 +137,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.stashing = stashing;
 			replayManager.currentHistoryItem.distanceTraveled = replayManager.currentHistoryItem.distanceTraveled + (replayManager.distanceToAdd * 60);
 		}
@@ -149,6 +157,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.numberOfMinesInPayload = numberOfMinesInPayload;
 		}
 	}
@@ -160,6 +170,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.force = Quaternion.Inverse(playground.localRotation) * force;
 		}
 	}
@@ -169,6 +181,8 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.selectedGems = selectedGems;
 		}
 	}
@@ -178,13 +192,14 @@ public class ReplayRecorder : MonoBehaviour
 		if (config.enableReplay)
 		{
 			var historyStep = (HistoryStep)createStepObject(eventType);
+			if (!historyStep)
+				return;
 			historyStep.powerupType = powerupType;
 		}
 	}
 	
 	/// <summary>
-	/// Returns null when there is no manager or current item; most overloads then write to the step
-	/// without checking.
+	/// Returns null when there is no manager or current item; the overloads then record nothing.
 	/// </summary>
 	public virtual HistoryStep createStepObject(ReplayEventTypes eventType)
 	{

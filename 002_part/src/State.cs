@@ -196,6 +196,7 @@ public class State : MonoBehaviour
         if(json.HasKey("isDefault")) this.isDefault = true;
         else
         {
+            this.isDefault = false;
             if(json.HasKey("winnerNumber")) this.winnerNumber = json["winnerNumber"].AsInt;
             // Moonster variables
             for(int i = 0; i < this.moonsterPositions.Length; i++)

@@ -148,7 +148,7 @@ public partial class Terrain : MonoBehaviour
 	public virtual void onColoredAreaAnimationComplete ()
 	{
 		if (coloredAreaSprite)
-			HOTween.To(coloredAreaSprite, colorAnimationOut, new TweenParms().Prop("color", new Color(1, 1, 1, 1)).OnComplete(new TweenDelegate.TweenCallback(delegate() {
+			colorTween = HOTween.To(coloredAreaSprite, colorAnimationOut, new TweenParms().Prop("color", new Color(1, 1, 1, 1)).OnComplete(new TweenDelegate.TweenCallback(delegate() {
 			if (coloredAreaSprite != null)
 			{
 				Destroy(coloredAreaSprite.gameObject);

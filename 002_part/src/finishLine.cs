@@ -123,8 +123,7 @@ public partial class FinishLine : MonoBehaviour
 
  public virtual void OnTriggerEnter (Collider other) {
    Moonster moonster = (Moonster)other.GetComponent(typeof(Moonster));
-   // This compares against winThreshold even in the tutorial, while the gate opens at
-   // tutorialWinThreshold.
+   // winThreshold is tutorialWinThreshold in the tutorial, the same threshold the gate opens at.
    if (moonster && moonster.isCurrentPlayer && moonster.quantity >= config.winThreshold) {
     moonster.isWinner = true;
     moonster.rigidbody.velocity = Vector3.zero;
