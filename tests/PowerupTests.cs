@@ -227,6 +227,9 @@ public class PowerupTests {
 			Mine[] mines = Object.FindObjectsOfType<Mine>();
 			Assert.NotEmpty(mines);
 			Assert.All(mines, mine => Assert.Equal(1, mine.ownerNumber));
+			// The replay lays as many as were dropped.
+			HistoryStep[] drops = Object.FindObjectOfType<ReplayManager>().currentHistoryItem.GetComponentsInChildren<HistoryStep>().Where(step => step.eventName == "dropMine").ToArray();
+			Assert.Equal(mines.Length, drops.Sum(step => step.numberOfMinesInPayload));
 			Assert.Empty(play.errors);
 		}
 	}
@@ -372,6 +375,52 @@ public class PowerupTests {
 		}
 	}
 
+	/// <summary>A teleport on the playground.</summary>
+	static void teleport(string name, Vector3 position, bool entryOnly) {
+		GameObject go = Arena.obj(name, GameObject.Find("Playground").transform, typeof(SphereCollider), typeof(tk2dSprite), typeof(tk2dSpriteAnimator), typeof(Teleport));
+		go.transform.localPosition = position;
+		go.GetComponent<Teleport>().isEntryOnly = entryOnly;
+	}
+
+	[Fact]
+	public void anEntryOnlyTeleportSendsTheMoonsterToEitherExitWhichReopensOnlyOnceItHasLeft() {
+		using (Play play = new Play()) {
+			Arena.start(play);
+			Engine.levelLoading += level => {
+				if (!level.StartsWith("Level")) return;
+				teleport("Entry", new Vector3(0, -400, 0), true);
+				teleport("ExitLeft", new Vector3(-300, 400, 0), false);
+				teleport("ExitRight", new Vector3(300, 400, 0), false);
+			};
+			Arena.enter(play, Arena.session(1));
+			play.errors.Clear();
+			Arena.play();
+			Moonster me = Arena.moonster(1);
+			Teleport entry = GameObject.Find("Entry").GetComponent<Teleport>();
+			Func<Teleport> landed = () => Object.FindObjectsOfType<Teleport>().First(t => Vector2.Distance(t.transform.position, me.transform.position) < 1);
+			string[] reached = new string[30];
+			for (int i = 0; i < reached.Length; i++) {
+				Arena.touch(entry, me);
+				Engine.send(entry, "OnTriggerExit", me.collider);
+				reached[i] = landed().name;
+				Engine.frames(2);
+			}
+			Assert.Equal(new[] { "ExitLeft", "ExitRight" }, reached.Distinct().OrderBy(n => n));
+			// The moonster lands on the exit, closed behind it, which opens when it leaves.
+			Arena.touch(entry, me);
+			Engine.send(entry, "OnTriggerExit", me.collider);
+			Teleport exit = landed();
+			Arena.touch(exit, me);
+			Engine.run(0.5f);
+			Assert.False(exit.isEnabled());
+			Engine.send(exit, "OnTriggerExit", me.collider);
+			Engine.frames(2);
+			Assert.True(exit.isEnabled());
+			Assert.Equal(0, exit.overlappingMoonsterCounter);
+			Assert.Empty(play.errors);
+		}
+	}
+
 	/// <summary>A slot button in a state, with its graphic, label, value and icon.</summary>
 	static PowerupSlotButton slotButton(string name, SlotsButtonStates state) {
 		GameObject button = Arena.obj(name, null, typeof(tk2dUIItem));
@@ -385,9 +434,18 @@ public class PowerupTests {
 	}
 
 	[Fact]
-	public void thePowerupSlotSpinIsPaidWithItsPriceAndASkipStopsTheSpins() {
+	public void thePowerupSlotSpinIsPaidWithItsPriceAndASkipStopsTheSpinsThenPlayLoadsTheLevel() {
 		using (Play play = new Play()) {
 			Arena.start(play);
+			// The slot machine's reel with one prize, in a scene without a Spinner.
+			Camera.main.gameObject.AddComponent<tk2dCamera>();
+			SlotMachine machine = Arena.obj("SlotMachine", null, typeof(tk2dSprite), typeof(SlotMachine)).GetComponent<SlotMachine>();
+			machine.speed = 30;
+			Arena.obj("RollerForeground", null, typeof(tk2dSprite));
+			Arena.obj("ClippedCamera", null, typeof(tk2dCamera));
+			foreach (string name in new[] { "UndefinedBottom", "UndefinedTop" }) Arena.obj(name, null);
+			Arena.obj("Prize", Arena.obj("RollingContent", null).transform).transform.localPosition = new Vector3(0, 300, 0);
+			((GameObject)Object.Instantiate(Resources.Load("GameHistory"))).GetComponent<ReplayManager>().levelNumber = 201;
 			Object.FindObjectOfType<Config>().economySettings["powerupSpinPrice"] = new JSONData(200);
 			play.page("{\"what\":\"currentBalance\",\"data\":1000}");
 			PowerupSlotButton spin = slotButton("SpinButton", SlotsButtonStates.SpinPrimary), again = slotButton("SpinAgain", SlotsButtonStates.SpinSecondary), skip = slotButton("SkipButton", SlotsButtonStates.Skip);
@@ -402,6 +460,12 @@ public class PowerupTests {
 			Assert.Equal(SlotsButtonStates.Play, spin.state);
 			Assert.Equal("PLAY", spin.buttonText.text);
 			Assert.False(skip.isEnabled);
+			// The reel stops on the prize, and PLAY loads the arena.
+			machine.spin("Prize");
+			Engine.run(2);
+			Assert.True(spin.isEnabled);
+			spin.GetComponent<tk2dUIItem>().simulateClick();
+			Assert.Equal("Level201", PlayerPrefs.GetString("loading_level"));
 			Assert.Empty(play.errors);
 		}
 	}

@@ -532,8 +532,9 @@ public class CollectiblePowerup : MonoBehaviour
 		activeBackground.gameObject.SetActive(true);
 		activeBackground.visibleSize = backgroundMediumSize;
 		
-		for (int i = 0; i<maxLoop; i++) {
+		for (int i = 0; i<maxLoop && !skippedAnimation; i++) {
 			foreach (PowerupTypes type in powerupItems) {
+				if (skippedAnimation) break;
 				sprite.SetSprite (PowerupManager.getPowerupSpriteName(type));
 				yield return new WaitForSeconds(delayBetweenShuffle);
 			}

@@ -40,10 +40,10 @@ public class Metal : MonoBehaviour {
 		// Config is loaded lazily in case a level-load message never reached this object.
 		if(!config) OnLevelWasLoaded();
 		if(magnetizedTarget != null) {
-			if(!isActive) magnetizedTarget = null;
+			if(!isActive) { magnetizedTarget = null; increment = 0; }
 			else {
-				// increment only grows and is never reset here, so the pull finishes at 1; e.g.
-				// speed 4 adds 0.04 a step, which takes 25 steps.
+				// increment grows until the pull finishes at 1 and starts over once the target is
+				// dropped; e.g. speed 4 adds 0.04 a step, which takes 25 steps.
 				if(increment <= 1) {
 					increment += speed/(float)100;
 					transform.position = Vector3.Lerp(transform.position,magnetizedTarget.transform.position,increment);

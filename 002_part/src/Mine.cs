@@ -158,7 +158,8 @@ public class Mine : MonoBehaviour
             moonster.playMoonsterAnimation("bump");
 
             // The short wait lets the sound and bump animation start before the mine object is
-            // removed.
+            // removed; the collider is off meanwhile, so a second touch does not hit again.
+            collider.enabled = false;
             yield return new WaitForSeconds(0.1f);
             Destroy(gameObject);
 

@@ -105,6 +105,7 @@ public class MineDeployer : MonoBehaviour
                 {
                     dropMine(numberOfMinesInPayload);
                     endOfTurnDeploysSoFar++;
+                    timeSinceLastDeploy = 0;
                 }
 
                 return;
@@ -174,7 +175,7 @@ public class MineDeployer : MonoBehaviour
         }
         // Steps are recorded only while not replaying, so a replay does not record its own drops.
         if (replayRecorder && !replayManager.isPlaying)
-            replayRecorder.createStep(ReplayEventTypes.dropMine, numberOfMinesInPayload);
+            replayRecorder.createStep(ReplayEventTypes.dropMine, numberOfMines);
 	}
 
     public virtual void showDepotAnnotation(CoachSignTypes signType)

@@ -223,7 +223,9 @@ public class OverviewLayer : MonoBehaviour{
 		actionButton.gameObject.SetActive(false);
 		// Refetched on every shuffle so a re-spin animates the current active set.
 		randomCollectiblePowers = CollectiblePowerup.getActiveRandomInstances();
-		StartCoroutine_Auto(startShuffleSequence());
+		// A sequence still waiting from an earlier shuffle is stopped, so only this one plays.
+		StopCoroutine("startShuffleSequence");
+		StartCoroutine("startShuffleSequence");
 	}
 	
 	/// <summary>

@@ -39,8 +39,8 @@ public class PowerupCounter : MonoBehaviour {
 	
 		counterLabel.text = amount.ToString();
 		counterLabel.Commit();
-		// Only the empty state is set here; show sets the enabled sprite after calling this, so on
-		// show a zero count ends up with the enabled sprite.
+		// Only the empty state is set here; show sets the enabled sprite before calling this, so on
+		// show a zero count ends up with the disabled sprite.
 		if (amount == 0) background.SetSprite("powerupButton_disable");
 	}
 	
@@ -55,9 +55,9 @@ public class PowerupCounter : MonoBehaviour {
 		foreach (Renderer i in renderers) i.gameObject.renderer.enabled = true;
 		gameObject.renderer.enabled = true;
 
+		background.SetSprite("powerupButton_enable");
 		updateCounter();
 		
-		background.SetSprite("powerupButton_enable");
 		powerupIcon.SetSprite("Booster");
 	}
 }

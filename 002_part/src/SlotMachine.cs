@@ -199,8 +199,12 @@ public class SlotMachine : MonoBehaviour
 
     public virtual void onLevelComplete()
     {
-        // Shows the spinner before loading; the level only loads when a ReplayManager exists.
-        spinner.gameObject.SetActive(true);
+        // Shows the spinner, if the scene has one, before loading; the level only loads when a
+        // ReplayManager exists.
+        if ((bool)spinner)
+        {
+            spinner.gameObject.SetActive(true);
+        }
         ReplayManager replayManager = (ReplayManager)Object.FindObjectOfType(typeof(ReplayManager));
         if ((bool)replayManager)
         {

@@ -69,15 +69,15 @@ public class Teleport : MonoBehaviour
 
 	public virtual void OnTriggerEnter (Collider other)
 	{
-		// Teleports are ignored while disabled or inactive, and while a replay is playing back its
-		// current history item, so a replayed teleport is not triggered a second time.
-		if (!_isEnabled || (replayManager.isPlaying && replayManager.currentHistoryItem.isPlaying) || !isActive) return;
 		Moonster moonster = (Moonster) other.GetComponent(typeof(Moonster));
 		Mine mine = (Mine) other.GetComponent(typeof(Mine));
 		if (!moonster && !mine) return;
 		// The counter counts every creature or mine that enters, even one that then bounces off a
 		// closing teleport; waitForEmpty reopens only once all of them have exited.
 		overlappingMoonsterCounter++;
+		// Teleports are ignored while disabled or inactive, and while a replay is playing back its
+		// current history item, so a replayed teleport is not triggered a second time.
+		if (!_isEnabled || (replayManager.isPlaying && replayManager.currentHistoryItem.isPlaying) || !isActive) return;
 		if (moonster) StartCoroutine(onTeleportEnter(moonster, null));
 		else if((Guide) other.GetComponent(typeof(Guide))) ((Guide) other.GetComponent(typeof(Guide))).stop();
 		else playClosingAnimation(null);
@@ -90,12 +90,11 @@ public class Teleport : MonoBehaviour
 			Teleport[] allTeleports = getPossibleDestination();
 			// Range on ints excludes its maximum, so with N destinations this picks 0..N-2, which
 			// is the count left after skipping this teleport. With 3 destinations it draws 0 or 1
-			// and walks past self.
-			int eenyMeeny = UnityEngine.Random.Range(0, allTeleports.Length - 1);
+			// and walks past self. An entry-only teleport is absent from the list, so it draws
+			// from all N.
+			int eenyMeeny = UnityEngine.Random.Range(0, allTeleports.Length - (isEntryOnly ? 0 : 1));
 			foreach (Teleport teleport in allTeleports)
 			{
-				// When this teleport is entry-only it is absent from the list, so the draw never
-				// reaches the last destination.
 				if (teleport == this) continue;
 				if (eenyMeeny == 0)
 				{
