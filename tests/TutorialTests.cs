@@ -43,7 +43,7 @@ public class TutorialTests {
 	}
 
 	/// <summary>The jackpot chapter's coach: a saying, an instruction and its fail feedback.</summary>
-	static MoonsterCoach coach() {
+	static MoonsterCoach coach(bool preWin = false) {
 		GameObject go = new GameObject("MoonsterCoach" + Application.loadedLevelName + ".1.jackpots");
 		go.SetActive(false);
 		GameObject look = Arena.obj("Appearance", go.transform, typeof(tk2dSprite), typeof(SphereCollider));
@@ -60,7 +60,9 @@ public class TutorialTests {
 		}
 		MoonsterCoach coach = go.AddComponent<MoonsterCoach>();
 		coach.delayBetweenSayings = 0.5f;
-		go.AddComponent<TutorialChapterJackpots>().nextChapterName = "2.sundrops";
+		TutorialChapterJackpots chapter = go.AddComponent<TutorialChapterJackpots>();
+		chapter.nextChapterName = "2.sundrops";
+		chapter.preWin = preWin;
 		go.SetActive(true);
 		return coach;
 	}
@@ -145,6 +147,52 @@ public class TutorialTests {
 			Assert.Equal(1, me.remainingPulls);
 			// The fail feedback, then the instruction again.
 			Assert.Equal(new[] { "Saying1", "SayingI2", "SayingF", "SayingI2" }, said);
+			Assert.Empty(play.errors);
+		}
+	}
+
+	[Fact]
+	public void aPlayerAlreadyAtTheWinThresholdPassesTheJackpotChapterAtOnceAndIsToldToEndTheTurn() {
+		using (Play play = new Play()) {
+			PlayerPrefs.SetString("myMoonsterAppearance", "{\"textureName\":\"texture_01_inca\"}");
+			play.boot();
+			play.errors.Clear();
+			Engine.levelLoading += tutorialScene;
+			Application.LoadLevel("Tutorial0");
+			Engine.frames(2);
+			Arena.moonster(0).setQuantity(50);
+			coach(true);
+			Engine.frames(2);
+			Assert.True(analytics(play, "tutorial:1:chapter1:finished:skipped"));
+			Assert.Contains("Unable to find prefab TutorialChapters/MoonsterCoachTutorial0.4.endTurn", play.logs);
+			Assert.Empty(play.errors);
+		}
+	}
+
+	[Fact]
+	public void theJackpotNoteTakesBackItsLightBoxStaysHiddenWhenHiddenBeforeItShowsAndIsNotMadeTwice() {
+		using (Play play = new Play()) {
+			MoonsterCoach coach = tutorial(play, new List<string>());
+			GameObject jackpot = GameObject.Find("Jackpot");
+			Transform gems = jackpot.transform.parent;
+			Annotation note = AnnotationManager.getAnnotation(jackpot, gems, AnnotationTypes.Jackpot);
+			Assert.True(note.isShowing && note.renderer.enabled);
+			// The light box brings the jackpot (at z 0) a unit forward and puts it back.
+			coach.showLightBox();
+			Assert.Equal(-1, jackpot.transform.position.z);
+			coach.hideLightBox();
+			Assert.Equal(0, jackpot.transform.position.z);
+			// A second type of note on the same parent is made once.
+			Annotation other = AnnotationManager.getAnnotation(jackpot, gems, AnnotationTypes.Pullbar);
+			Assert.Same(other, AnnotationManager.getAnnotation(jackpot, gems, AnnotationTypes.Pullbar));
+			Assert.Equal(2, gems.GetComponentsInChildren<Annotation>().Length);
+			// Hidden (hideOverlay) during the short wait of an animated show, the note stays hidden.
+			note.hide();
+			note.show("JACKPOT=10 GEMS", Color.white, true);
+			Engine.frame();
+			EventManager.trigger("hideOverlay");
+			Engine.run(0.5f);
+			Assert.False(note.renderer.enabled);
 			Assert.Empty(play.errors);
 		}
 	}

@@ -35,6 +35,7 @@ public class Annotation : MonoBehaviour
     private Vector3 originalScreenOffset;
 
     private Transform bottomCollider;
+    private float originalBottomColliderOffsetX;
 
     private bool isHighlighted = false;
     private float highlightedObjectZIndex = 0;
@@ -66,6 +67,8 @@ public class Annotation : MonoBehaviour
         originalScreenOffset = trackingHud.screenOffset;
 
         bottomCollider = transform.Find("bottomCollider");
+        if (bottomCollider)
+            originalBottomColliderOffsetX = bottomCollider.GetComponent<TrackingHud>().screenOffset.x;
 
         // The note starts hidden until show() is called.
         hide();
@@ -132,7 +135,7 @@ public class Annotation : MonoBehaviour
             textHolder.transform.localEulerAngles = new Vector3(textHolder.transform.localEulerAngles.x, textHolder.transform.localEulerAngles.y, 180);
 
             if (bottomCollider)
-                bottomCollider.GetComponent<TrackingHud>().screenOffset.x = bottomCollider.GetComponent<TrackingHud>().screenOffset.x * -1;
+                bottomCollider.GetComponent<TrackingHud>().screenOffset.x = originalBottomColliderOffsetX * -1;
         }
         else
         {
@@ -173,6 +176,7 @@ public class Annotation : MonoBehaviour
     public virtual void animate() {
         // If the target leaves the viewport, no tween starts and isAnimating stays false, so
         // Update tries again.
+        isAnimating = false;
         if (shouldAnimate) if (trackedObjectKeepInViewport == null || trackedObjectKeepInViewport.isInViewPort()) {
             isAnimating = true;
 
@@ -239,6 +243,10 @@ public class Annotation : MonoBehaviour
 
             yield return new WaitForSeconds(0.25f);
 
+            // A hide() during the wait leaves the note hidden.
+            if (!isShowing)
+                yield break;
+
             animate();
         }
 
@@ -290,7 +298,7 @@ public class Annotation : MonoBehaviour
 
     public virtual void hideLightBox()
     {
-        if (isHighlighted && highlightedObjectZIndex != 0)
+        if (isHighlighted)
         {
             GameObject trackedObject = trackingHud._trackedObject;
             var trackedHud = (TrackingHud)trackedObject.GetComponent(typeof(TrackingHud));

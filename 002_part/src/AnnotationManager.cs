@@ -8,9 +8,9 @@ public class AnnotationManager : MonoBehaviour
 
     public static Annotation getAnnotation(GameObject target, Transform transformParent, AnnotationTypes type)
     {
-        var annotation = (Annotation)transformParent.GetComponentInChildren(typeof(Annotation));
-
         string annotationName = "Annotation_" + type;
+
+        var annotation = System.Array.Find(transformParent.GetComponentsInChildren<Annotation>(), child => child.gameObject.name == annotationName);
 
         // An existing child note is reused only if its name matches the type. Otherwise the prefab
         // Annotations/Annotation_<type> is instantiated at the parent's local origin and tracks

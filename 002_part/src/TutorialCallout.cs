@@ -21,8 +21,8 @@ public class TutorialCallout : MonoBehaviour {
 	
 	public virtual void Start () {
 		//Lazy get all gameObjects that might not have been assigned in the editor
-		sprite = (tk2dSlicedSprite)GetComponent(typeof(tk2dSlicedSprite));
-		textHolder = (tk2dTextMesh)GetComponentInChildren(typeof(tk2dTextMesh));
+		if(sprite == null) sprite = (tk2dSlicedSprite)GetComponent(typeof(tk2dSlicedSprite));
+		if(textHolder == null) textHolder = (tk2dTextMesh)GetComponentInChildren(typeof(tk2dTextMesh));
 		// Falls back to the tutorial's active moonster, so the scene must contain a TutorialLogic
 		// whenever no moonster is assigned.
 		if(moonster == null) {

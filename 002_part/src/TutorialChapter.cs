@@ -99,9 +99,8 @@ public class TutorialChapter : MonoBehaviour {
 	public virtual void onPull() {
 		attempts += 1;
 		config.modalPopupActive = true;
-		// Vector2 is a struct and can never be null, so this warning branch never runs; an unset
-		// direction is a zero vector.
-		if(accurateDirection == null) {
+		// An unset direction is a zero vector.
+		if(accurateDirection == Vector2.zero) {
 			Debug.LogWarning("User pulled, but chapter destination has not been set");
 		} else {
 			//Check if direction is fully off (either sideways or reverse)
@@ -131,7 +130,7 @@ public class TutorialChapter : MonoBehaviour {
 			}else {
 				Debug.Log("Chapter fail");
 				//Drop to weak or inaccurate only when no other fail reason was found
-				if(accurateDirection != null) { //Only in aiming chapters
+				if(accurateDirection != Vector2.zero) { //Only in aiming chapters
 					if(failReason == TutorialFailReasons.None) {
 						float distanceTraveled = getCurrentDistanceTraveled() - startingDistanceTraveled;
 						// Weak means the moonster covered less than the straight distance to the

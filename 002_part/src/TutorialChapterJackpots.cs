@@ -19,6 +19,7 @@ public class TutorialChapterJackpots : TutorialChapter
 
 	public override void Start()
 	{
+		jackpotCollected = false;
 		base.Start();
 		EventManager.subscribe("onGemCollection", (System.Action<int, bool, bool>)((quantity, subtract, theft) =>
 		{	
@@ -31,6 +32,7 @@ public class TutorialChapterJackpots : TutorialChapter
 		// successful at once.
 		if (this.preWin && (Moonster.getCurrentPlayer().quantity >= ((Config) Object.FindObjectOfType(typeof(Config))).tutorialWinThreshold))
 		{
+			jackpotCollected = true;
 			EventManager.trigger("chapterSuccess");
 			this.onChapterSuccess();
 		}

@@ -25,9 +25,9 @@ public class TutorialChapterSteal : TutorialChapter
 		this.targetMoonster = (Moonster) GameObject.Find("Playground/Target_Moonster/Moonster").GetComponent(typeof(Moonster));
 		this.targetOpponent();
 
-		// Ten below the threshold, e.g. threshold 50 gives a cap of 40, so one more jackpot-sized
+		// Eleven below the threshold, e.g. threshold 50 gives a cap of 39, so one more jackpot-sized
 		// gain cannot finish the level.
-		this.maxAllowedGems = this.config.tutorialWinThreshold - 10;
+		this.maxAllowedGems = this.config.tutorialWinThreshold - 11;
 	}
 	
 	// Update is called once per frame

@@ -173,9 +173,9 @@ public class TutorialLogic : MonoBehaviour
 			EventManager.trigger("outOfMoves");
 		}
 		
-		// A non-stashing finish proceeds only if allowNotStashing is set and quantity is strictly
-		// above quantityToComplete; otherwise the level stays open for redo.
-		if (stashing || (this.allowNotStashing && this.moonster.quantity > this.quantityToComplete)) {
+		// A non-stashing finish proceeds only if allowNotStashing is set and quantity is at least
+		// quantityToComplete; otherwise the level stays open for redo.
+		if (stashing || (this.allowNotStashing && this.moonster.quantity >= this.quantityToComplete)) {
 			this.StartCoroutine(this.onTurnFinishCoroutine(stashing));
 		}
 	}

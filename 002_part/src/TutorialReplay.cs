@@ -102,6 +102,7 @@ public class TutorialReplay : MonoBehaviour
 
   public virtual void saveReplay()
   {
+    if (!isRecording) return;
     ReplayManager replayManager = (ReplayManager) FindObjectOfType(typeof(ReplayManager));
     JSONClass replayData = new JSONClass();
     replayData["historyItem"] = replayManager.currentHistoryItem.toJSON();
