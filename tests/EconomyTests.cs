@@ -107,21 +107,22 @@ public class EconomyTests {
 		}
 	}
 
-	// J15: a turn's XP fills the bar; past the level's need (xpPerLevel of the settings) the level
-	// goes up, the page is told, and the session list gives way to LevelUp.
+	// J15: a turn's XP (xpPerGem, 10, for each gem) fills the bar; past the level's need
+	// (xpPerLevel of the settings) the level goes up, the page is told, and the session list gives
+	// way to LevelUp.
 	[Fact]
 	public void aTurnsXpRaisesTheLevelAndLevelUpFollows() {
 		using (Play play = new Play()) {
 			Config config = settled(play);
 			play.page("{\"what\":\"updatedXpFromServer\",\"data\":{\"currentXp\":2700,\"xpInCurrentLevel\":1200,\"currentLevel\":1,\"wonGems\":3}}");
 			Assert.Equal(1500, XpManager.xpToLevelUp());
-			EventManager.trigger("gemsCollectedInTurn", new UnityScript.Lang.Array(4));
+			EventManager.trigger("gemsCollectedInTurn", new UnityScript.Lang.Array(40));
 			find<UserProfileBar>().updateXpBar(true);
 			Assert.True(config.levelupPending);
 			Engine.run(1.1f);
 			Assert.Equal(2, XpManager.getCurrentLevel());
-			Assert.Equal(200, XpManager.getXpInCurrentLevel());
-			Assert.Contains("{\"currentXp\":3200,\"xpInCurrentLevel\":200,\"currentLevel\":2,\"wonGems\":3}", play.sent("updatedXp")[0]);
+			Assert.Equal(100, XpManager.getXpInCurrentLevel());
+			Assert.Contains("{\"currentXp\":3100,\"xpInCurrentLevel\":100,\"currentLevel\":2,\"wonGems\":3}", play.sent("updatedXp")[0]);
 			Assert.Equal("2", GameObject.Find("LevelLabel").GetComponent<tk2dTextMesh>().text);
 
 			play.page("{\"what\":\"currentBalance\",\"data\":1000}");
@@ -129,6 +130,13 @@ public class EconomyTests {
 			Engine.run(1.1f);
 			Assert.Equal(1250, CurrencyManager.getCurrentBalance());
 			Assert.Equal("1250", GameObject.Find("CoinsLabel").GetComponent<tk2dTextMesh>().text);
+
+			// A second win's gems come before the first's count is done: both are kept.
+			find<UserProfileBar>().animateWonGems(5);
+			Engine.run(1);
+			find<UserProfileBar>().animateWonGems(7);
+			Engine.run(2.1f);
+			Assert.Equal(15, XpManager.getWonGems());
 
 			Object.Instantiate(Resources.Load("GameHistory"));
 			Engine.frame();
@@ -169,13 +177,13 @@ public class EconomyTests {
 		}
 	}
 
-	// The first rule that holds picks the suggestion: a pending turn (until the intro is done), a
-	// friend or a random opponent for a new game (counted, early sessions only, random always
-	// after the intro and twice more without Facebook), a nudge, Facebook connect, an invite,
-	// sharing, else the screen's own button.
+	// The first rule that holds picks the suggestion: a pending turn, a friend or a random opponent
+	// for a new game (counted, early sessions only, random always after the intro and twice more
+	// without Facebook), a nudge, Facebook connect, an invite, sharing, else the screen's own button.
 	[Theory]
 	[InlineData("sessionToPlayParticipantId:p,sessionToNudgeParticipantId:n", "", "MyTurn")]
-	[InlineData("sessionToPlayParticipantId:p,suggestedRandomInviteeId:r,sessionCount:7", "recentlyUnlockedArena=Level202", "NewGameRandom")]
+	[InlineData("sessionToPlayParticipantId:p,suggestedRandomInviteeId:r,sessionCount:7", "recentlyUnlockedArena=Level202", "MyTurn")]
+	[InlineData("suggestedRandomInviteeId:r,sessionCount:7", "recentlyUnlockedArena=Level202", "NewGameRandom")]
 	[InlineData("suggestedFriendInviteeId:f,sessionCount:2", "", "NewGameFriend")]
 	[InlineData("suggestedFriendInviteeId:f,suggestedRandomInviteeId:r,sessionToNudgeParticipantId:n,sessionCount:2", "Suggestion_NewGameFriendCount=3,Suggestion_NewGameRandomCount=3", "Nudge")]
 	[InlineData("suggestedRandomInviteeId:r,sessionCount:2", "facebookConnected=false,Suggestion_NewGameRandomCount=4", "NewGameRandom")]

@@ -135,6 +135,22 @@ public class ScreenTests {
 		}
 	}
 
+	// The tutorial's overlay doubles the moonster; a ghost blink meanwhile keeps that size.
+	[Fact]
+	public void aBlinkWhileScaledUpKeepsTheScaledSize() {
+		using (Play play = new Play()) {
+			foreach (string part in new[] { "Moonster", "Moonster/Texture", "Moonster/Face", "Moonster/Tail" }) make(part, S);
+			MoonsterAppearance appearance = GameObject.Find("Moonster").AddComponent<MoonsterAppearance>();
+			Vector2 size = appearance.body.visibleSize;
+			appearance.scaleUp(2);
+			appearance.blinkOut();
+			appearance.blinkIn();
+			Assert.Equal(size * 2, (Vector2)appearance.body.visibleSize);
+			appearance.scaleDown(2);
+			Assert.Equal(size, (Vector2)appearance.body.visibleSize);
+		}
+	}
+
 	// ---- J12 ----
 
 	static void dailyRewardScene(string level) {
@@ -175,10 +191,14 @@ public class ScreenTests {
 			Assert.Equal(20500, CurrencyManager.getCurrentBalance());
 			Assert.Contains("{\"what\":\"gainedCoins\",\"data\":500}", play.sent("gainedCoins")[0]);
 
+			// One click, one load request.
+			int requests = 0;
+			EventManager.subscribe("levelLoadRequest", (Action<string>)(level => requests++), new object());
 			click(GameObject.Find("SpinButton"));
 			Assert.Equal("START PLAYING", GameObject.Find("Label").GetComponent<tk2dTextMesh>().text);
 			Assert.True(WebViewObject.isViewVisible());
 			Assert.Equal("Comparison", PlayerPrefs.GetString("loading_level"));
+			Assert.Equal(1, requests);
 			Assert.Empty(play.errors);
 		}
 	}
@@ -254,6 +274,18 @@ public class ScreenTests {
 			Assert.Single(play.sent("deselectSession"));
 			Assert.Equal("Comparison", PlayerPrefs.GetString("loading_level"));
 			Assert.Empty(play.errors);
+		}
+	}
+
+	// Started on its own, the screen brings the app-wide Config and the history from the resources.
+	[Fact]
+	public void theLevelUpSceneWithoutConfigLoadsItsOwn() {
+		using (Play play = new Play()) {
+			Engine.levelLoading += levelUpScene;
+			Application.LoadLevel("LevelUp");
+			Engine.frames(2);
+			Assert.NotNull(find<Config>());
+			Assert.NotNull(find<ReplayManager>());
 		}
 	}
 

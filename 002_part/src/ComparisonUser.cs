@@ -516,8 +516,8 @@ public class ComparisonUser : MonoBehaviour
 		
 		star.SetSprite("finishLineCrossed");
 		moonsterAppearance.updateFace(MoonsterFaceStates.face_happy_front);
-		// Throws if there is no other panel, unlike updateScore which checks first.
-		getOtherComparisonUser().moonsterAppearance.updateFace(MoonsterFaceStates.face_crying_front);
+		if (getOtherComparisonUser())
+			getOtherComparisonUser().moonsterAppearance.updateFace(MoonsterFaceStates.face_crying_front);
 		
 		//sets up the star background to the anim in colors of this app users.  this isn't ideal.  but sometimes necessary.  the other option is to show the 
 		//anim in colors of the user that got the star and recalculate animation in colors after player returns to menu
@@ -559,6 +559,7 @@ public class ComparisonUser : MonoBehaviour
 			return;
 		
 		moonsterAppearance.updateFace(MoonsterFaceStates.face_crying_front);
-		getOtherComparisonUser().moonsterAppearance.updateFace(MoonsterFaceStates.face_happy_front);
+		if (getOtherComparisonUser())
+			getOtherComparisonUser().moonsterAppearance.updateFace(MoonsterFaceStates.face_happy_front);
 	}
 }

@@ -47,6 +47,7 @@ public class DailyRewardSlotButton: MonoBehaviour
 	
 	public void OnEnable() {
 		uiItem = GetComponent(typeof(tk2dUIItem)) as tk2dUIItem;
+		uiItem.OnClickUIItem -= onClick;
 		uiItem.OnClickUIItem += onClick;
 		show();
 	}

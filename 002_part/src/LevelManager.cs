@@ -60,7 +60,7 @@ public class LevelManager : MonoBehaviour {
 		else if (PlayerPrefs.HasKey("recentlyUnlockedArena")) {
 			levelName = (PlayerPrefs.GetString("recentlyUnlockedArena"));
 			Debug.Log("Forcing recentlyUnlockedArena " + levelName);
-			PlayerPrefs.DeleteKey("recentlyUnlockedArena");
+			if (!currentlyLoadingLevel) PlayerPrefs.DeleteKey("recentlyUnlockedArena");
 		}
 		else levelName = getRandomArenaName();
 		Debug.Log("loadLevel, levelNumber = " + levelNumber + ", levelName = " + levelName);

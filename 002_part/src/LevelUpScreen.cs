@@ -48,14 +48,13 @@ public class LevelUpScreen : MonoBehaviour {
 		headerText = GameObject.Find("HeaderText").GetComponent(typeof(tk2dTextMesh)) as tk2dTextMesh;
 		contentExposurePanel = GameObject.FindObjectOfType(typeof(ContentExposurePanel)) as ContentExposurePanel;
 		config = GameObject.FindObjectOfType(typeof(Config)) as Config;
+		if(config == null)
+			config = ((Instantiate(Resources.Load("Config")) as GameObject).GetComponent(typeof(Config))) as Config;
 
-		// config is used here before the null check below, so a missing Config fails at this line.
 		if(config.tutorial)
 			tutorialSetup();
 
 		actionButton.gameObject.SetActive(false);
-		if(config == null)
-			config = ((Instantiate(Resources.Load("Config")) as GameObject).GetComponent(typeof(Config))) as Config;
 		replayManager = GameObject.FindObjectOfType(typeof(ReplayManager)) as ReplayManager;
 		if(replayManager == null)
 			replayManager = ((Instantiate(Resources.Load("GameHistory")) as GameObject).GetComponent(typeof(ReplayManager))) as ReplayManager;

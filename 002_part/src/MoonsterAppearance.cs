@@ -171,6 +171,7 @@ public class MoonsterAppearance : MonoBehaviour {
     public void scaleUp(int factor) {
       if (!isScaled) {
         isScaled = true;
+        originalBodyScale = originalBodyScale * factor;
         body.visibleSize = body.visibleSize * factor;
         texture.visibleSize = texture.visibleSize * factor;
         face.visibleSize = face.visibleSize * factor;
@@ -183,6 +184,7 @@ public class MoonsterAppearance : MonoBehaviour {
         isScaled = false;
         // Divides by the given factor, so it must match the one used in scaleUp to return to the
         // original size.
+        originalBodyScale = originalBodyScale / factor;
         body.visibleSize = body.visibleSize / factor;
         texture.visibleSize = texture.visibleSize / factor;
         face.visibleSize = face.visibleSize / factor;

@@ -64,8 +64,8 @@ public class SuggestionLogic : MonoBehaviour {
     bool isIntroComplete = PlayerPrefs.HasKey("recentlyUnlockedArena");
 
 
-    // A pending turn comes first only until the intro is complete.
-    if (!string.IsNullOrEmpty(replayManager.suggestedSessionToPlayParticipantId) && !isIntroComplete) {
+    // A pending turn comes first.
+    if (!string.IsNullOrEmpty(replayManager.suggestedSessionToPlayParticipantId)) {
       theCurrentSuggestionType = SuggestionTypes.MyTurn;
       participantId = replayManager.suggestedSessionToPlayParticipantId;
       isSuggestedSessionToPlayNew = replayManager.isSuggestedSessionToPlayNew;

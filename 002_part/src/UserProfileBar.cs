@@ -22,6 +22,7 @@ public class UserProfileBar : MonoBehaviour {
 	Tweener activeFillerAnimation;
 	Tweener activeXpAnimation;
 	Tweener activeRaysAnimation;
+	Tweener activeXpRaysAnimation;
 	Tweener activeWonGemsAnimation;
 	Tweener activeCurrencyAnimation;
 	ComparisonScreen comparisonScreen;
@@ -138,9 +139,9 @@ public class UserProfileBar : MonoBehaviour {
 	/// XpManager until then.
 	/// </summary>
 	public virtual void animateWonGems (int gemsToAdd) {
-		this.gemsToAdd = gemsToAdd;
+		this.gemsToAdd += gemsToAdd;
 
-		int newValue = wonGems + this.gemsToAdd;
+		int newValue = XpManager.getWonGems() + this.gemsToAdd;
 
 		AudioSource.PlayClipAtPoint(wonGemsSound, Camera.mainCamera.transform.position);
 
@@ -148,8 +149,8 @@ public class UserProfileBar : MonoBehaviour {
 		activeWonGemsAnimation = HOTween.To(this, animationTime * 2, new TweenParms()
 			.Prop("wonGems", newValue)
 			.OnComplete(delegate() {
-					// Uses the field rather than the parameter so a later call's amount is what
-					// gets added.
+					// Uses the field rather than the parameter so the amounts of calls made
+					// before this tween completed are added too.
 					XpManager.addWonGems(this.gemsToAdd);
 					this.gemsToAdd = 0;
 					animatingWonGems = false;
@@ -275,7 +276,7 @@ public class UserProfileBar : MonoBehaviour {
 				}));
 
 			// Rays spin for twice animationTime but are killed when the XP counter finishes.
-			activeRaysAnimation = HOTween.To(xpRays.transform, animationTime * 2, new TweenParms()
+			activeXpRaysAnimation = HOTween.To(xpRays.transform, animationTime * 2, new TweenParms()
 				.Prop("localEulerAngles", new Vector3(0, 0, 360)));
 
 			int newXp = (int)Mathf.Floor(xpToShow * 100);
@@ -293,7 +294,7 @@ public class UserProfileBar : MonoBehaviour {
 						.Prop("currentXp", newXp)
 						.OnComplete(delegate() {
 						animateXp = false;
-						activeRaysAnimation.Kill();
+						activeXpRaysAnimation.Kill();
 						xpRays.gameObject.renderer.enabled = false;
 						EventManager.trigger("xpAnimationComplete");
 						// Award comes last, after xpAnimationComplete, and clears pendingXpReward.
@@ -301,7 +302,7 @@ public class UserProfileBar : MonoBehaviour {
 					}));
 				} else {
 					animateXp = false;
-					activeRaysAnimation.Kill();
+					activeXpRaysAnimation.Kill();
 					xpRays.gameObject.renderer.enabled = false;
 					EventManager.trigger("xpAnimationComplete");
 					XpManager.award(XpManager.pendingXpReward);

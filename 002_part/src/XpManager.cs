@@ -138,8 +138,9 @@ public class XpManager : MonoBehaviour {
 		}
 
 		if (!config.passAndPlay) {
-			// Every non pass-and-play turn earns a fixed 500 regardless of gems collected.
-			pendingXpReward = 500;
+			// Every non pass-and-play turn earns xpPerGem for each gem gained; a turn that lost gems
+			// earns nothing.
+			pendingXpReward = (int)(Mathf.Max(0, gemsCollectedInTurn) * xpPerGem);
 		}
 	}
 
