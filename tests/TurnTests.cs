@@ -62,6 +62,8 @@ public class TurnTests {
 			Engine.run(2);
 			JSONNode move = sentMove(play);
 			Assert.Equal(new[] { "dragTail", "dragTail", "dragTail", "dragTail", "turnFeedback", "turnOver" }, pullsAndEnds(move["historyItem"]));
+			// No Multiply was collected, so none expires while the moonsters rest.
+			Assert.DoesNotContain(move["historyItem"]["steps"].Children, step => step["eventName"].Value == "powerupExpired");
 			Assert.Equal(worth, move["finalState"]["moonsterScores"][1].AsInt);
 			Assert.Equal(0, move["finalState"]["currentPlayerNumber"].AsInt);
 			Assert.Equal("Comparison", play.levels.Last());
