@@ -147,6 +147,12 @@ public static class Arena {
 
 	/// <summary>Presses the current moonster, drags its tail by the offset (screen pixels), lets go and waits till everything rests.</summary>
 	public static void pull(Vector2 offset) {
+		launch(offset);
+		rest();
+	}
+
+	/// <summary>Drags the current moonster's tail by the offset and lets go, a frame before the moonster is off.</summary>
+	public static void launch(Vector2 offset) {
 		Vector3 at = Camera.main.WorldToScreenPoint(Moonster.getCurrentPlayer().transform.position);
 		Engine.setMouse(at, true);
 		Engine.frame();
@@ -154,7 +160,6 @@ public static class Arena {
 		Engine.frames(2);
 		Engine.setMouse(at + (Vector3)offset, false);
 		Engine.frame();
-		rest();
 	}
 
 	/// <summary>Runs frames until no moonster moves (at most 10 s).</summary>

@@ -140,13 +140,8 @@ public class PowerupTests {
 			Moonster me = myTurn(play, "", null);
 			collect(me, PowerupTypes.Booster);
 			Assert.Equal("3", GameObject.Find("PowerupCounterLabel").GetComponent<tk2dTextMesh>().text);
-			Vector3 at = Camera.main.WorldToScreenPoint(me.transform.position);
-			Engine.setMouse(at, true);
-			Engine.frame();
-			Engine.setMouse(at + new Vector3(-150, 0, 0), true);
+			Arena.launch(new Vector2(-150, 0));
 			Engine.frames(2);
-			Engine.setMouse(at + new Vector3(-150, 0, 0), false);
-			Engine.frames(3);
 			float speed = me.rigidbody.velocity.x;
 			Engine.setMouse(new Vector3(10, 10, 0), true);
 			Engine.frame();

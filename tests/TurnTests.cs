@@ -77,13 +77,8 @@ public class TurnTests {
 			Arena.enter(play, Arena.session(1));
 			Arena.play();
 			Moonster me = Arena.moonster(1);
-			Vector3 at = Camera.main.WorldToScreenPoint(me.transform.position);
-			Engine.setMouse(at, true);
-			Engine.frame();
-			Engine.setMouse(at + new Vector3(-150, 0, 0), true);
+			Arena.launch(new Vector2(-150, 0));
 			Engine.frames(2);
-			Engine.setMouse(at + new Vector3(-150, 0, 0), false);
-			Engine.frames(3);
 			Vector3 velocity = me.rigidbody.velocity;
 			// A bounce: one frame nearly at rest, then on at speed, then another bounce.
 			foreach (Vector3 v in new[] { Vector3.zero, velocity, velocity, Vector3.zero }) {

@@ -69,14 +69,8 @@ public class TutorialTests {
 
 	/// <summary>A new player at tutorial level 1 plays it: the level loads, a tap and the timer take the coach through its sayings (noted in said).</summary>
 	static MoonsterCoach tutorial(Play play, List<string> said) {
-		PlayerPrefs.SetString("myMoonsterAppearance", "{\"textureName\":\"texture_01_inca\"}");
 		PlayerPrefs.SetInt("current_tutorial_level", 1);
-		play.boot();
-		// Without its scene, the Comparison screen the boot goes to cannot be told apart: not the tutorial's.
-		play.errors.Clear();
-		Engine.levelLoading += tutorialScene;
-		Application.LoadLevel("Tutorial1");
-		Engine.frames(2);
+		enter(play, "Tutorial1");
 		MoonsterCoach coach = TutorialTests.coach();
 		EventManager.subscribe("coachSaying", (Action<MoonsterCoachSaying>)(saying => said.Add(saying.name)), coach);
 		Engine.run(0.1f);
@@ -86,6 +80,17 @@ public class TutorialTests {
 		Assert.Equal(new[] { "Saying1", "SayingI2" }, said);
 		Assert.True(coach.isHidden);
 		return coach;
+	}
+
+	/// <summary>A new player boots and the tutorial level loads.</summary>
+	static void enter(Play play, string level) {
+		PlayerPrefs.SetString("myMoonsterAppearance", "{\"textureName\":\"texture_01_inca\"}");
+		play.boot();
+		// Without its scene, the Comparison screen the boot goes to cannot be told apart: not the tutorial's.
+		play.errors.Clear();
+		Engine.levelLoading += tutorialScene;
+		Application.LoadLevel(level);
+		Engine.frames(2);
 	}
 
 	static void tap(Vector3 at) {
@@ -154,12 +159,7 @@ public class TutorialTests {
 	[Fact]
 	public void aPlayerAlreadyAtTheWinThresholdPassesTheJackpotChapterAtOnceAndIsToldToEndTheTurn() {
 		using (Play play = new Play()) {
-			PlayerPrefs.SetString("myMoonsterAppearance", "{\"textureName\":\"texture_01_inca\"}");
-			play.boot();
-			play.errors.Clear();
-			Engine.levelLoading += tutorialScene;
-			Application.LoadLevel("Tutorial0");
-			Engine.frames(2);
+			enter(play, "Tutorial0");
 			Arena.moonster(0).setQuantity(50);
 			coach(true);
 			Engine.frames(2);
@@ -200,14 +200,9 @@ public class TutorialTests {
 	[Fact]
 	public void theReplayLevelPlaysTheRivalsScriptedMoveThenGoesToComparison() {
 		using (Play play = new Play()) {
-			PlayerPrefs.SetString("myMoonsterAppearance", "{\"textureName\":\"texture_01_inca\"}");
 			PlayerPrefs.SetInt("current_tutorial_level", 1);
 			PlayerPrefs.SetInt("tutorialPlayerGems", 5);
-			play.boot();
-			play.errors.Clear();
-			Engine.levelLoading += tutorialScene;
-			Application.LoadLevel("Tutorial1Replay");
-			Engine.frames(2);
+			enter(play, "Tutorial1Replay");
 			Moonster rival = Arena.moonster(1);
 			Engine.run(1);
 			Assert.True(rival.isCurrentPlayer && rival.transform.position.x < 150, "the rival makes its move");
