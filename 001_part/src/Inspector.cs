@@ -46,12 +46,12 @@ public class Inspector : MonoBehaviour
 						// Each field is written back every frame. Floats are parsed with the
 						// invariant culture, so "0.5" is read the same under any locale. Text that
 						// is not a number yet ("" or "-") leaves the value as it was.
-						string dms = GUILayout.TextField (Convert.ToString (fi.GetValue (target), System.Globalization.CultureInfo.InvariantCulture), GUILayout.Width (100));
+						string fieldText = GUILayout.TextField (Convert.ToString (fi.GetValue (target), System.Globalization.CultureInfo.InvariantCulture), GUILayout.Width (100));
 						float f;
 						int i;
-						if (fi.FieldType == typeof(System.Single) && float.TryParse (dms, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out f))
+						if (fi.FieldType == typeof(System.Single) && float.TryParse (fieldText, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out f))
 							fi.SetValue (target, f);
-						else if (fi.FieldType == typeof(System.Int32) && int.TryParse (dms, out i))
+						else if (fi.FieldType == typeof(System.Int32) && int.TryParse (fieldText, out i))
 							fi.SetValue (target, i);
 					}
 					GUILayout.EndHorizontal();
@@ -68,8 +68,8 @@ public class Inspector : MonoBehaviour
 	}
 	
 	bool isCamera(string name){
-		string powerUpTag = "camera_";
-		if (name.StartsWith(powerUpTag))
+		string cameraTag = "camera_";
+		if (name.StartsWith(cameraTag))
 			return true;
 		return false;
 	}
