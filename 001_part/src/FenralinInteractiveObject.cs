@@ -90,8 +90,7 @@ public abstract class FenralinInteractiveObject: MonoBehaviour {
 		float touchToleranceRight = Camera.main.ScreenToWorldPoint (new Vector2(Camera.main.rect.width, 0)).x;
 		// With a full-screen camera, rect.width is 1, so this is one pixel's world width times
 		// TouchTolerance, which is 80 pixels' worth by default.
-		var localTouchTolerance = (touchToleranceRight - touchToleranceLeft) * TouchTolerance;
-		return localTouchTolerance;
+		return (touchToleranceRight - touchToleranceLeft) * TouchTolerance;
 	}
 	
 	
@@ -114,8 +113,7 @@ public abstract class FenralinInteractiveObject: MonoBehaviour {
 	
 	public float GetDistanceFromTouch()
 	{
-		float d = Vector3.Distance(GetTouchPoint(),transform.position);
-		return d;
+		return Vector3.Distance(GetTouchPoint(),transform.position);
 	}
 	
 	//gets the screenbounds of the gameObject that this is attached too
@@ -139,8 +137,7 @@ public abstract class FenralinInteractiveObject: MonoBehaviour {
 		float dT =  Screen.height + 6 - Input.mousePosition.y; //distance to top of screen
 
 		// For example, a mouse at (5, 300) on an 800x600 screen gives min(5, 795, 306, 290) = 5.
-		float d = Mathf.Min(new float[]{dL,dR,dT,dB});
-		return d;
+		return Mathf.Min(new float[]{dL,dR,dT,dB});
 	}
 	public Vector3 GetTouchPoint()
 	{
