@@ -17,9 +17,9 @@ public class ContentManager : MonoBehaviour {
 		// Runs once the server settings arrive, so the content list stays unset until then and
 		// every static lookup below depends on it.
 		EventManager.subscribe("gotSettingsFromServer", new CallableHandler(new System.Action(delegate() {
-			JSONClass cfgObject = ((Config) FindObjectOfType(typeof(Config))).economySettings;
+			JSONClass economySettings = ((Config) FindObjectOfType(typeof(Config))).economySettings;
 			
-			ContentManager.setContentItems(cfgObject["contentExposureItems"].AsArray);
+			ContentManager.setContentItems(economySettings["contentExposureItems"].AsArray);
 		})), this);
 		
 		EventManager.subscribe("turnStart", new CallableHandler(new System.Action(onTurnStart)), this);
@@ -34,10 +34,10 @@ public class ContentManager : MonoBehaviour {
 	{
 		//show basic powerup explainer at the very beginning
 		if(!PlayerPrefs.HasKey("powerups_explained")) {
-			MoonsterCoach exp = CoachManager.spawnCoach("PowerupChapters/inTurn/general");
+			MoonsterCoach explainer = CoachManager.spawnCoach("PowerupChapters/inTurn/general");
 			// The flag is saved only if a coach actually spawned, so a failed spawn is tried again
 			// on the next turn start.
-			if(exp) PlayerPrefs.SetString("powerups_explained", "true");
+			if(explainer) PlayerPrefs.SetString("powerups_explained", "true");
 		}
 	}
 	
@@ -54,8 +54,8 @@ public class ContentManager : MonoBehaviour {
 			&& itemId.StartsWith("powerup_")
 			&& !PlayerPrefs.HasKey(itemId+"_explained")) {
 				string coachName = "PowerupChapters/inTurn/"+itemId.Replace("powerup_", string.Empty);
-				MoonsterCoach exp = CoachManager.spawnCoach(coachName);
-				if(exp) {
+				MoonsterCoach explainer = CoachManager.spawnCoach(coachName);
+				if(explainer) {
 					PlayerPrefs.SetString(itemId+"_explained", "true");
 					explainerTriggerd = true;
 					
@@ -63,7 +63,7 @@ public class ContentManager : MonoBehaviour {
 					// found becomes the target.
 					if(itemId == "powerup_Thief") {
 						foreach(CollectiblePowerup powerupInPlay in CollectiblePowerup.getAllInstances()) {
-							if(powerupInPlay.powerupType == PowerupTypes.Thief) exp.setTarget(powerupInPlay.gameObject);
+							if(powerupInPlay.powerupType == PowerupTypes.Thief) explainer.setTarget(powerupInPlay.gameObject);
 						}
 					}
 				}
@@ -187,19 +187,19 @@ public class ContentManager : MonoBehaviour {
 	/// result is 10000.
 	/// </summary>
 	public static int getXpPerLevel (int levelNumber) {		
-		int highestXpPerLevelFound = 10000;
+		int xpPerLevelFound = 10000;
 		foreach(JSONClass contentItem in _contentItems) {
 			if(contentItem["unlocksAtLevel"].AsInt < levelNumber) {				
-				if(contentItem["xpPerLevel"].AsInt > 0) highestXpPerLevelFound = contentItem["xpPerLevel"].AsInt;
+				if(contentItem["xpPerLevel"].AsInt > 0) xpPerLevelFound = contentItem["xpPerLevel"].AsInt;
 			}
 		}
-		return highestXpPerLevelFound;
+		return xpPerLevelFound;
 	}
 	
 	public static bool isSpinAgainActive () {
-		List<PowerupTypes> materials = getAllCollectiblePowerupItems(false);		
+		List<PowerupTypes> unlockedCollectiblePowerups = getAllCollectiblePowerupItems(false);		
 		Config cfgObject = FindObjectOfType(typeof(Config)) as Config;
-		return materials.Count >= cfgObject.NumberOfCollectiblePowersForSpinAgain;
+		return unlockedCollectiblePowerups.Count >= cfgObject.NumberOfCollectiblePowersForSpinAgain;
 	}
 		
 	public static bool hasItemToUnlock() {
