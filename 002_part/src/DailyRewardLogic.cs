@@ -46,7 +46,7 @@ public class DailyRewardLogic : MonoBehaviour {
 		for(i = 0; i < rewardCount; i++)
 		{
 			rewardAmounts[i] = economySettings["rewardAmounts"].AsArray[i].AsInt;
-			rewardImages[i] = (string)economySettings["rewardImages"].AsArray[i];
+			rewardImages[i] = economySettings["rewardImages"].AsArray[i];
 			rewardChances[i] = economySettings["rewardChances"].AsArray[i].AsFloat;
 		}
 	}
@@ -119,8 +119,8 @@ public class DailyRewardLogic : MonoBehaviour {
 	{
 		float dw, dh;
 		
-		float height =((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
-		float width =((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
+		float nativeWidth =((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
+		float nativeHeight =((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
 		
 		float targetWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
 		float targetHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
@@ -129,17 +129,17 @@ public class DailyRewardLogic : MonoBehaviour {
 		// by the difference from the native width.
 		if(targetHeight/targetWidth > 1.5f)
 		{
-			dw = targetHeight*height/targetWidth;
-			dh = dw - width;
+			dw = targetHeight*nativeWidth/targetWidth;
+			dh = dw - nativeHeight;
 			
 			Vector3 headerSize = header.visibleSize;
-			headerSize.x = height;
+			headerSize.x = nativeWidth;
 			header.visibleSize = headerSize;
 		}
 		else
 		{
-			dh = targetWidth*width/targetHeight;
-			dw = dh - height;
+			dh = targetWidth*nativeHeight/targetHeight;
+			dw = dh - nativeWidth;
 			
 			Vector3 headerSize = header.visibleSize;
 			headerSize.x += dw;
