@@ -103,15 +103,15 @@ public class DailyRewardSlotButton: MonoBehaviour
 	public void hide() {		
 		Component[] list = GetComponentsInChildren(typeof(Renderer));
 		// Layer 9 hides the button from the camera; show restores layer 0.
-		foreach (Renderer uaa in list)
-			uaa.gameObject.layer = 9;
+		foreach (Renderer childRenderer in list)
+			childRenderer.gameObject.layer = 9;
 		gameObject.layer = 9;
 	}
      
 	public void show() {
 		Component[] list = GetComponentsInChildren(typeof(Renderer));
 		gameObject.layer = 0;
-		foreach (Renderer uaa in list)
-			uaa.gameObject.layer = 0;
+		foreach (Renderer childRenderer in list)
+			childRenderer.gameObject.layer = 0;
 	} 
 }

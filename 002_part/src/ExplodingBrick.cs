@@ -24,8 +24,8 @@ public class ExplodingBrick: MonoBehaviour {
 	/// disabled layer.
 	/// </summary>
 	public virtual void OnCollisionEnter(Collision collision) {
-		int random = Random.Range(0, hitSound.Length);
-		AudioClip clip = hitSound[random];
+		int soundIndex = Random.Range(0, hitSound.Length);
+		AudioClip clip = hitSound[soundIndex];
 		AudioSource.PlayClipAtPoint (clip, Camera.mainCamera.transform.position);
 		
 		hide();
@@ -40,8 +40,8 @@ public class ExplodingBrick: MonoBehaviour {
 		var color = new Color32();
 		// The draw covers 0 to 6 inclusive, so every case of the switch can be picked with equal
 		// chance.
-		int target = Random.Range(0, 6+1);
-		switch (target % 7) {
+		int colorIndex = Random.Range(0, 6+1);
+		switch (colorIndex % 7) {
 		case 1: color = new Color32(255, 202, 0, 255); break; //gelb
 		case 2: color = new Color32(0, 191, 255, 255); break; //blau
 		case 3: color = new Color32(255, 55, 59, 255); break; //rot
@@ -71,24 +71,24 @@ public class ExplodingBrick: MonoBehaviour {
 	
 	public virtual void spawnKonfeti (int number) {
 		for (int i = 0; i<number; i++) {
-			GameObject kg;
+			GameObject konfetiObject;
 			// Pieces are parented to the brick, so they move and are destroyed together with it.
-			kg = Instantiate(Resources.Load("Konfeti")) as GameObject;
-			kg.transform.parent = transform;
-			kg.name = "Konfeti" + i;
-			kg.transform.position = this.transform.position;
+			konfetiObject = Instantiate(Resources.Load("Konfeti")) as GameObject;
+			konfetiObject.transform.parent = transform;
+			konfetiObject.name = "Konfeti" + i;
+			konfetiObject.transform.position = this.transform.position;
 		
 		
-			int random = Random.Range(0,360);
-			Konfeti konfeti = (Konfeti) kg.GetComponent(typeof(Konfeti));
+			int angle = Random.Range(0,360);
+			Konfeti konfeti = (Konfeti) konfetiObject.GetComponent(typeof(Konfeti));
 			int distance = Random.Range(konfeti.spawnDistanceMin, konfeti.spawnDistanceMax);
-			konfeti.transform.eulerAngles = new Vector3 (konfeti.transform.eulerAngles.x, konfeti.transform.eulerAngles.y, random);
+			konfeti.transform.eulerAngles = new Vector3 (konfeti.transform.eulerAngles.x, konfeti.transform.eulerAngles.y, angle);
 			// Each confetti piece is turned by a random angle, then tweened outward along its own
 			// right axis by a random distance.
-			Vector3 newPosition = konfeti.transform.right * distance;
-			Vector3 newNewPosition = konfeti.transform.position + newPosition;
+			Vector3 offset = konfeti.transform.right * distance;
+			Vector3 targetPosition = konfeti.transform.position + offset;
 			konfeti.sprite.color = getRandomColor();
-			HOTween.To(konfeti.transform, 0.5f, new TweenParms().Prop("position", newNewPosition).Ease(EaseType.EaseOutCubic));
+			HOTween.To(konfeti.transform, 0.5f, new TweenParms().Prop("position", targetPosition).Ease(EaseType.EaseOutCubic));
 		}	
 	}
 }

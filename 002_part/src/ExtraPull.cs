@@ -103,7 +103,7 @@ public class ExtraPull : MonoBehaviour {
 		}
 	}
 
-	public virtual void onAnimationComplete(tk2dSpriteAnimator sprite, tk2dSpriteAnimationClip clip) {
+	public virtual void onAnimationComplete(tk2dSpriteAnimator animator, tk2dSpriteAnimationClip clip) {
 		//hide extra pull
 		gameObject.layer = LayerManager.Disabled;
 		anim.StopAndResetFrame();
