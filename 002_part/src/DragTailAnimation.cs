@@ -129,18 +129,18 @@ public class DragTailAnimation : MonoBehaviour
         if (isAnimating) {
             Vector3 rotationTarget = moonsterTransform.localEulerAngles;
             Vector3 visibleSize = tail.visibleSize;
-            Vector3 positionX = finger.transform.localPosition;
+            Vector3 positionTarget = finger.transform.localPosition;
             rotationTarget.z = rotation;
             visibleSize.x = tailSize.x;
             visibleSize.y = tailSize.y;
-            positionX.x = fingerPositionX;
+            positionTarget.x = fingerPositionX;
 
             moonsterAnimation = HOTween.To(moonsterTransform, rotationAnimationDuration, new TweenParms().Prop("localEulerAngles", rotationTarget));
             tailAnimation = HOTween.To(tail, tailAnimationDuration, new TweenParms().Prop("visibleSize", visibleSize));
             // The tail circles and the finger share one target, so the circles follow the finger's
             // drag.
-            tailCirclesAnimation = HOTween.To(tailCircles.transform, tailAnimationDuration, new TweenParms().Prop("localPosition", positionX));
-            fingerAnimation = HOTween.To(finger.transform, tailAnimationDuration, new TweenParms().Prop("localPosition", positionX));
+            tailCirclesAnimation = HOTween.To(tailCircles.transform, tailAnimationDuration, new TweenParms().Prop("localPosition", positionTarget));
+            fingerAnimation = HOTween.To(finger.transform, tailAnimationDuration, new TweenParms().Prop("localPosition", positionTarget));
 
             animateArrows();
         }
@@ -187,10 +187,9 @@ public class DragTailAnimation : MonoBehaviour
     public virtual void animateArrows () {
         if (isAnimating) {
             float arrowOutDuration = 0.5f;
-            tk2dBaseSprite arrow = arrow1;
             // baseColor is read from arrow1 at call time; after colorArrows its alpha is 0, so
             // each cycle ends with the arrows hidden again.
-            Color baseColor = arrow.color;
+            Color baseColor = arrow1.color;
             Color arrowColor = baseColor;
             arrowColor.a = arrowTargetAlpha;
 

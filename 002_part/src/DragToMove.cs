@@ -174,11 +174,11 @@ public partial class DragToMove : MonoBehaviour {
 					float distanceRatio = clampedDistanceFromCenter / zoomInBorder;
 					
 					float usedMinPlayZoom = Mathf.Max(config.camera_minPullToZoom, zoomAndPan.minPlayZoom);
-					float usedMaxZoom = Mathf.Max(zoomAndPan.maxAutoZoom - usedMinPlayZoom, 0);
+					float zoomRange = Mathf.Max(zoomAndPan.maxAutoZoom - usedMinPlayZoom, 0);
 					// At ratio 0 the camera sits at maxAutoZoom; at ratio 1 it reaches the larger
 					// of the pull and play minimums. The Max with 0 stops the zoom from moving the
 					// wrong way when that minimum exceeds maxAutoZoom.
-					newZoomFactor = zoomAndPan.maxAutoZoom - distanceRatio * usedMaxZoom;
+					newZoomFactor = zoomAndPan.maxAutoZoom - distanceRatio * zoomRange;
 					
 					mainCamera.ZoomFactor = newZoomFactor;
 				}
