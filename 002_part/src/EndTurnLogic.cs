@@ -67,21 +67,21 @@ public class EndTurnLogic : MonoBehaviour
 	{
 		if (stashing)
 		{
-			AudioSource.PlayClipAtPoint(stashingSound, ((UnityEngine.Component)UnityEngine.Camera.mainCamera).transform.position);
+			AudioSource.PlayClipAtPoint(stashingSound, UnityEngine.Camera.mainCamera.transform.position);
 		}
 		else
 		{
-			AudioSource.PlayClipAtPoint(noStashingSound, ((UnityEngine.Component)UnityEngine.Camera.mainCamera).transform.position);
+			AudioSource.PlayClipAtPoint(noStashingSound, UnityEngine.Camera.mainCamera.transform.position);
 		}
 	}
 
 	public virtual ReplayRecorder getReplayRecorder()
 	{
 		// Looked up lazily from the object tagged CurrentPlayer and cached.
-		if ((UnityEngine.Object)replayRecorder == (UnityEngine.Object)null)
+		if (replayRecorder == null)
 		{
-			GameObject gameObject = GameObject.FindGameObjectWithTag("CurrentPlayer");
-			replayRecorder = (ReplayRecorder)gameObject.GetComponent(typeof(ReplayRecorder));
+			GameObject currentPlayer = GameObject.FindGameObjectWithTag("CurrentPlayer");
+			replayRecorder = (ReplayRecorder)currentPlayer.GetComponent(typeof(ReplayRecorder));
 		}
 		return replayRecorder;
 	}

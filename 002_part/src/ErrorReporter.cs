@@ -88,8 +88,7 @@ public class ErrorReporter : MonoBehaviour {
 	
 	public bool shouldIgnore (String stack)
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 	
 	public void captureLog(String logString, String stacktrace, LogType type) 
