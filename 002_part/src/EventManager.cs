@@ -85,27 +85,19 @@ public class EventManager : MonoBehaviour {
 		if(PlayerPrefs.HasKey(key)) {
 			switch(type) {
 				case "string":
-					string stringPref = null;
-					stringPref = PlayerPrefs.GetString(key);
-					WebViewObject.send("onGetPlayerPref"+key, new JSONData(stringPref));
+					WebViewObject.send("onGetPlayerPref"+key, new JSONData(PlayerPrefs.GetString(key)));
 					break;
 				case "int":
-					int intPref;
-					intPref = PlayerPrefs.GetInt(key);
-					WebViewObject.send("onGetPlayerPref"+key, new JSONData(intPref));
+					WebViewObject.send("onGetPlayerPref"+key, new JSONData(PlayerPrefs.GetInt(key)));
 					break;
 				case "float":
-					float floatPref;
-					floatPref = PlayerPrefs.GetFloat(key);
-					WebViewObject.send("onGetPlayerPref"+key, new JSONData(floatPref));
+					WebViewObject.send("onGetPlayerPref"+key, new JSONData(PlayerPrefs.GetFloat(key)));
 					break;
 			}
 		} else {
-			string nullValue = null;
-			nullValue = "null";
 			// A missing key is answered with the string "null", so the web side always gets a
 			// reply on onGetPlayerPref<key>.
-			WebViewObject.send("onGetPlayerPref"+key, new JSONData(nullValue));
+			WebViewObject.send("onGetPlayerPref"+key, new JSONData("null"));
 		}
 	}
 
@@ -149,19 +141,19 @@ public class EventManager : MonoBehaviour {
 	
 	public static void trigger(string topicName, Array args, bool fromWeb) {	
 	    if(_topicList.ContainsKey(topicName)) {
-			foreach (Subscription handlerObj in _topicList[topicName]) {
+			foreach (Subscription subscription in _topicList[topicName]) {
 				// Trigger arguments come before the subscriber's own bound arguments.
-				Array allArgs = args.Concat(handlerObj.args);
+				Array allArgs = args.Concat(subscription.args);
 				//if the subscriber is the web view and the trigger did not come from it, relay it to the other side
-				if(object.Equals(handlerObj.handler, new CallableHandler(new System.Action<string, Array>(triggerToJS))) && !fromWeb) triggerToJS(topicName, args);
+				if(object.Equals(subscription.handler, new CallableHandler(new System.Action<string, Array>(triggerToJS))) && !fromWeb) triggerToJS(topicName, args);
 				
 				//otherwise invoke handlers that have a context
-				else if(handlerObj.context is Object ? (bool)(Object)handlerObj.context : handlerObj.context != null) {					
+				else if(subscription.context is Object ? (bool)(Object)subscription.context : subscription.context != null) {					
 					switch(allArgs.length) {
-						case 0 : handlerObj.handler.Call(new object[0]); break;
-						case 1 : handlerObj.handler.Call(new object[] { allArgs[0] }); break;
-						case 2 : handlerObj.handler.Call(new object[] { allArgs[0], allArgs[1] }); break;
-						case 3 : handlerObj.handler.Call(new object[] { allArgs[0], allArgs[1], allArgs[2] }); break;
+						case 0 : subscription.handler.Call(new object[0]); break;
+						case 1 : subscription.handler.Call(new object[] { allArgs[0] }); break;
+						case 2 : subscription.handler.Call(new object[] { allArgs[0], allArgs[1] }); break;
+						case 3 : subscription.handler.Call(new object[] { allArgs[0], allArgs[1], allArgs[2] }); break;
 						default : Debug.LogError("Trying to invoke event handler for "+topicName+" with more than 3 args. Please add more cases to EventManager.trigger");
 							Debug.LogWarning("Args are: "+allArgs);
 							break;
@@ -195,10 +187,10 @@ public class EventManager : MonoBehaviour {
 	//Generic handlers, like relay
 	//............
 	public static void triggerToJS (string topic, Array argsFromTrigger) {
-		JSONClass triggerObitem = new JSONClass();
+		JSONClass triggerObject = new JSONClass();
 		JSONNode argsObject = null;
-		triggerObitem["what"] = topic;
-		triggerObitem["data"] = new JSONArray();
+		triggerObject["what"] = topic;
+		triggerObject["data"] = new JSONArray();
 		
 		if (argsFromTrigger != null)
 			for (int i = 0; i < argsFromTrigger.length; i++) {
@@ -206,10 +198,10 @@ public class EventManager : MonoBehaviour {
 				// strings without quotes may not parse as intended. Numbers are written with the
 				// invariant culture, so 1.5 stays one number under any locale.
 				argsObject =  JSON.Parse("[" + System.Convert.ToString(argsFromTrigger[i], System.Globalization.CultureInfo.InvariantCulture) + "]").AsArray[0];
-				triggerObitem["data"].Add(argsObject);
+				triggerObject["data"].Add(argsObject);
 			}
 			
 		//stringify and send
-		WebViewObject.send(triggerObitem, true);
+		WebViewObject.send(triggerObject, true);
 	}
 }
