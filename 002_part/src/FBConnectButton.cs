@@ -66,7 +66,7 @@ public class FBConnectButton : MonoBehaviour
 
     public virtual void hide()
     {
-        Component[] componentsInChildren = ((Component)this).GetComponentsInChildren(typeof(Renderer));
+        Component[] componentsInChildren = GetComponentsInChildren(typeof(Renderer));
         foreach (Component component in componentsInChildren)
         {
             // Every child holding a Renderer moves to layer 9 along with the root, so cameras that
@@ -78,10 +78,9 @@ public class FBConnectButton : MonoBehaviour
 
     public virtual void show()
     {
-        Component[] componentsInChildren = ((Component)this).GetComponentsInChildren(typeof(Renderer));
+        Component[] componentsInChildren = GetComponentsInChildren(typeof(Renderer));
         gameObject.layer = 0;
-        Component[] array = componentsInChildren;
-        foreach (Component component in array)
+        foreach (Component component in componentsInChildren)
         {
             component.gameObject.layer = 0;
         }

@@ -21,11 +21,11 @@ public class FacebookConnectScreen : MonoBehaviour
     {
         fbConnectButton = (FBConnectButton)UnityEngine.Object.FindObjectOfType(typeof(FBConnectButton));
         fbManager = (FacebookConnector)UnityEngine.Object.FindObjectOfType(typeof(FacebookConnector));
-        EventManager.subscribe("FBLoginFailed", (Boo.Lang.ICallable)new CallableAction(onFBLoginFailed), this);
-        EventManager.subscribe("FBLoginSuccess", (Boo.Lang.ICallable)new CallableAction(onFBLoginSuccess), this);
-        EventManager.subscribe("fbFailurePopupDestroyed", (Boo.Lang.ICallable)new CallableAction(onPopupClosed), this);
-        EventManager.subscribe("skipFacebookButton", (Boo.Lang.ICallable)new CallableAction(onSkipButtonClick), this);
-        EventManager.subscribe("hardBackButtonPressed", (Boo.Lang.ICallable)new CallableAction(onSkipButtonClick), this);
+        EventManager.subscribe("FBLoginFailed", new CallableAction(onFBLoginFailed), this);
+        EventManager.subscribe("FBLoginSuccess", new CallableAction(onFBLoginSuccess), this);
+        EventManager.subscribe("fbFailurePopupDestroyed", new CallableAction(onPopupClosed), this);
+        EventManager.subscribe("skipFacebookButton", new CallableAction(onSkipButtonClick), this);
+        EventManager.subscribe("hardBackButtonPressed", new CallableAction(onSkipButtonClick), this);
         fbConnectButton.setEnabled(true);
         AnalyticsWrapper.sendEvent("fbConnect:enter", JSON.Parse("{\"sendToMixpanel\": true}").AsObject);
     }
@@ -72,7 +72,7 @@ public class FacebookConnectScreen : MonoBehaviour
         // The button stays disabled until the failure popup closes, which stops repeated login
         // calls.
         fbConnectButton.setEnabled(false);
-        if ((bool)fbManager)
+        if (fbManager)
         {
             fbManager.login();
         }
