@@ -175,7 +175,7 @@ public class FacebookConnector : MonoBehaviour {
 					Debug.Log("We're NOT a superUser");
 				}
 				JSONClass demoGroup = new JSONClass();
-				demoGroup["gender"] = new JSONData((string)(data["gender"].ToString()));
+				demoGroup["gender"] = new JSONData(data["gender"].ToString());
 				Dictionary<string, object> age_range = data["age_range"] as Dictionary<string, object>;	// well, we get an error if this is not a Dictionary, but we're killing off FB anyway
 				// The profile's minimum age becomes a bucket label. A minimum of 21 gives
 				// "over21".
@@ -324,7 +324,7 @@ public class FacebookConnector : MonoBehaviour {
 	}
 
 	public new void setLoggedInPlayerNumber(JSONNode messageObject) {
-		config.loggedInPlayerNumber = (int)messageObject["data"].AsInt;
+		config.loggedInPlayerNumber = messageObject["data"].AsInt;
 	}
 	
 	public virtual IEnumerator displayPlayerImage(string fbUserId, Transform placeHolder, Vector3 scale, PlayerHud playerHud) {
@@ -368,7 +368,7 @@ public class FacebookConnector : MonoBehaviour {
 			tempPos.z = trackingOffsetZ;
 			newPlayerImage.transform.position = tempPos;
 		}
-		((newPlayerImage.GetComponent(typeof(tk2dSprite)) as tk2dSprite) as tk2dBaseSprite).scale = scale;
+		(newPlayerImage.GetComponent(typeof(tk2dSprite)) as tk2dSprite).scale = scale;
 	}
 
 	/// <summary>

@@ -300,9 +300,7 @@ public class FlowManager : MonoBehaviour
 
 	public static void requestConnection(JSONClass messageObject)
 	{
-		string platform = null;
-		platform = "ANDROID";
-		messageObject["data"]["platform"] = platform;
+		messageObject["data"]["platform"] = "ANDROID";
 		Debug.Log("sending to JS: " + messageObject["what"].Value);
 		WebViewObject.send(messageObject);
 		attemptingLogin = true;
