@@ -56,13 +56,13 @@ public class AnalyticsWrapper : MonoBehaviour {
 		Config config = (Config) UnityEngine.Object.FindObjectOfType(typeof(Config));
 		// A missing Config, or tutorial mode, sends no background event at all.
 		if ((config) && (config.tutorial) == false) {
-			if (isPaused) eventName = ((string) ((string) eventName + "goToBackground:"));
-			else eventName = ((string) ((string) eventName + "returnFromBackground:"));
+			if (isPaused) eventName = eventName + "goToBackground:";
+			else eventName = eventName + "returnFromBackground:";
 			AdsManager adsManager = (AdsManager) this.GetComponent(typeof(AdsManager));
-			if ((adsManager) && (adsManager.adDisplayed)) eventName = ((string) ((string) eventName + "adDisplayed:"));
+			if ((adsManager) && (adsManager.adDisplayed)) eventName = eventName + "adDisplayed:";
 			// For example, pausing during an ad builds "<levelPrefix>:goToBackground:adDisplayed:"
 			// followed by the screen phase, and the prefix is filled in later by parseEventName.
-			AnalyticsWrapper.sendEvent(((string) ((string) eventName + FlowManager.getScreenPhase())), JSON.Parse("{\"sendToServer\": true}").AsObject);
+			AnalyticsWrapper.sendEvent(eventName + FlowManager.getScreenPhase(), JSON.Parse("{\"sendToServer\": true}").AsObject);
 		}
 	}
 	
@@ -85,7 +85,7 @@ public class AnalyticsWrapper : MonoBehaviour {
 		Config config = (Config) UnityEngine.Object.FindObjectOfType(typeof(Config));
 		ReplayManager replayManager = (ReplayManager) UnityEngine.Object.FindObjectOfType(typeof(ReplayManager));
 		// The tutorial level is shown 1-based, so level index 0 becomes "tutorial:1:".
-		return ((config.tutorial) ? ((string) ("tutorial:" + (FlowManager.getCurrentTutorialLevel() + 1) + ":")) : ((config.passAndPlay) ? "passAndPlay:" : "async:<sessionType>:"));
+		return ((config.tutorial) ? ("tutorial:" + (FlowManager.getCurrentTutorialLevel() + 1) + ":") : ((config.passAndPlay) ? "passAndPlay:" : "async:<sessionType>:"));
 	}
 	
 	public static void setDemoGroup(JSONClass data) {
@@ -98,7 +98,7 @@ public class AnalyticsWrapper : MonoBehaviour {
 	/// when no demo group is set.
 	/// </summary>
 	public static string parseEventName(string eventName) {
-		if (flowManager) eventName = eventName.Replace("<levelPrefix>", ((string) (turnTypePrefix() + flowManager.getCurrentScreen())));
+		if (flowManager) eventName = eventName.Replace("<levelPrefix>", turnTypePrefix() + flowManager.getCurrentScreen());
 		ReplayManager replayManager = (ReplayManager) UnityEngine.Object.FindObjectOfType(typeof(ReplayManager));
 		if (replayManager) eventName = eventName.Replace("<sessionType>", replayManager.sessionType);
 		eventName = eventName.Replace("<screenPhase>", FlowManager.getScreenPhase());
@@ -129,7 +129,6 @@ public class AnalyticsWrapper : MonoBehaviour {
 	}
 	
 	public static void sendEvent(string eventName, JSONClass options, float value) {
-		bool send = true;
 		// The name is recorded in its raw, unparsed form, and this happens even when analytics is
 		// disabled.
 		setLastEventName(eventName);
@@ -138,41 +137,41 @@ public class AnalyticsWrapper : MonoBehaviour {
 			value = ((float) timeSinceStarted(((string) options["timer"]), false));
 			options["value"] = new JSONData(value);
 			// A zero result means the timer has no start time, so ignoreValue is kept as it is.
-			if ((value == 0)) Debug.LogWarning(((string) ((string) ("Trying to send duration event for timer " + (string) options["timer"]) + " but there's no start time for it")));
+			if ((value == 0)) Debug.LogWarning("Trying to send duration event for timer " + (string) options["timer"] + " but there's no start time for it");
 			else options.Remove("ignoreValue");
 		}
 		if (analyticsEnabled == false) return ;
 		eventName = parseEventName(eventName);
 		// The name is spliced into JSON text unescaped, so a quote in it changes what gets parsed.
-		JSONClass parsedOptions = (JSONClass) JSON.Parse(((string) ((string) ((string) ((string) "{\"eventName\":\"" + eventName) + "\"") + "}"))).AsObject;
+		JSONClass parsedOptions = JSON.Parse("{\"eventName\":\"" + eventName + "\"" + "}").AsObject;
 		if (options["ignoreValue"].AsBool) {
-			Debug.Log(((string) ("Sending design event: " + eventName)));
+			Debug.Log("Sending design event: " + eventName);
 			GA.API.Design.NewEvent(eventName);
 		}
 		else {
-			Debug.Log(((string) ((string) ((string) ((string) "Sending design event: " + eventName) + ", data = ") + value)));
+			Debug.Log("Sending design event: " + eventName + ", data = " + value);
 			GA.API.Design.NewEvent(eventName, value);
 			parsedOptions["eventData"] = new JSONData(value);
 		}
 		// When forwarded, eventData is replaced by the full options object, overwriting the
 		// numeric value set just above.
-		if ((options["sendToMixpanel"].AsBool == send) || (options["sendToServer"].AsBool == send)) {
+		if (options["sendToMixpanel"].AsBool || options["sendToServer"].AsBool) {
 			parsedOptions["eventData"] = options;
-			Debug.Log(((string) ("sending to webview, event = " + parsedOptions.ToString())));
+			Debug.Log("sending to webview, event = " + parsedOptions.ToString());
 			WebViewObject.send("analyticsEvent", parsedOptions);
 		}
 	}
 	
 	public static void sendEvent(GA_Error.SeverityType severity, string message) {
 		message = parseEventName(message);
-		Debug.Log(((string) ((string) ((string) ("Sending " + severity) + " error event, message = ") + message)));
+		Debug.Log("Sending " + severity + " error event, message = " + message);
 		GA.API.Error.NewEvent(severity, message);
 	}
 	
 	public static void sendPaymentEvent(string eventName, string currency, float value) {
 		if (analyticsEnabled == false) return ;
 		eventName = parseEventName(eventName);
-		Debug.Log(((string) ((string) ((string) ((string) ((string) ("Sending business event: " + eventName) + ", currency = ") + currency) + ", value = ") + value)));
+		Debug.Log("Sending business event: " + eventName + ", currency = " + currency + ", value = " + value);
 		// The amount is sent in cents, rounded to the nearest, so 4.99 is sent as 499.
 		GA.API.Business.NewEvent(eventName, currency, ((int) Math.Round(value * 100)));
 	}
@@ -201,7 +200,7 @@ public class AnalyticsWrapper : MonoBehaviour {
 		else activeTimerStartTimes.Add(timerName, epochTime);
 		if (persistent) {
 			// Stored as a round-trip string, since a float steps by 128 s around 1.7e9 epoch seconds.
-			PlayerPrefs.SetString(((string) ("timer_" + timerName)), epochTime.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
+			PlayerPrefs.SetString("timer_" + timerName, epochTime.ToString("R", System.Globalization.CultureInfo.InvariantCulture));
 			PlayerPrefs.Save();
 		}
 	}
@@ -214,25 +213,25 @@ public class AnalyticsWrapper : MonoBehaviour {
 		if (!(activeTimerStartTimes.ContainsKey(timerName))) {
 			// A persisted start time is loaded into memory on first use (one stored as a float by an
 			// earlier version is still read), and a clear removes it from both.
-			if (PlayerPrefs.HasKey(((string) ("timer_" + timerName)))) activeTimerStartTimes.Add(timerName, double.Parse(PlayerPrefs.GetString(((string) ("timer_" + timerName)), PlayerPrefs.GetFloat(((string) ("timer_" + timerName))).ToString("R", System.Globalization.CultureInfo.InvariantCulture)), System.Globalization.CultureInfo.InvariantCulture)); else { 
+			if (PlayerPrefs.HasKey("timer_" + timerName)) activeTimerStartTimes.Add(timerName, double.Parse(PlayerPrefs.GetString("timer_" + timerName, PlayerPrefs.GetFloat("timer_" + timerName).ToString("R", System.Globalization.CultureInfo.InvariantCulture)), System.Globalization.CultureInfo.InvariantCulture)); else { 
 				// A timer that was never started reads as 0.
 				return 0;
 			}
 		}
-		double duration = (getEpochTime() - ((double) activeTimerStartTimes[timerName]));
+		double duration = (getEpochTime() - activeTimerStartTimes[timerName]);
 		if (clearTimer) {
 			activeTimerStartTimes.Remove(timerName);
-			PlayerPrefs.DeleteKey(((string) ("timer_" + timerName)));
+			PlayerPrefs.DeleteKey("timer_" + timerName);
 		}
 		return duration;
 	}
 	
 	public static object accumulate(string counterName) {
-		string playerPrefsKey = ((string) (counterName + "Counter"));
+		string playerPrefsKey = counterName + "Counter";
 		object result = null;
 		// Starts at 1 on the first call; the PlayerPrefs key is the name with "Counter" appended.
-		if (PlayerPrefs.HasKey(playerPrefsKey)) result = ((object) (PlayerPrefs.GetInt(playerPrefsKey) + 1));
-		else result = ((object) 1);
+		if (PlayerPrefs.HasKey(playerPrefsKey)) result = PlayerPrefs.GetInt(playerPrefsKey) + 1;
+		else result = 1;
 		PlayerPrefs.SetInt(playerPrefsKey, (int) result);
 		return result;
 	}
