@@ -74,25 +74,25 @@ public class ContentExposureItem : MonoBehaviour
 
 	public ContentExposureItem()
 	{
-		textColor = new Color32((byte)51, (byte)51, (byte)51, byte.MaxValue);
+		textColor = new Color32(51, 51, 51, byte.MaxValue);
 	}
 
 	public virtual void Awake()
 	{
 		config = (Config)UnityEngine.Object.FindObjectOfType(typeof(Config));
-		background = (tk2dBaseSprite)((UnityEngine.Component)this).GetComponent(typeof(tk2dBaseSprite));
-		fillColor = (tk2dBaseSprite)((UnityEngine.Component)((UnityEngine.Component)this).transform.Find("FillColor")).GetComponent(typeof(tk2dBaseSprite));
-		footer = (tk2dBaseSprite)((UnityEngine.Component)((UnityEngine.Component)this).transform.Find("ItemFooter")).GetComponent(typeof(tk2dBaseSprite));
-		typeLabel = (tk2dTextMesh)((UnityEngine.Component)((UnityEngine.Component)footer).transform.Find("ChapterLabel")).GetComponent(typeof(tk2dTextMesh));
-		itemTitle = (tk2dTextMesh)((UnityEngine.Component)((UnityEngine.Component)fillColor).transform.Find("ItemTitle")).GetComponent(typeof(tk2dTextMesh));
-		itemSubtitle = (tk2dTextMesh)((UnityEngine.Component)((UnityEngine.Component)fillColor).transform.Find("ItemSubtitle")).GetComponent(typeof(tk2dTextMesh));
-		itemHeader = (tk2dBaseSprite)((UnityEngine.Component)((UnityEngine.Component)this).transform.Find("ItemHeader")).GetComponent(typeof(tk2dBaseSprite));
-		unlockTitle = (tk2dTextMesh)((UnityEngine.Component)((UnityEngine.Component)itemHeader).transform.Find("UnlockTitle")).GetComponent(typeof(tk2dTextMesh));
-		unlockButton = (FenralinButton)((UnityEngine.Component)((UnityEngine.Component)this).transform.Find("UnlockButton")).GetComponent(typeof(FenralinButton));
-		unlockPriceLabel = (tk2dTextMesh)((UnityEngine.Component)((UnityEngine.Component)unlockButton).transform.Find("UnlockPriceLabel")).GetComponent(typeof(tk2dTextMesh));
-		unlockLevelLabel = (tk2dTextMesh)((UnityEngine.Component)((UnityEngine.Component)itemHeader).transform.Find("UnlockLevelBackground/UnlockLevelLabel")).GetComponent(typeof(tk2dTextMesh));
-		itemIcon = (tk2dBaseSprite)((UnityEngine.Component)((UnityEngine.Component)fillColor).transform.Find("PowerupIcon")).GetComponent(typeof(tk2dBaseSprite));
-		itemRays = (tk2dBaseSprite)((UnityEngine.Component)((UnityEngine.Component)itemIcon).transform.Find("ItemRays")).GetComponent(typeof(tk2dBaseSprite));
+		background = (tk2dBaseSprite)GetComponent(typeof(tk2dBaseSprite));
+		fillColor = (tk2dBaseSprite)transform.Find("FillColor").GetComponent(typeof(tk2dBaseSprite));
+		footer = (tk2dBaseSprite)transform.Find("ItemFooter").GetComponent(typeof(tk2dBaseSprite));
+		typeLabel = (tk2dTextMesh)footer.transform.Find("ChapterLabel").GetComponent(typeof(tk2dTextMesh));
+		itemTitle = (tk2dTextMesh)fillColor.transform.Find("ItemTitle").GetComponent(typeof(tk2dTextMesh));
+		itemSubtitle = (tk2dTextMesh)fillColor.transform.Find("ItemSubtitle").GetComponent(typeof(tk2dTextMesh));
+		itemHeader = (tk2dBaseSprite)transform.Find("ItemHeader").GetComponent(typeof(tk2dBaseSprite));
+		unlockTitle = (tk2dTextMesh)itemHeader.transform.Find("UnlockTitle").GetComponent(typeof(tk2dTextMesh));
+		unlockButton = (FenralinButton)transform.Find("UnlockButton").GetComponent(typeof(FenralinButton));
+		unlockPriceLabel = (tk2dTextMesh)unlockButton.transform.Find("UnlockPriceLabel").GetComponent(typeof(tk2dTextMesh));
+		unlockLevelLabel = (tk2dTextMesh)itemHeader.transform.Find("UnlockLevelBackground/UnlockLevelLabel").GetComponent(typeof(tk2dTextMesh));
+		itemIcon = (tk2dBaseSprite)fillColor.transform.Find("PowerupIcon").GetComponent(typeof(tk2dBaseSprite));
+		itemRays = (tk2dBaseSprite)itemIcon.transform.Find("ItemRays").GetComponent(typeof(tk2dBaseSprite));
 		contentExposurePanel = (ContentExposurePanel)UnityEngine.Object.FindObjectOfType(typeof(ContentExposurePanel));
 		Vector3 footerPosition = footer.transform.localPosition;
 		// Moves the footer in front of sibling sprites at z = 0.
@@ -107,11 +107,11 @@ public class ContentExposureItem : MonoBehaviour
 			// The button's event name and the subscription share the per-item name, so each card
 			// reacts only to its own button. Tutorial mode and coming-soon cards get no unlock
 			// handler.
-			unlockButton.eventName = RuntimeServices.op_Addition("unlockButtonPressed", itemId);
-			EventManager.subscribe(RuntimeServices.op_Addition("unlockButtonPressed", itemId), new VoidCallable(onUnlockButtonPressed), this);
+			unlockButton.eventName = "unlockButtonPressed" + itemId;
+			EventManager.subscribe("unlockButtonPressed" + itemId, new VoidCallable(onUnlockButtonPressed), this);
 		}
 		// Subscribed for every card, including coming-soon ones.
-		EventManager.subscribe(RuntimeServices.op_Addition("unlockItemSuccess", itemId), new BoolCallable(onUnlockItemSuccess), this);
+		EventManager.subscribe("unlockItemSuccess" + itemId, new BoolCallable(onUnlockItemSuccess), this);
 		setup();
 	}
 
@@ -121,12 +121,12 @@ public class ContentExposureItem : MonoBehaviour
 
 	public virtual void setup()
 	{
-		((UnityEngine.Component)unlockButton).gameObject.SetActive(false);
+		unlockButton.gameObject.SetActive(false);
 		itemTitle.text = title;
 		itemSubtitle.text = subtitle;
 		unlockLevelLabel.text = unlocksAtLevel.ToString();
 		unlockPriceLabel.text = price.ToString();
-		typeLabel.text = RuntimeServices.op_Addition(RuntimeServices.op_Addition("NEW ", itemType), "!");
+		typeLabel.text = "NEW " + itemType + "!";
 		// Must run before setUnlocked, which copies primaryColor into the fill.
 		color();
 		if (isUnlocked)
@@ -152,7 +152,7 @@ public class ContentExposureItem : MonoBehaviour
 			itemIcon.SetSprite(spriteName);
 			if (itemId == "powerup_Thief")
 			{
-				((FenralinInteractiveObject)itemIcon).visibleSize = new Vector3(0.7f, 0.7f, (float)1);
+				itemIcon.visibleSize = new Vector3(0.7f, 0.7f, 1);
 			}
 		}
 	}
@@ -161,21 +161,20 @@ public class ContentExposureItem : MonoBehaviour
 	{
 		// For any other itemType the previous primary and secondary colors are kept, which are the
 		// default all-zero Color32 unless set earlier.
-		string text = itemType;
-		if (text == "ARENA")
+		if (itemType == "ARENA")
 		{
-			primaryColor = new Color32((byte)255, (byte)202, (byte)0, byte.MaxValue);
-			secondaryColor = new Color32((byte)245, (byte)175, (byte)1, byte.MaxValue);
+			primaryColor = new Color32(255, 202, 0, byte.MaxValue);
+			secondaryColor = new Color32(245, 175, 1, byte.MaxValue);
 		}
-		else if (text == "POWER")
+		else if (itemType == "POWER")
 		{
-			primaryColor = new Color32((byte)177, (byte)77, (byte)173, byte.MaxValue);
-			secondaryColor = new Color32((byte)118, (byte)44, (byte)169, byte.MaxValue);
+			primaryColor = new Color32(177, 77, 173, byte.MaxValue);
+			secondaryColor = new Color32(118, 44, 169, byte.MaxValue);
 		}
-		else if (text == "GAME CHANGER")
+		else if (itemType == "GAME CHANGER")
 		{
-			primaryColor = new Color32((byte)255, (byte)55, (byte)135, byte.MaxValue);
-			secondaryColor = new Color32((byte)221, (byte)0, (byte)116, byte.MaxValue);
+			primaryColor = new Color32(255, 55, 135, byte.MaxValue);
+			secondaryColor = new Color32(221, 0, 116, byte.MaxValue);
 		}
 		background.color = primaryColor;
 		fillColor.color = primaryColor;
@@ -184,12 +183,12 @@ public class ContentExposureItem : MonoBehaviour
 
 	public virtual void setLocked()
 	{
-		fillColor.color = new Color32((byte)170, (byte)170, (byte)170, byte.MaxValue);
-		((UnityEngine.Component)itemHeader).renderer.enabled = true;
-		((UnityEngine.Component)unlockTitle).renderer.enabled = true;
+		fillColor.color = new Color32(170, 170, 170, byte.MaxValue);
+		itemHeader.renderer.enabled = true;
+		unlockTitle.renderer.enabled = true;
 		updateNextUnlock();
-		itemTitle.color = new Color32((byte)170, (byte)170, (byte)170, byte.MaxValue);
-		itemSubtitle.color = new Color32((byte)170, (byte)170, (byte)170, byte.MaxValue);
+		itemTitle.color = new Color32(170, 170, 170, byte.MaxValue);
+		itemSubtitle.color = new Color32(170, 170, 170, byte.MaxValue);
 		Vector3 iconPosition = itemIcon.transform.localPosition;
 		// The icon sits at z = 0 with the rays behind it at 0.1; unlocking brings the icon forward
 		// to -0.2.
@@ -198,7 +197,7 @@ public class ContentExposureItem : MonoBehaviour
 		Vector3 raysPosition = itemRays.transform.localPosition;
 		raysPosition.z = 0.1f;
 		itemRays.transform.localPosition = raysPosition;
-		itemRays.color = new Color32((byte)200, (byte)200, (byte)200, byte.MaxValue);
+		itemRays.color = new Color32(200, 200, 200, byte.MaxValue);
 	}
 
 	public virtual void setUnlocked()
@@ -210,8 +209,8 @@ public class ContentExposureItem : MonoBehaviour
 		Color raysColor = itemRays.color;
 		raysColor.a = 1;
 		itemRays.color = raysColor;
-		((UnityEngine.Component)itemHeader).renderer.enabled = false;
-		((UnityEngine.Component)unlockTitle).renderer.enabled = false;
+		itemHeader.renderer.enabled = false;
+		unlockTitle.renderer.enabled = false;
 		itemTitle.color = textColor;
 		itemSubtitle.color = textColor;
 		Vector3 iconPosition = itemIcon.transform.localPosition;
@@ -231,17 +230,17 @@ public class ContentExposureItem : MonoBehaviour
 		Color unlockedFillColor = primaryColor;
 		Color unlockedTextColor = textColor;
 		unlockTitle.text = "UNLOCKED!";
-		((UnityEngine.Component)unlockButton).gameObject.SetActive(false);
+		unlockButton.gameObject.SetActive(false);
 		// Requires a "Sparks" prefab under Resources; parenting to the icon makes the sparks
 		// follow it.
 		sparks = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Sparks") as GameObject);
-		sparks.transform.localScale = new Vector3(0.8f, 0.8f, (float)1);
+		sparks.transform.localScale = new Vector3(0.8f, 0.8f, 1);
 		sparks.transform.parent = itemIcon.transform;
 		sparks.transform.localPosition = Vector3.zero;
 		Vector3 iconPosition = itemIcon.transform.localPosition;
 		iconPosition.z = -0.2f;
 		itemIcon.transform.localPosition = iconPosition;
-		AudioSource.PlayClipAtPoint(exposureSound, ((UnityEngine.Component)UnityEngine.Camera.mainCamera).transform.position);
+		AudioSource.PlayClipAtPoint(exposureSound, UnityEngine.Camera.mainCamera.transform.position);
 		HOTween.To(fillColor, unlockAnimationTime, new TweenParms().Prop("color", unlockedFillColor));
 		HOTween.To(itemIcon, unlockAnimationTime, new TweenParms().Prop("color", Color.white));
 		HOTween.To(itemRays, unlockAnimationTime, new TweenParms().Prop("color", Color.white));
@@ -269,7 +268,7 @@ public class ContentExposureItem : MonoBehaviour
 	{
 		// itemId is inserted into the JSON text unquoted, so the parsed value depends on how
 		// SimpleJSON reads a bare token.
-		AnalyticsWrapper.sendEvent("ContentExposure:unlockPressed", JSON.Parse(RuntimeServices.op_Addition(RuntimeServices.op_Addition("{\"sendToMixpanel\": true, \"sendToServer\": true, \"itemId\": ", itemId), "}")).AsObject);
+		AnalyticsWrapper.sendEvent("ContentExposure:unlockPressed", JSON.Parse("{\"sendToMixpanel\": true, \"sendToServer\": true, \"itemId\": " + itemId + "}").AsObject);
 		// Scrolls to this card and locks scrolling before the unlock request, so the animation
 		// plays in view.
 		contentExposurePanel.scrollTo(index, true);
@@ -288,21 +287,21 @@ public class ContentExposureItem : MonoBehaviour
 			LevelUpScreen levelUpScreen = contentExposurePanel.levelUpScreen;
 			if (!levelUpScreen.goingToAutoUnlock)
 			{
-				((UnityEngine.Component)unlockButton).gameObject.SetActive(true);
+				unlockButton.gameObject.SetActive(true);
 			}
 		}
 		else
 		{
 			unlockTitle.text = "UNLOCKS AT LEVEL ";
-			((UnityEngine.Component)unlockButton).gameObject.SetActive(false);
+			unlockButton.gameObject.SetActive(false);
 		}
 	}
 
 	public virtual void setComingSoon()
 	{
-		((UnityEngine.Component)itemIcon).renderer.enabled = false;
-		((UnityEngine.Component)itemHeader).gameObject.SetActive(false);
-		((UnityEngine.Component)itemTitle).transform.localPosition = Vector3.zero;
+		itemIcon.renderer.enabled = false;
+		itemHeader.gameObject.SetActive(false);
+		itemTitle.transform.localPosition = Vector3.zero;
 		// Coming-soon cards use the title as a large centered wrapped message with no icon,
 		// header, fill or type label.
 		itemTitle.scale = new Vector2(0.5f, 0.5f);
@@ -310,8 +309,8 @@ public class ContentExposureItem : MonoBehaviour
 		itemTitle.maxChars = 50;
 		itemTitle.formatting = true;
 		itemTitle.wordWrapWidth = 400;
-		((UnityEngine.Component)fillColor).renderer.enabled = false;
-		((UnityEngine.Component)((UnityEngine.Component)this).transform.Find("Fill")).gameObject.renderer.enabled = false;
+		fillColor.renderer.enabled = false;
+		transform.Find("Fill").gameObject.renderer.enabled = false;
 		Color raysColor = itemRays.color;
 		raysColor.a = 0.3f;
 		itemRays.color = raysColor;
@@ -338,8 +337,8 @@ public class ContentExposureItem : MonoBehaviour
 		itemTitle.formatting = true;
 		itemTitle.wordWrapWidth = 170;
 		// The arena title takes the subtitle's space, so the subtitle is hidden.
-		itemTitle.scale = new Vector3(0.32f, 0.32f, (float)1);
-		((UnityEngine.Component)itemSubtitle).gameObject.renderer.enabled = false;
+		itemTitle.scale = new Vector3(0.32f, 0.32f, 1);
+		itemSubtitle.gameObject.renderer.enabled = false;
 	}
 
 	public virtual void Main()
