@@ -64,11 +64,11 @@ public class ComparisonScreen : MonoBehaviour
         currentStateName = "uninitialized";
         allPlayerObjects = (ComparisonUser[])UnityEngine.Object.FindObjectsOfType(typeof(ComparisonUser));
         winBackground = (WinBackground)UnityEngine.Object.FindObjectOfType(typeof(WinBackground));
-        header = (tk2dBaseSprite)((GameObject)GameObject.Find("Header")).GetComponent(typeof(tk2dBaseSprite));
+        header = (tk2dBaseSprite)GameObject.Find("Header").GetComponent(typeof(tk2dBaseSprite));
         userProfileBar = (UserProfileBar)UnityEngine.Object.FindObjectOfType(typeof(UserProfileBar));
         shareButton = GameObject.Find("ShareButton");
         turnSummary = (TurnSummary)UnityEngine.Object.FindObjectOfType(typeof(TurnSummary));
-        finishLineBanner = (tk2dBaseSprite)((GameObject)GameObject.Find("FinishLineBanner")).GetComponent(typeof(tk2dBaseSprite));
+        finishLineBanner = (tk2dBaseSprite)GameObject.Find("FinishLineBanner").GetComponent(typeof(tk2dBaseSprite));
         finishLineText = (tk2dTextMesh)finishLineBanner.transform.GetComponentInChildren(typeof(tk2dTextMesh));
         finishLineBanner.gameObject.SetActive(false);
     }
@@ -76,11 +76,11 @@ public class ComparisonScreen : MonoBehaviour
     {
         setHeaderSize();
         config = (Config)UnityEngine.Object.FindObjectOfType(typeof(Config));
-        roundsLabel = (tk2dTextMesh)((GameObject)GameObject.Find("HeaderText")).GetComponent(typeof(tk2dTextMesh));
+        roundsLabel = (tk2dTextMesh)GameObject.Find("HeaderText").GetComponent(typeof(tk2dTextMesh));
         shareButton.SetActive(false);
         replayManager = (ReplayManager)UnityEngine.Object.FindObjectOfType(typeof(ReplayManager));
         if (replayManager == null)
-            replayManager = (ReplayManager)((GameObject)UnityEngine.Object.Instantiate(Resources.Load("GameHistory")) as UnityEngine.GameObject).GetComponent(typeof(ReplayManager));
+            replayManager = (ReplayManager)((GameObject)UnityEngine.Object.Instantiate(Resources.Load("GameHistory"))).GetComponent(typeof(ReplayManager));
         fbConnector = (FacebookConnector)UnityEngine.Object.FindObjectOfType(typeof(FacebookConnector));
         actionButton = (ActionButton)UnityEngine.Object.FindObjectOfType(typeof(ActionButton));
         backButton = (BackButton)UnityEngine.Object.FindObjectOfType(typeof(BackButton));
@@ -158,19 +158,19 @@ public class ComparisonScreen : MonoBehaviour
                 user.playerNumber = (config.loggedInPlayerNumber + 1) % config.numberOfPlayers;
             StartCoroutine(user.init());
             user.moonsterAppearance.updateFace(MoonsterFaceStates.face_worried_front);
-            Transform placeholderTransform = (Transform)((ComparisonUser)user).transform.Find("UserBackground/PlaceHolder");
+            Transform placeholderTransform = user.transform.Find("UserBackground/PlaceHolder");
             String fbId = replayManager.getFbUserIdByPlayerNumber(user.playerNumber);
-            StartCoroutine(fbConnector.displayPlayerImage(fbId, placeholderTransform, new Vector3(0.75f, 0.75f, 1), (PlayerHud)null));
+            StartCoroutine(fbConnector.displayPlayerImage(fbId, placeholderTransform, new Vector3(0.75f, 0.75f, 1), null));
             if (user.playerNumber == stasherPlayerNumber)
-                currentPlayersObject = (ComparisonUser)user;
+                currentPlayersObject = user;
             else
-                opponentPlayersObject = (ComparisonUser)user;
+                opponentPlayersObject = user;
             score = initialScores[user.playerNumber];
             user.updateScore(score, false);
             //first init
             if (leadersObject == null || score > leadersQuantity)
             {
-                leadersObject = (ComparisonUser)user;
+                leadersObject = user;
                 leadersQuantity = score;
             }
         }
@@ -550,7 +550,7 @@ public class ComparisonScreen : MonoBehaviour
             //first init
             if (leadersObject == null || score > leadersQuantity)
             {
-                leadersObject = (ComparisonUser)user;
+                leadersObject = user;
                 leadersQuantity = score;
             }
         }
@@ -762,11 +762,11 @@ public class ComparisonScreen : MonoBehaviour
             else
                 user.playerNumber = (config.loggedInPlayerNumber + 1) % config.numberOfPlayers;
             StartCoroutine(user.init());
-            Transform placeholderTransform = (Transform)((ComparisonUser)user).transform.Find("UserBackground/PlaceHolder");
+            Transform placeholderTransform = user.transform.Find("UserBackground/PlaceHolder");
             String fbId = replayManager.getFbUserIdByPlayerNumber(user.playerNumber);
-            StartCoroutine(fbConnector.displayPlayerImage(fbId, placeholderTransform, new Vector3(0.75f, 0.75f, 1), (PlayerHud)null));
+            StartCoroutine(fbConnector.displayPlayerImage(fbId, placeholderTransform, new Vector3(0.75f, 0.75f, 1), null));
             if (user.playerNumber == stasherPlayerNumber)
-                currentPlayersObject = (ComparisonUser)user;
+                currentPlayersObject = user;
             // Scores are used only when there are exactly two of them. Anything else counts as 0.
             if (replayManager.currentState && replayManager.currentState.moonsterScores != null && replayManager.currentState.moonsterScores.Length == 2)
                 score = replayManager.currentState.moonsterScores[user.playerNumber];
@@ -776,7 +776,7 @@ public class ComparisonScreen : MonoBehaviour
             //first init
             if (leadersObject == null || score > leadersQuantity)
             {
-                leadersObject = (ComparisonUser)user;
+                leadersObject = user;
                 leadersQuantity = score;
             }
         }
