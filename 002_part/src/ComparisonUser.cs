@@ -117,7 +117,7 @@ public class ComparisonUser : MonoBehaviour
 	//used by game manager to reset interface elements
 	public void uninit()
 	{
-		var tempBarFront = ((tk2dBaseSprite)gemBar.transform.Find("GemBarFront").GetComponent(typeof(tk2dBaseSprite)));
+		var gemBarFront = ((tk2dBaseSprite)gemBar.transform.Find("GemBarFront").GetComponent(typeof(tk2dBaseSprite)));
 		
 		nameLabel.text = string.Empty;
 		nameLabel.Commit();
@@ -147,12 +147,12 @@ public class ComparisonUser : MonoBehaviour
 		
 		gemBar.color = Color.white;
 		
-		tempBarFront.color = Color.white;
+		gemBarFront.color = Color.white;
 		// The filler height is zeroed directly after updateScore, which may have set it from a
 		// zero score.
-		Vector3 temp = filler.visibleSize;
-		temp.y = 0;
-		filler.visibleSize = temp;
+		Vector3 fillerSize = filler.visibleSize;
+		fillerSize.y = 0;
+		filler.visibleSize = fillerSize;
 	}
 	
 	public void Start()
@@ -199,7 +199,7 @@ public class ComparisonUser : MonoBehaviour
 		crown.renderer.enabled = false;
 		
 		
-		rays = (tk2dBaseSprite)((tk2dBaseSprite)leaderBadge.GetComponent(typeof(tk2dBaseSprite)));
+		rays = (tk2dBaseSprite)leaderBadge.GetComponent(typeof(tk2dBaseSprite));
 		
 		starBackground = (tk2dBaseSprite)gemBar.transform.Find("StarBackground").GetComponent(typeof(tk2dBaseSprite));
 		
@@ -245,7 +245,7 @@ public class ComparisonUser : MonoBehaviour
 	
 	public void color()
 	{		
-		var tempBarFront = ((tk2dBaseSprite)gemBar.transform.Find("GemBarFront").GetComponent(typeof(tk2dBaseSprite)));
+		var gemBarFront = ((tk2dBaseSprite)gemBar.transform.Find("GemBarFront").GetComponent(typeof(tk2dBaseSprite)));
 		
 		CustomizationLogic.getAppearanceByPlayerNumber(playerNumber, new ActionCallable(new Action<SimpleJSON.JSONNode>((appearance)=>{
 
@@ -269,7 +269,7 @@ public class ComparisonUser : MonoBehaviour
 			
 			gemBar.color = secondaryColor;
 			
-			tempBarFront.color = primaryColor;
+			gemBarFront.color = primaryColor;
 		})), 
         this);
 	}
@@ -292,12 +292,12 @@ public class ComparisonUser : MonoBehaviour
 		
 		// Maps the score onto bar height: with a bar of 200, threshold 50 and score 25, the filler
 		// gets 100 before scaling. Integer division drops the fraction.
-		var valueBased = (int)((targetScore * barHeight) / config.winThreshold);  
+		var fillerHeight = (int)((targetScore * barHeight) / config.winThreshold);  
 		
 		var barDimensions = filler.visibleSize;
 		
 		// Divided by the parent's scale so the filler matches the bar in the parent's space.
-		barDimensions.y = valueBased /transform.parent.localScale.y;
+		barDimensions.y = fillerHeight /transform.parent.localScale.y;
 
 		if (animate)
 		{
@@ -488,13 +488,13 @@ public class ComparisonUser : MonoBehaviour
 			
 			//correct a rounding error that sometimes makes the bar 1 pixel short
 			//more times than not filler is set to the size of the bar.  bar may < then filler after this so it needs to be corrected
-			var targetDimensions = Mathf.Min(this.targetDimensions.y, barHeight);
+			var targetHeight = Mathf.Min(this.targetDimensions.y, barHeight);
 			
-			var filterDimensions = filler.visibleSize;
+			var fillerDimensions = filler.visibleSize;
 			
-			filterDimensions.y = targetDimensions;
+			fillerDimensions.y = targetHeight;
 			
-			filler.visibleSize = filterDimensions;
+			filler.visibleSize = fillerDimensions;
 			
 			currentScore = targetScore;
 			
