@@ -25,17 +25,17 @@ public class Background : MonoBehaviour
 		screenHeight = (int)(((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y);
 		
 		Vector3 gradientSize = gradient.visibleSize;
-		gradientSize.x = (float)screenWidth;
-		gradientSize.y = (float)screenHeight;
+		gradientSize.x = screenWidth;
+		gradientSize.y = screenHeight;
 		gradient.visibleSize = gradientSize;
 		
 		Vector3 patternSize = pattern.visibleSize;
-		patternSize.x = (float)screenWidth;
-		patternSize.y = (float)screenHeight;
+		patternSize.x = screenWidth;
+		patternSize.y = screenHeight;
 		pattern.visibleSize = patternSize;
 		
 		Vector3 headerSize = header.visibleSize;
-		headerSize.x = (float)screenWidth;
+		headerSize.x = screenWidth;
 		// Only the header width is changed, so its height keeps its authored value.
 		header.visibleSize = headerSize;
 		

@@ -105,7 +105,7 @@ public class Booster : MonoBehaviour
         Vector3 forceForward = transform.rotation*Vector3.right;
 
         // A boostIntensity of 10 facing right gives an impulse of (10, 0, 0).
-        if (Boo.Lang.Runtime.RuntimeServices.EqualityOperator(force, null))
+        if (force == null)
             forceToAdd = forceForward*boostIntensity;
         else forceToAdd = (Vector3) force;
 

@@ -51,7 +51,7 @@ public class ButtonExtension : MonoBehaviour {
 	}
 	
 	public virtual void hide() {
-		Component[] rendererComps = ((Component[]) this.GetComponentsInChildren(typeof(UnityEngine.Renderer)));
+		Component[] rendererComps = this.GetComponentsInChildren(typeof(UnityEngine.Renderer));
 		Component rendererComp;
 		for( int index = 0, count = rendererComps.Length; index < count; ++index ) {
 			rendererComp = rendererComps[index];
@@ -63,7 +63,7 @@ public class ButtonExtension : MonoBehaviour {
 	}
 	
 	public virtual void show() {
-		Component[] rendererComps = ((Component[]) this.GetComponentsInChildren(typeof(UnityEngine.Renderer)));
+		Component[] rendererComps = this.GetComponentsInChildren(typeof(UnityEngine.Renderer));
 		this.gameObject.layer = 0;
 		Component rendererComp;
 		for( int index = 0, count = rendererComps.Length; index < count; ++index ) {
