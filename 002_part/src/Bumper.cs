@@ -53,12 +53,12 @@ public class Bumper : MonoBehaviour
     public virtual Color32[] getRandomColors()
     {
         Color32[] colors = new Color32[2];
-        // The int overload excludes the maximum, so num is 0..6 and every case below is reachable.
-        int num = Random.Range(0, 7);
+        // The int overload excludes the maximum, so colorIndex is 0..6 and every case below is reachable.
+        int colorIndex = Random.Range(0, 7);
 
-        num = num % 7;
+        colorIndex = colorIndex % 7;
 
-        switch (num)
+        switch (colorIndex)
         {
             case 1: 
                 colors[0] = new Color32(255, 202, 0, 255);
