@@ -424,28 +424,28 @@ public class CollectiblePowerup : MonoBehaviour
 		float diffHeight;
 		float diffWidth;
 		
-		float cameraHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
-		float cameraWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
+		float nativeWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
+		float nativeHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
 		
-		float nativeHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
-		float nativeWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
+		float targetWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
+		float targetHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
 		
 		Vector3 frameSize;
 		
 		// Branches on the target resolution's y/x ratio against 1.5. Each branch sets both frame
 		// axes from the native size plus the difference scaled from the target.
-		if (nativeWidth/nativeHeight > 1.5f)
+		if (targetHeight/targetWidth > 1.5f)
 		{
-			oldWidth = nativeWidth * cameraHeight / nativeHeight;
-			diffWidth = oldWidth - cameraWidth;
+			oldHeight = targetHeight * nativeWidth / targetWidth;
+			diffHeight = oldHeight - nativeHeight;
 			
-			float newHeight = cameraWidth + diffWidth;
+			float newHeight = nativeHeight + diffHeight;
 			
 			frameSize = frame.visibleSize;
 			frameSize.y = newHeight;
 			frame.visibleSize = frameSize;
 			
-			float newWidth = cameraHeight;
+			float newWidth = nativeWidth;
 			
 			frameSize = frame.visibleSize;
 			frameSize.x = newWidth;
@@ -453,20 +453,20 @@ public class CollectiblePowerup : MonoBehaviour
 		}
 		else
 		{
-			oldHeight = nativeHeight * cameraWidth / nativeWidth;
-			diffHeight = oldHeight - cameraHeight;
+			oldWidth = targetWidth * nativeHeight / targetHeight;
+			diffWidth = oldWidth - nativeWidth;
 			
-			float newWidth = frame.visibleSize.x + diffHeight;
+			float newWidth = frame.visibleSize.x + diffWidth;
 			frameSize = frame.visibleSize;
 			frameSize.x = newWidth;
 			frame.visibleSize = frameSize;
 			
-			float newHeight = cameraWidth;
+			float newHeight = nativeHeight;
 			frameSize = frame.visibleSize;
 			frameSize.y = newHeight;
 			frame.visibleSize = frameSize;
 			
-			float newWidth2 = cameraHeight + diffHeight;
+			float newWidth2 = nativeWidth + diffWidth;
 			frameSize = frame.visibleSize;
 			frameSize.x = newWidth2;
 			frame.visibleSize = frameSize;

@@ -786,26 +786,26 @@ public class ComparisonScreen : MonoBehaviour
 
     public virtual void setHeaderSize()
     {
-        float aRatio;
-        float diff;
         float scaledWidth;
-        float activeWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
-        float activeHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
-        float activeRatio = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
-        float nativeRatio = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
+        float diff;
+        float scaledHeight;
+        float nativeWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
+        float nativeHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
+        float targetWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
+        float targetHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
         // Above a 1.5 ratio the header takes the native width. Otherwise it grows by the gap
         // between the scaled width and the native width. For example, a target of 640x960 with a
         // native height of 960 gives 640 * 960 / 960 = 640, so the header grows by 640 minus the
         // native width.
-        if (!(nativeRatio / activeRatio <= 1.5f))
+        if (!(targetHeight / targetWidth <= 1.5f))
         {
-            scaledWidth = nativeRatio * activeWidth / activeRatio;
-            diff = scaledWidth - activeHeight;
-            header.visibleSize = new Vector3((activeWidth), header.visibleSize.y, header.visibleSize.z);
+            scaledHeight = targetHeight * nativeWidth / targetWidth;
+            diff = scaledHeight - nativeHeight;
+            header.visibleSize = new Vector3((nativeWidth), header.visibleSize.y, header.visibleSize.z);
             return;
         }
-        aRatio = (activeRatio * (activeHeight)) / (nativeRatio);
-        diff = aRatio - (activeWidth);
+        scaledWidth = (targetWidth * (nativeHeight)) / (targetHeight);
+        diff = scaledWidth - (nativeWidth);
         header.visibleSize = new Vector3(header.visibleSize.x + diff, header.visibleSize.y, header.visibleSize.z);
     }
 
