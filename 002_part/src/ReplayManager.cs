@@ -188,7 +188,6 @@ public class ReplayManager : MonoBehaviour
 	
 	public void onSessionState(JSONNode messageObject)
 	{
-		bool low = true;
 		Debug.Log("onSessionState");
 		inSession = true;
 		clearRecording();
@@ -267,9 +266,8 @@ public class ReplayManager : MonoBehaviour
 		config.passAndPlay = false;
 		config.enableReplay = true;
 
-		// low is always true, so this is just a check that passAndPlay is true; pass-and-play
-		// turns replay off.
-		if(data["passAndPlay"].AsBool == low)
+		// Pass-and-play turns replay off.
+		if(data["passAndPlay"].AsBool)
 		{
 			config.enableReplay = false;
 			config.passAndPlay = true;
@@ -502,11 +500,11 @@ public class ReplayManager : MonoBehaviour
 	/// </summary>
 	public void createRedoState()
 	{
-		State stateHolder = stateForRedo;
+		State previousRedoState = stateForRedo;
 		stateForRedo = State.createState();
 		stateForRedo.gameObject.name = "StateForRedo";
 		stateForRedo.save();
-		stateForRedo.previousState = stateHolder;
+		stateForRedo.previousState = previousRedoState;
 	}
 
 	public void saveCurrentState()
