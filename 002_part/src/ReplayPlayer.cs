@@ -63,16 +63,16 @@ public class ReplayPlayer : MonoBehaviour
 	
 	public virtual void onReplayTeleport(int teleportIdOrigin, int teleportIdDestination)
 	{
-		var teleportOrigin = (Teleport)replayManager.allTeleports[teleportIdOrigin];
-		var teleportDestination = (Teleport)replayManager.allTeleports[teleportIdDestination];
+		var teleportOrigin = replayManager.allTeleports[teleportIdOrigin];
+		var teleportDestination = replayManager.allTeleports[teleportIdDestination];
 		
 		StartCoroutine(teleportOrigin.onTeleportEnter(moonster, teleportDestination));
 	}
 	
 	public virtual void onReplayTheft(int stealerId, int victimId, int quantity)
 	{
-		var stealer = (Moonster)replayManager.getMoonsterByPlayerNumber(stealerId);
-		var victim = (Moonster)replayManager.getMoonsterByPlayerNumber(victimId);
+		var stealer = replayManager.getMoonsterByPlayerNumber(stealerId);
+		var victim = replayManager.getMoonsterByPlayerNumber(victimId);
 		
 		stealer.onTheft(victim, quantity);
 	}
@@ -106,7 +106,7 @@ public class ReplayPlayer : MonoBehaviour
 		Gem gem = null;
 		for (int i = 0; i < selectedGems.Length; i++)
 		{
-			gem = (Gem)replayManager.allGems[selectedGems[i]];
+			gem = replayManager.allGems[selectedGems[i]];
 			gem.isSuperJackpot = true;
 			gem.updateQuantity(10);
 		}

@@ -74,7 +74,7 @@ public class ReplayRecorder : MonoBehaviour
 		{
 			if (playground == null)
 				playground = (GameObject.Find("Playground")).transform;
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				yield break;
 			// Subtracting the playground rotation makes the angle field-relative; the player adds
@@ -85,7 +85,7 @@ public class ReplayRecorder : MonoBehaviour
 			// yet; it waits until it is nonzero.
 			yield return null;
 			if (rigidbody.velocity == Vector3.zero)
-				Debug.Log(System.String.Concat("Warning! the velocity of step with name", historyStep.gameObject.name, " is ZERO, yeildling till velocity is not 0"));
+				Debug.Log("Warning! the velocity of step with name" + historyStep.gameObject.name + " is ZERO, yeildling till velocity is not 0");
 			while (rigidbody.velocity == Vector3.zero)
 				yield return null;
 			historyStep.velocity = Quaternion.Inverse(playground.localRotation) * rigidbody.velocity;
@@ -96,7 +96,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.teleportIdOrigin = teleportOrigin.jsonId;
@@ -108,7 +108,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.stealerId = stealer.playerNumber;
@@ -121,7 +121,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.appliedState = appliedState;
@@ -136,7 +136,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.stashing = stashing;
@@ -156,7 +156,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.numberOfMinesInPayload = numberOfMinesInPayload;
@@ -169,7 +169,7 @@ public class ReplayRecorder : MonoBehaviour
 			playground = (GameObject.Find("Playground")).transform;
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.force = Quaternion.Inverse(playground.localRotation) * force;
@@ -180,7 +180,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.selectedGems = selectedGems;
@@ -191,7 +191,7 @@ public class ReplayRecorder : MonoBehaviour
 	{
 		if (config.enableReplay)
 		{
-			var historyStep = (HistoryStep)createStepObject(eventType);
+			var historyStep = createStepObject(eventType);
 			if (!historyStep)
 				return;
 			historyStep.powerupType = powerupType;
@@ -208,7 +208,7 @@ public class ReplayRecorder : MonoBehaviour
 			Debug.LogWarning("createStepObject called before currentHistoryItem was initialized, ignoring");
 			return null;
 		}
-		var stepObject = (HistoryStep)replayManager.currentHistoryItem.createStepObject();
+		var stepObject = replayManager.currentHistoryItem.createStepObject();
 		stepObject.eventName = eventType.ToString();
 		stepObject.playerNumber = moonster.playerNumber;
 		// The step stores the item's distance so far, which orders it within the item.
