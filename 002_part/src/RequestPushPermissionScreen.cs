@@ -48,10 +48,10 @@ public class RequestPushPermissionScreen : MonoBehaviour
         // Reads the saved appearance so the sign matches the creature's main body color.
         moonsterAppearance.load(JSON.Parse(PlayerPrefs.GetString("myMoonsterAppearance")));
         sign.color = (Color)moonsterAppearance.primaryBodyColor;
-        EventManager.subscribe("pushNotificationUserReject", (Boo.Lang.ICallable)new CallableAction(onPushNotificationUserReject), this);
-        EventManager.subscribe("pushNotificationUserAllow", (Boo.Lang.ICallable)new CallableAction(onPushNotificationUserApprove), this);
-        EventManager.subscribe("pushNotificationPopupComplete", (Boo.Lang.ICallable)new CallableAction(onScreenDone), this);
-        EventManager.subscribe("hardBackButtonPressed", (Boo.Lang.ICallable)new CallableAction(onPushNotificationUserReject), this);
+        EventManager.subscribe("pushNotificationUserReject", new CallableAction(onPushNotificationUserReject), this);
+        EventManager.subscribe("pushNotificationUserAllow", new CallableAction(onPushNotificationUserApprove), this);
+        EventManager.subscribe("pushNotificationPopupComplete", new CallableAction(onScreenDone), this);
+        EventManager.subscribe("hardBackButtonPressed", new CallableAction(onPushNotificationUserReject), this);
         AnalyticsWrapper.sendEvent("pushPermission:enter", JSON.Parse("{\"sendToMixpanel\": true}").AsObject);
     }
 
@@ -86,7 +86,7 @@ public class RequestPushPermissionScreen : MonoBehaviour
         AnalyticsWrapper.sendEvent("pushPermission:pressedAllow");
         // Waits delayToPushNotificationPopup seconds between the press and the system request.
         yield return new WaitForSeconds(delayToPushNotificationPopup);
-        if ((bool)pushNotificationManager)
+        if (pushNotificationManager)
         {
             AnalyticsWrapper.sendEvent("pushPermission:requested", JSON.Parse("{\"sendToMixpanel\": true}").AsObject);
             pushNotificationManager.register();

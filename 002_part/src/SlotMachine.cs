@@ -53,14 +53,14 @@ public class SlotMachine : MonoBehaviour
         clippingCamera = GameObject.Find("ClippedCamera").GetComponent<tk2dCamera>();
         screenWidth = Camera.main.GetComponent<tk2dCamera>().nativeResolutionWidth;
         screenHeight = Camera.main.GetComponent<tk2dCamera>().nativeResolutionHeight;
-        Vector3 backgroundSize = ((FenralinInteractiveObject)rollerBackground).visibleSize;
+        Vector3 backgroundSize = rollerBackground.visibleSize;
         // The roller frame is sized from the screen's native width, 60 units narrower; the
         // foreground is 36 narrower.
         backgroundSize.x = screenWidth - 60;
-        ((FenralinInteractiveObject)rollerBackground).visibleSize = backgroundSize;
-        Vector3 foregroundSize = ((FenralinInteractiveObject)rollerForeground).visibleSize;
+        rollerBackground.visibleSize = backgroundSize;
+        Vector3 foregroundSize = rollerForeground.visibleSize;
         foregroundSize.x = screenWidth - 36;
-        ((FenralinInteractiveObject)rollerForeground).visibleSize = foregroundSize;
+        rollerForeground.visibleSize = foregroundSize;
         float targetWidth = Camera.main.GetComponent<tk2dCamera>().TargetResolution.x;
         float targetHeight = Camera.main.GetComponent<tk2dCamera>().TargetResolution.y;
         // Target height scaled to the native width, e.g. 640x1136 target on 640 native width gives
@@ -68,7 +68,7 @@ public class SlotMachine : MonoBehaviour
         float scaledHeight = targetHeight * screenWidth / targetWidth;
         float verticalOffset = (scaledHeight - screenHeight) / 2f;
         float backgroundY = rollerBackground.transform.localPosition.y;
-        float backgroundHeight = ((FenralinInteractiveObject)rollerBackground).visibleSize.y;
+        float backgroundHeight = rollerBackground.visibleSize.y;
         float viewportHeight = clippingCamera.viewportRegion[3];
         // Taller than 1.5 height per width: the clip region is centred on the roller frame;
         // otherwise a fixed y of 525 is used.
@@ -83,13 +83,13 @@ public class SlotMachine : MonoBehaviour
         originalPosition = rollingContent.transform.position;
         // Every chosen item is stopped at this height.
         initialItemY = GameObject.Find("UndefinedBottom").transform.position.y;
-        EventManager.subscribe("levelComplete", (Boo.Lang.ICallable)new CallableAction(onLevelComplete), this);
+        EventManager.subscribe("levelComplete", new CallableAction(onLevelComplete), this);
         updateRepeatedItemPosition();
-        if ((bool)spinner)
+        if (spinner)
         {
             spinner.gameObject.SetActive(false);
         }
-        if ((bool)moonsterAppearance)
+        if (moonsterAppearance)
         {
             CustomizationLogic.getActiveMoonsterAppearance(new CallableAction<SimpleJSON.JSONNode>((SimpleJSON.JSONNode appearance) =>
             {
@@ -153,7 +153,7 @@ public class SlotMachine : MonoBehaviour
                     Vector3 selectedPosition = selectedObject.transform.position;
                     selectedPosition.y = initialItemY;
                     selectedObject.transform.position = selectedPosition;
-                    if ((bool)moonsterAppearance)
+                    if (moonsterAppearance)
                     {
                         moonsterAppearance.updateFace(MoonsterFaceStates.face_happy_front);
                     }
@@ -166,7 +166,7 @@ public class SlotMachine : MonoBehaviour
     public virtual void spin(object selectedObjectName)
     {
         AudioSource.PlayClipAtPoint(startSlotsSound, Camera.mainCamera.transform.position);
-        if ((bool)moonsterAppearance)
+        if (moonsterAppearance)
         {
             moonsterAppearance.updateFace(MoonsterFaceStates.face_happy_up);
         }
@@ -178,7 +178,7 @@ public class SlotMachine : MonoBehaviour
         }
         selectedObject = GameObject.Find((string)objectName);
         // Nothing rolls when no object has that name.
-        if ((bool)selectedObject)
+        if (selectedObject)
         {
             rolling = true;
             StartCoroutine_Auto(onDuration());
@@ -201,12 +201,12 @@ public class SlotMachine : MonoBehaviour
     {
         // Shows the spinner, if the scene has one, before loading; the level only loads when a
         // ReplayManager exists.
-        if ((bool)spinner)
+        if (spinner)
         {
             spinner.gameObject.SetActive(true);
         }
         ReplayManager replayManager = (ReplayManager)Object.FindObjectOfType(typeof(ReplayManager));
-        if ((bool)replayManager)
+        if (replayManager)
         {
             replayManager.loadSelectedLevel();
         }
