@@ -17,11 +17,10 @@ public class ResolutionDependant : MonoBehaviour
 	
 	public virtual void Start()
 	{
-		var zoomFactor = new float();
 		cameraComponent = (tk2dCamera)GetComponent(typeof(tk2dCamera));
-		zoomFactor = cameraComponent.TargetResolution.x;
-		cameraComponent.ZoomFactor = zoomFactor / resolutionFactor;
-		Debug.Log(System.String.Concat("this.cameraComponent.ZoomFactor = ", cameraComponent.ZoomFactor));
+		float targetWidth = cameraComponent.TargetResolution.x;
+		cameraComponent.ZoomFactor = targetWidth / resolutionFactor;
+		Debug.Log("this.cameraComponent.ZoomFactor = " + cameraComponent.ZoomFactor);
 	}
 	
 	public virtual void Update()

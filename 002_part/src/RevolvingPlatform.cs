@@ -31,8 +31,7 @@ public class RevolvingPlatform : MonoBehaviour
 		// Update is called once per frame
 		public virtual void Update ()
 		{
-				float angle = transform.localEulerAngles.z;
-				previousAngle = angle;
+				previousAngle = transform.localEulerAngles.z;
 		}
 		
 		/// <summary>

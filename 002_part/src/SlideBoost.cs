@@ -60,9 +60,8 @@ public class SlideBoost : MonoBehaviour
 						player.jump ();
 				}
 				// Resets depth after a trampoline jump starts and after any slide.
-				var newz = player.normalZIndex;
 				Vector3 localPosition = player.transform.localPosition;
-				localPosition.z = newz;
+				localPosition.z = player.normalZIndex;
 				player.transform.localPosition = localPosition;
 		}
 }
