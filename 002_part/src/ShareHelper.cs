@@ -98,11 +98,11 @@ public class ShareHelper : MonoBehaviour
 
         // Cleared before capturing, so exactly one screenshot is taken per request.
         takeScreenshot = false;
-        screenshotCoroutine();
+        captureScreenshot();
     }
 
 	// Crop captured image to the correct size (must match share minigames location/size)
-    public virtual void screenshotCoroutine()
+    public virtual void captureScreenshot()
     {
         tk2dCamera tk2dCamera = (tk2dCamera) GameObject.Find("tk2dCamera").GetComponent(typeof(tk2dCamera));
         int resX = (int) tk2dCamera.TargetResolution.x;
