@@ -315,6 +315,7 @@ public class State : MonoBehaviour
     public virtual void save()
     {
         int playerNumber;
+        int index;
         int mineIndex;
         int gemIndex;
         int brickIndex;
@@ -376,23 +377,23 @@ public class State : MonoBehaviour
         }
 
         // Gems & extra pulls
-        playerNumber = 0;
+        index = 0;
         int gemAndExtraPullLength = this.replayManager.allGems.Length;
         this.gemsAvialability = new bool[gemAndExtraPullLength];
         this.gemsQuantity = new int[gemAndExtraPullLength];
         foreach(Gem gem in this.replayManager.allGems)
         {
-            this.gemsAvialability[playerNumber] = gem.available;
-            this.gemsQuantity[playerNumber] = gem.quantity;
-            playerNumber++;
+            this.gemsAvialability[index] = gem.available;
+            this.gemsQuantity[index] = gem.quantity;
+            index++;
         }
-        playerNumber = 0;
+        index = 0;
         int extraPullAvailablilityLength = this.replayManager.allExtraPulls.Length;
         this.extraPullAvailability = new bool[extraPullAvailablilityLength];
         foreach(ExtraPull extraPull in this.replayManager.allExtraPulls)
         {
-            this.extraPullAvailability[playerNumber] = extraPull.available;
-            playerNumber++;
+            this.extraPullAvailability[index] = extraPull.available;
+            index++;
         }
 
         // Mines
@@ -416,9 +417,9 @@ public class State : MonoBehaviour
             spawnedGems = GameObject.FindGameObjectsWithTag("SpawnedGem");
             this.spawnedGemPositions = new Vector3[spawnedGems.Length];
             gemIndex = 0;
-            foreach(GameObject obj in spawnedGems)
+            foreach(GameObject spawnedGem in spawnedGems)
             {
-                this.spawnedGemPositions[gemIndex] = obj.transform.localPosition;
+                this.spawnedGemPositions[gemIndex] = spawnedGem.transform.localPosition;
                 gemIndex++;
             }
         }
@@ -439,13 +440,13 @@ public class State : MonoBehaviour
         if (this.replayManager.allCollectiblePowerups.Length > 0)
         {
             this.collectiblePowerups = new PowerupTypes[this.replayManager.allCollectiblePowerups.Length];
-            playerNumber = 0;
+            index = 0;
             foreach (CollectiblePowerup collectiblePowerup in this.replayManager.allCollectiblePowerups)
             {
                 // A picked-up collectible is stored as None, which apply reads as "disable".
-                if (collectiblePowerup.available) this.collectiblePowerups[playerNumber] = collectiblePowerup.powerupType;
-                else this.collectiblePowerups[playerNumber] = PowerupTypes.None;
-                playerNumber++;
+                if (collectiblePowerup.available) this.collectiblePowerups[index] = collectiblePowerup.powerupType;
+                else this.collectiblePowerups[index] = PowerupTypes.None;
+                index++;
             }
         }
         
@@ -453,13 +454,13 @@ public class State : MonoBehaviour
         if (this.replayManager.allMineDepots.Length > 0)
         {
             this.remainingDeploysPerDepot = new int[this.replayManager.allMineDepots.Length];
-            playerNumber = 0;
+            index = 0;
             foreach(MineDepot depot in this.replayManager.allMineDepots)
             {
                 // -1 marks a disabled depot, which apply reads back to disable it.
-                if (depot.isEnabled) this.remainingDeploysPerDepot[playerNumber] = depot.numOfRemainingDeploys;
-                else this.remainingDeploysPerDepot[playerNumber] = -1;
-                playerNumber++;
+                if (depot.isEnabled) this.remainingDeploysPerDepot[index] = depot.numOfRemainingDeploys;
+                else this.remainingDeploysPerDepot[index] = -1;
+                index++;
             }
         }
 
@@ -492,6 +493,7 @@ public class State : MonoBehaviour
         if(this.config.tutorial && !redo) return;
 
         int playerNumber;
+        int index;
         Moonster currentMoonster = null;
         Moonster otherMoonster = null;
         // Takes the other player as 1 minus the current one, so this only holds for two players
@@ -558,59 +560,59 @@ public class State : MonoBehaviour
             }
             
             // Gems
-            playerNumber = 0;
+            index = 0;
             foreach(Gem g in this.replayManager.allGems)
             {
                 // Stops at the shorter of the stored list and the scene list, so an unequal count
                 // leaves the extra scene gems untouched.
-                if(playerNumber >= this.gemsAvialability.Length) break;
-                g.available = this.gemsAvialability[playerNumber];
+                if(index >= this.gemsAvialability.Length) break;
+                g.available = this.gemsAvialability[index];
                 // Layer 11 is used for available gems and layer 9 for taken ones.
                 if(g.available) g.gameObject.layer = 11;
                 else g.gameObject.layer = 9;
-                g.updateQuantity(this.gemsQuantity[playerNumber]);
-                playerNumber++;
+                g.updateQuantity(this.gemsQuantity[index]);
+                index++;
             }
-            playerNumber = 0;
+            index = 0;
             foreach(ExtraPull extraPull in this.replayManager.allExtraPulls)
             {
-                if(playerNumber >= this.extraPullAvailability.Length) break;
-                extraPull.available = this.extraPullAvailability[playerNumber];
-                playerNumber++;
+                if(index >= this.extraPullAvailability.Length) break;
+                extraPull.available = this.extraPullAvailability[index];
+                index++;
             }
 
             // Collectible powerups
             if (redo)
             {
-                playerNumber = 0;
+                index = 0;
                 foreach (CollectiblePowerup collectiblePowerup in this.replayManager.allCollectiblePowerups)
                 {
-                    if (playerNumber >= this.collectiblePowerups.Length) break;
-                    if (this.collectiblePowerups[playerNumber] == PowerupTypes.None) collectiblePowerup.setEnabled(false);
+                    if (index >= this.collectiblePowerups.Length) break;
+                    if (this.collectiblePowerups[index] == PowerupTypes.None) collectiblePowerup.setEnabled(false);
                     else
                     {
-                        collectiblePowerup.setType(this.collectiblePowerups[playerNumber]);
+                        collectiblePowerup.setType(this.collectiblePowerups[index]);
                         collectiblePowerup.setEnabled(true);
                     }
-                    playerNumber++;
+                    index++;
                 }   
             }
             
             // Depots
             if (redo)
             {
-                playerNumber = 0;
+                index = 0;
                 foreach(MineDepot depot in this.replayManager.allMineDepots)
                 {
-                    if(playerNumber >= this.remainingDeploysPerDepot.Length) break;
-                    if (this.remainingDeploysPerDepot[playerNumber] == -1) depot.setIsEnabled(false);
+                    if(index >= this.remainingDeploysPerDepot.Length) break;
+                    if (this.remainingDeploysPerDepot[index] == -1) depot.setIsEnabled(false);
                     else
                     {
                         depot.setIsEnabled(true);
-                        depot.numOfRemainingDeploys = this.remainingDeploysPerDepot[playerNumber];
+                        depot.numOfRemainingDeploys = this.remainingDeploysPerDepot[index];
                         depot.checkIfFull();
                     }
-                    playerNumber++;
+                    index++;
                 }
 
                 if(powerSwitch) powerSwitch.isEnabled = this.powerSwitchEnabled;
@@ -692,15 +694,15 @@ public class State : MonoBehaviour
 
             if(!this.isDefault && this.explodingBrickStates != null && this.explodingBrickStates.Length > 0)
             {
-                playerNumber = 0;
+                index = 0;
                 
                 // Bricks are matched by the order FindObjectsOfType gives; save and apply both
                 // rely on that order being the same.
                 foreach(ExplodingBrick explodingBrick in explodingBricks)
                 {
-                    if(this.explodingBrickStates[playerNumber]) explodingBrick.hide();
+                    if(this.explodingBrickStates[index]) explodingBrick.hide();
                     else explodingBrick.show();
-                    playerNumber++;
+                    index++;
                 }
             }
 
