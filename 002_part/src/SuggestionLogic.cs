@@ -21,8 +21,8 @@ public class SuggestionLogic : MonoBehaviour {
     if(FindObjectOfType(typeof(SuggestionPanel))) { 
       return (SuggestionPanel) ((SuggestionPanel) FindObjectOfType(typeof(SuggestionPanel))).GetComponent(typeof(SuggestionPanel)); 
     } else {
-      GameObject tSuggestionPanel = Instantiate( Resources.Load("SuggestionPanel") ) as GameObject;
-      SuggestionPanel suggestionPanel = (SuggestionPanel) tSuggestionPanel.GetComponent(typeof(SuggestionPanel));
+      GameObject suggestionPanelObject = Instantiate( Resources.Load("SuggestionPanel") ) as GameObject;
+      SuggestionPanel suggestionPanel = (SuggestionPanel) suggestionPanelObject.GetComponent(typeof(SuggestionPanel));
 
       suggestionPanel.transform.parent = GameObject.Find("BottomMiddle").transform;
       suggestionPanel.transform.localPosition = suggestionPanel.originalPosition;

@@ -320,7 +320,7 @@ public class SuggestionPanel : MonoBehaviour {
 			}
 			// Fetched after the first wait, so a userData already cached from the previous
 			// suggestion is used without asking again.
-			userData = (UserData)fbConnector.getUserDataById (id);
+			userData = fbConnector.getUserDataById (id);
 		}
 
 		action.Call (new object[0]);
