@@ -92,16 +92,16 @@ public class Teleport : MonoBehaviour
 			// is the count left after skipping this teleport. With 3 destinations it draws 0 or 1
 			// and walks past self. An entry-only teleport is absent from the list, so it draws
 			// from all N.
-			int eenyMeeny = UnityEngine.Random.Range(0, allTeleports.Length - (isEntryOnly ? 0 : 1));
+			int randomIndex = UnityEngine.Random.Range(0, allTeleports.Length - (isEntryOnly ? 0 : 1));
 			foreach (Teleport teleport in allTeleports)
 			{
 				if (teleport == this) continue;
-				if (eenyMeeny == 0)
+				if (randomIndex == 0)
 				{
 					this.destination = teleport;
 					break;
 				}
-				eenyMeeny --;
+				randomIndex --;
 			}
 		}
 		else
@@ -135,7 +135,7 @@ public class Teleport : MonoBehaviour
 			overlappingMoonsterCounter --;
 	}
 
-	public virtual void onAnimationComplete (tk2dSpriteAnimator sprite, tk2dSpriteAnimationClip clip)
+	public virtual void onAnimationComplete (tk2dSpriteAnimator animator, tk2dSpriteAnimationClip clip)
 	{
 		// Only the end of a closing clip starts the wait. The open clip also finishes here and
 		// just resets the tint.
@@ -177,38 +177,35 @@ public class Teleport : MonoBehaviour
 		// is lost.
 		originalColor = sprite.color;
 		sprite.color = Color.black;
-		var temp = sprite.color;
-		temp.a = 0.6f;
-		sprite.color = temp;
+		var color = sprite.color;
+		color.a = 0.6f;
+		sprite.color = color;
 		var v = transform.localPosition;
 			
 		// Moving one unit toward the camera lifts the teleport above the overlay. onHideOverlay
 		// undoes it with +1, so the two must stay paired.
-		float temp2 = transform.localPosition.z - 1;
-		v = transform.localPosition; v.z = temp2; transform.localPosition = v;
+		v.z -= 1;
+		transform.localPosition = v;
 	}
 
 	public virtual void onHideOverlay ()
 	{
 		sprite.color = originalColor;
 		var v = transform.localPosition;
-		float temp = transform.localPosition.z + 1;
-		v = transform.localPosition; v.z = temp; transform.localPosition = v;
+		v.z += 1;
+		transform.localPosition = v;
 	}
 
 	public virtual Teleport[] getPossibleDestination ()
 	{
-		UnityScript.Lang.Array tempArray = new UnityScript.Lang.Array();
-		Teleport[] allTeleports = null;
+		UnityScript.Lang.Array destinations = new UnityScript.Lang.Array();
 		foreach (Teleport teleport in replayManager.allTeleports)
 		{
 			// Entry-only teleports can be entered but are never picked as an exit.
 			if (teleport.isEntryOnly) continue;
-			tempArray.Add(teleport);
+			destinations.Add(teleport);
 		}
-		allTeleports = tempArray.ToBuiltin(typeof(Teleport)) as Teleport[];
-			
-		return allTeleports;
+		return destinations.ToBuiltin(typeof(Teleport)) as Teleport[];
 	}
 
 	public virtual void Main ()
