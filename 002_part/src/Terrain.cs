@@ -45,8 +45,8 @@ public partial class Terrain : MonoBehaviour
 		// Crater walls skip all sprite setup. Their only role in collisions is to play a sound.
 		if (terrainType == TerrainTypes.CraterWall)
 			return;
-		sprite = (tk2dSprite)(GetComponent(typeof(tk2dSprite)));
-		texture = (tk2dSprite)((Component)transform.FindChild("Texture")).GetComponent(typeof(tk2dSprite));
+		sprite = (tk2dSprite)GetComponent(typeof(tk2dSprite));
+		texture = (tk2dSprite)transform.FindChild("Texture").GetComponent(typeof(tk2dSprite));
 		textureOriginalColor = texture.color;
 		childrens = transform.GetComponentsInChildren(typeof(Component));
 		originalColor = sprite.color;
@@ -168,7 +168,7 @@ public partial class Terrain : MonoBehaviour
 		coloredArea.transform.rotation = transform.rotation;
 		coloredAreaSprite.visibleSize = sprite.visibleSize;
 		// The overlay needs no collider of its own, so it does not add a second hit surface.
-		Destroy((MeshCollider)(coloredArea.GetComponent(typeof(MeshCollider))));
+		Destroy(coloredArea.GetComponent(typeof(MeshCollider)));
 	}
 
 	public virtual void onShowOverlay ()
@@ -189,13 +189,13 @@ public partial class Terrain : MonoBehaviour
 			// is shown again as a dimmed silhouette.
 			sprite.gameObject.renderer.enabled = true;
 			sprite.color = Color.black;
-			var temp = this.sprite.color;
-			temp.a = 0.3f;
-			sprite.color = temp;
+			var color = this.sprite.color;
+			color.a = 0.3f;
+			sprite.color = color;
 			var v = transform.localPosition;
 			
-			float temp1 = transform.localPosition.z - 1;
-			v = transform.localPosition; v.z = temp1; transform.localPosition = v;
+			v.z -= 1;
+			transform.localPosition = v;
 		}
 	}
 
@@ -214,8 +214,8 @@ public partial class Terrain : MonoBehaviour
 			}
 			sprite.color = originalColor;
 			var v = transform.localPosition;
-			float temp = transform.localPosition.z + 1;
-			v = transform.localPosition; v.z = temp; transform.localPosition = v;
+			v.z += 1;
+			transform.localPosition = v;
 		}
 	}
 
