@@ -27,11 +27,10 @@ public partial class TextureBarItem : MonoBehaviour {
 	}
 
 	public void onTextureSelectorItemClick() {
-		TextureSelector selector = textureSelector;
 		// Clicking the already selected texture does nothing, so no duplicate event or analytics.
-		if (selector.selectedTextureItem != this) {
-			selector.selectedTextureItem = this;
-			selector.onTextureSelectedManually();
+		if (textureSelector.selectedTextureItem != this) {
+			textureSelector.selectedTextureItem = this;
+			textureSelector.onTextureSelectedManually();
 		}
 	}
 }

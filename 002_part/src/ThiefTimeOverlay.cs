@@ -55,9 +55,8 @@ public class ThiefTimeOverlay : MonoBehaviour
 		pullBar = currentMoonster.pullBar;
 		
 		crater = (RectangleCrater) FindObjectOfType(typeof(RectangleCrater));
-		float temp = 0.1f;
 		// The crater's local z is set to 0.1 while the overlay is shown.
-		var v = crater.transform.localPosition; v.z = temp; crater.transform.localPosition = v;
+		var v = crater.transform.localPosition; v.z = 0.1f; crater.transform.localPosition = v;
 		originalClip = inGameMusic.clip;
 		originalClipTime = inGameMusic.time;
 		inGameMusic.clip = thiefTimeMusic;
@@ -92,18 +91,17 @@ public class ThiefTimeOverlay : MonoBehaviour
 		// angle.
 		int randomStartingAngle = UnityEngine.Random.Range(0, 360);
 		var v = instanceSiren.transform.localEulerAngles;
-		int temp = randomStartingAngle; v.z = temp; instanceSiren.transform.localEulerAngles = v;
-		int temp2 = 0;
+		v.z = randomStartingAngle; instanceSiren.transform.localEulerAngles = v;
 		v = instanceSiren.transform.localEulerAngles;
-		v.z = temp2;
+		v.z = 0;
 		instanceSiren.transform.localEulerAngles = v;
-		Vector3 z = instanceSiren.transform.localEulerAngles;
-		z.z = 360;
+		Vector3 targetAngles = instanceSiren.transform.localEulerAngles;
+		targetAngles.z = 360;
 		allSirens[index] = instanceSiren;
 		// An incremental loop adds 360 degrees each second, giving endless linear spin without
 		// snapping back.
 		HOTween.To(instanceSiren.transform, 1,
-			new TweenParms().Prop("localEulerAngles", z)
+			new TweenParms().Prop("localEulerAngles", targetAngles)
 				.Loops(-1, LoopType.Incremental)
 				.Ease(EaseType.Linear));
 			
@@ -122,13 +120,11 @@ public class ThiefTimeOverlay : MonoBehaviour
 		while (isBlinking)
 		{
 			yield return new WaitForSeconds(blinkDuration);
-			float temp = 0;
 			UnityEngine.Color targetColor = sprite.color;
-			targetColor.a = temp; sprite.color = targetColor;
+			targetColor.a = 0; sprite.color = targetColor;
 			yield return new WaitForSeconds(blinkDuration);
-			float temp2 = originalAlpha;
 			UnityEngine.Color targetColor2 = sprite.color;
-			targetColor2.a = temp2; sprite.color = targetColor2;
+			targetColor2.a = originalAlpha; sprite.color = targetColor2;
 		}
 			
 	}

@@ -81,7 +81,7 @@ public class TrackingHud : MonoBehaviour
 		// looks constant on screen.
 		if (initialSize != Vector3.zero) {
 			if ((sprite != null) && (sprite.Collection != null)) {
-				((FenralinInteractiveObject)sprite).visibleSize = initialSize / cameraZoomFactor;
+				sprite.visibleSize = initialSize / cameraZoomFactor;
 			}
 	
 			if ((label != null)) {
