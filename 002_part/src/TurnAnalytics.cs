@@ -51,17 +51,17 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
     }
     public  virtual  void Awake()
     {
-        this.config = ((Config)(UnityEngine.Object.FindObjectOfType(typeof(Config))));
-        this.tutorialLogic = ((TutorialLogic)(UnityEngine.Object.FindObjectOfType(typeof(TutorialLogic))));
-        this.turnLogic = ((TurnLogic)(UnityEngine.Object.FindObjectOfType(typeof(TurnLogic))));
+        this.config = (Config)UnityEngine.Object.FindObjectOfType(typeof(Config));
+        this.tutorialLogic = (TutorialLogic)UnityEngine.Object.FindObjectOfType(typeof(TutorialLogic));
+        this.turnLogic = (TurnLogic)UnityEngine.Object.FindObjectOfType(typeof(TurnLogic));
         // The XP manager is cached in a static and looked up only while unset, so later instances
         // reuse the first one found.
-        if (!(bool)((UnityEngine.Object)TurnAnalytics.xpManager))
-            TurnAnalytics.xpManager = ((XpManager)(UnityEngine.Object.FindObjectOfType(typeof(XpManager))));
+        if (!TurnAnalytics.xpManager)
+            TurnAnalytics.xpManager = (XpManager)UnityEngine.Object.FindObjectOfType(typeof(XpManager));
         // In the Comparison scene this component is only wanted during the tutorial, so outside it
         // the instance removes itself before Start subscribes to any events.
-        if (UnityEngine.Application.loadedLevelName == "Comparison" && (bool)((UnityEngine.Object)this.config) && !this.config.tutorial)
-            UnityEngine.Object.Destroy(((UnityEngine.Object)(this)));
+        if (UnityEngine.Application.loadedLevelName == "Comparison" && this.config && !this.config.tutorial)
+            UnityEngine.Object.Destroy(this);
     }
     public  virtual  void Start()
     {
@@ -69,19 +69,19 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
         // restarts add up; the static field alone would not survive a restart.
         if (UnityEngine.PlayerPrefs.HasKey("TutorialAttempts"))
             TurnAnalytics.tutorialAttempts = UnityEngine.PlayerPrefs.GetInt("TutorialAttempts");
-        EventManager.subscribe("onPullComplete", new EventCallback(new System.Action(this.onPullComplete)), ((object)(this)));
-        EventManager.subscribe("addPull", new EventCallback(new System.Func<int>(this.onAddPull)), ((object)(this)));
-        EventManager.subscribe("redo", new EventCallback(new System.Action(this.onRedo)), ((object)(this)));
-        EventManager.subscribe("chapterSuccess", new EventCallback(new System.Func<int>(this.onChapterSuccess)), ((object)(this)));
-        EventManager.subscribe("tutorialSuccess", new EventCallback(new System.Action(this.onTutorialSuccess)), ((object)(this)));
-        EventManager.subscribe("tutorialFailure", new EventCallback(new System.Action(this.onTutorialFailure)), ((object)(this)));
-        EventManager.subscribe("tutorialSkip", new EventCallback(new System.Action(this.onTutorialSkip)), ((object)(this)));
-        EventManager.subscribe("opponentHit", new EventCallback(new System.Action(this.onOpponentHit)), ((object)(this)));
-        EventManager.subscribe("onGemCollection", new EventCallback(new System.Action<int, bool, bool>(this.onGemCollection)), ((object)(this)));
-        EventManager.subscribe("move", new EventCallback(new System.Action<float>(this.onMove)), ((object)(this)));
-        EventManager.subscribe("turnStart", new EventCallback(new System.Action(this.onTurnStart)), ((object)(this)));
-        EventManager.subscribe("turnFinished", new EventCallback(new System.Action<bool>(this.onTurnFinished)), ((object)(this)));
-        EventManager.subscribe("touchAfterMovesEnded", new EventCallback(new System.Func<int>(this.onTouchAfterMovesEnded)), ((object)(this)));
+        EventManager.subscribe("onPullComplete", new EventCallback(new System.Action(this.onPullComplete)), this);
+        EventManager.subscribe("addPull", new EventCallback(new System.Func<int>(this.onAddPull)), this);
+        EventManager.subscribe("redo", new EventCallback(new System.Action(this.onRedo)), this);
+        EventManager.subscribe("chapterSuccess", new EventCallback(new System.Func<int>(this.onChapterSuccess)), this);
+        EventManager.subscribe("tutorialSuccess", new EventCallback(new System.Action(this.onTutorialSuccess)), this);
+        EventManager.subscribe("tutorialFailure", new EventCallback(new System.Action(this.onTutorialFailure)), this);
+        EventManager.subscribe("tutorialSkip", new EventCallback(new System.Action(this.onTutorialSkip)), this);
+        EventManager.subscribe("opponentHit", new EventCallback(new System.Action(this.onOpponentHit)), this);
+        EventManager.subscribe("onGemCollection", new EventCallback(new System.Action<int, bool, bool>(this.onGemCollection)), this);
+        EventManager.subscribe("move", new EventCallback(new System.Action<float>(this.onMove)), this);
+        EventManager.subscribe("turnStart", new EventCallback(new System.Action(this.onTurnStart)), this);
+        EventManager.subscribe("turnFinished", new EventCallback(new System.Action<bool>(this.onTurnFinished)), this);
+        EventManager.subscribe("touchAfterMovesEnded", new EventCallback(new System.Func<int>(this.onTouchAfterMovesEnded)), this);
         // Comparison scene names may also contain "Tutorial", so they are excluded to avoid a
         // spurious level-start event.
         if (UnityEngine.Application.loadedLevelName.Contains("Tutorial") && !UnityEngine.Application.loadedLevelName.Contains("Comparison"))
@@ -103,9 +103,9 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
         AnalyticsWrapper.sendEvent(prefix + "event");
         // A single touch after the moves ran out is not reported; only two or more are.
         if (this.touchesAfterMovesEnded > 1)
-            AnalyticsWrapper.sendEvent(prefix + "touchesAfterMovesEnded", ((float)(this.touchesAfterMovesEnded)));
+            AnalyticsWrapper.sendEvent(prefix + "touchesAfterMovesEnded", (float)this.touchesAfterMovesEnded);
         if (this.tutorialLogic.activeMoonster.quantity > this.tutorialLogic.manyGemsThreshold)
-            AnalyticsWrapper.sendEvent(prefix + "manyGemsCollected", ((float)(this.tutorialLogic.activeMoonster.quantity)));
+            AnalyticsWrapper.sendEvent(prefix + "manyGemsCollected", (float)this.tutorialLogic.activeMoonster.quantity);
         if (this.allMovesStrong)
             AnalyticsWrapper.sendEvent(prefix + "allMovesStrong");
         if (this.allMovesWeak)
@@ -114,7 +114,7 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
         // as a value.
         AnalyticsWrapper.sendEvent(prefix + this.sundropsCollected + "sundropsCollected");
         if (this.redosUsed > 0)
-            AnalyticsWrapper.sendEvent(prefix + "redos", ((float)(this.redosUsed)));
+            AnalyticsWrapper.sendEvent(prefix + "redos", (float)this.redosUsed);
         AnalyticsWrapper.sendEvent(prefix + this.opponentHits + "opponentHits");
     }
     public  virtual  void onTutorialLevelUp(string outcome)
@@ -124,7 +124,7 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
         string prefix = this.getTutorialEventPrefix(outcome);
         // The attempts count and the level timer must be read before the reset below, otherwise
         // every level-up would report zero attempts and the timer would already be restarted.
-        AnalyticsWrapper.sendEvent(prefix + "attemptsThisLevel", ((float)(TurnAnalytics.tutorialAttempts)));
+        AnalyticsWrapper.sendEvent(prefix + "attemptsThisLevel", (float)TurnAnalytics.tutorialAttempts);
         AnalyticsWrapper.sendEvent(prefix + "timeOnLevel", SimpleJSON.JSON.Parse("{\"timer\":\"tutorialLevel\"}").AsObject);
         this.resetTutorialAttempts();
         TurnAnalytics.tutorialMoves = 0;
@@ -187,8 +187,8 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
                 else
                 {
                     prefix = prefix + "fromLevel:";
-                    TutorialChapter tutorialChapter = ((TutorialChapter)(UnityEngine.Object.FindObjectOfType(typeof(TutorialChapter))));
-                    if ((bool)((UnityEngine.Object)tutorialChapter))
+                    TutorialChapter tutorialChapter = (TutorialChapter)UnityEngine.Object.FindObjectOfType(typeof(TutorialChapter));
+                    if (tutorialChapter)
                         prefix = prefix + ("chapter" + tutorialChapter.chapterIndex + ":");
                 }
         }
@@ -202,14 +202,14 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
         // "UserActivated" preference once a returning player ends a turn.
         if (isPaused && !AnalyticsWrapper.userActivated)
         {
-            if ((bool)((UnityEngine.Object)this.config) && this.config.tutorial)
+            if (this.config && this.config.tutorial)
                 this.sendTutorialBackgroundEvents();
             else
                 if (this.turnLogic.isReplayPlaying)
                     AnalyticsWrapper.sendEvent(AnalyticsWrapper.turnTypePrefix() + "replay:backgroundInActivation", SimpleJSON.JSON.Parse("{\"timer\":\"replay\", \"sendToMixpanel\": true}").AsObject);
                 else
                     if (UnityEngine.PlayerPrefs.HasKey("asyncTurnCompletedCounter") && UnityEngine.PlayerPrefs.GetInt("asyncTurnCompletedCounter") > 8)
-                        AnalyticsWrapper.sendEvent(AnalyticsWrapper.turnTypePrefix() + "turn:backgroundInActivation:turns", ((float)(UnityEngine.PlayerPrefs.GetInt("asyncTurnCompletedCounter"))));
+                        AnalyticsWrapper.sendEvent(AnalyticsWrapper.turnTypePrefix() + "turn:backgroundInActivation:turns", (float)UnityEngine.PlayerPrefs.GetInt("asyncTurnCompletedCounter"));
             // Submitting the queue right away lets the events leave before the app may be
             // suspended or killed in the background.
             GA_Queue.ForceSubmit();
@@ -218,17 +218,17 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
     public  virtual  void sendTutorialBackgroundEvents()
     {
         string prefix = this.getTutorialEventPrefix("backgroundInActivation");
-        AnalyticsWrapper.sendEvent(prefix + "attemptsThisLevel", ((float)(TurnAnalytics.tutorialAttempts)));
+        AnalyticsWrapper.sendEvent(prefix + "attemptsThisLevel", (float)TurnAnalytics.tutorialAttempts);
         // This sends movesMadeThisChapter, which onPullComplete increments and onChapterSuccess
         // resets.
-        AnalyticsWrapper.sendEvent(prefix + "attemptsThisChapter", ((float)(this.movesMadeThisChapter)));
+        AnalyticsWrapper.sendEvent(prefix + "attemptsThisChapter", (float)this.movesMadeThisChapter);
         AnalyticsWrapper.sendEvent(prefix + "timeOnLevel", SimpleJSON.JSON.Parse("{\"timer\":\"tutorialLevel\"}").AsObject);
         AnalyticsWrapper.sendEvent(prefix + this.redosUsed + "redos");
         if (TurnAnalytics.tutorialMoves > 0)
         {
-            AnalyticsWrapper.sendEvent(prefix + "moves", ((float)(TurnAnalytics.tutorialMoves)));
-            if ((bool)((UnityEngine.Object)this.tutorialLogic) && this.tutorialLogic.activeMoonster.quantity > this.tutorialLogic.manyGemsThreshold)
-                AnalyticsWrapper.sendEvent(prefix + "manyGemsCollected", ((float)(this.tutorialLogic.activeMoonster.quantity)));
+            AnalyticsWrapper.sendEvent(prefix + "moves", (float)TurnAnalytics.tutorialMoves);
+            if (this.tutorialLogic && this.tutorialLogic.activeMoonster.quantity > this.tutorialLogic.manyGemsThreshold)
+                AnalyticsWrapper.sendEvent(prefix + "manyGemsCollected", (float)this.tutorialLogic.activeMoonster.quantity);
             if (this.allMovesStrong)
                 AnalyticsWrapper.sendEvent(prefix + "allMovesStrong");
             if (this.allMovesWeak)
@@ -239,7 +239,7 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
         else
             AnalyticsWrapper.sendEvent(prefix + "noMoves");
         if (this.touchesAfterMovesEnded > 1)
-            AnalyticsWrapper.sendEvent(prefix + "touchesAfterMovesEnded", ((float)(this.touchesAfterMovesEnded)));
+            AnalyticsWrapper.sendEvent(prefix + "touchesAfterMovesEnded", (float)this.touchesAfterMovesEnded);
         // Runs after the background events, so anything listening for "sendFailureReplay" comes
         // after the analytics for this session.
         EventManager.trigger("sendFailureReplay");
@@ -260,19 +260,19 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
             UnityEngine.Debug.LogWarning("turnNumber = " + turnNumber);
             // XP counts collected and stolen gems alike, e.g. 10 collected plus 2 stolen at 5 XP
             // per gem gives 60.
-            xp = ((int)((this.gemsCollected + this.gemsStolen) * TurnAnalytics.xpManager.xpPerGem));
+            xp = (int)((this.gemsCollected + this.gemsStolen) * TurnAnalytics.xpManager.xpPerGem);
             AnalyticsWrapper.sendEvent(eventName + "duration", SimpleJSON.JSON.Parse("{\"timer\":\"turn\", \"sendToMixpanel\": true, \"recurringEvent\": true, " + "\"turnNumber\": " + turnNumber + ", \"turnNumberInLevel\": " + turnNumberInLevel + ", \"xpGained\": " + xp + "}").AsObject);
         }
         else
             AnalyticsWrapper.sendEvent(eventName + "duration", SimpleJSON.JSON.Parse("{\"timer\":\"turn\", \"sendToMixpanel\": true, \"recurringEvent\": true}").AsObject);
-        AnalyticsWrapper.sendEvent(eventName + "gemsCollected", ((float)(this.gemsCollected)));
+        AnalyticsWrapper.sendEvent(eventName + "gemsCollected", (float)this.gemsCollected);
         if (this.gemsStashed > 0)
-            AnalyticsWrapper.sendEvent(eventName + "gemsStashed", ((float)(this.gemsStashed)));
+            AnalyticsWrapper.sendEvent(eventName + "gemsStashed", (float)this.gemsStashed);
         if (this.gemsStolen > 0)
-            AnalyticsWrapper.sendEvent(eventName + "gemsStolen", ((float)(this.gemsStolen)));
-        AnalyticsWrapper.sendEvent(eventName + "moves", ((float)(this.moves)));
+            AnalyticsWrapper.sendEvent(eventName + "gemsStolen", (float)this.gemsStolen);
+        AnalyticsWrapper.sendEvent(eventName + "moves", (float)this.moves);
         if (this.redosUsed > 0)
-            AnalyticsWrapper.sendEvent(eventName + "redos", ((float)(this.redosUsed)));
+            AnalyticsWrapper.sendEvent(eventName + "redos", (float)this.redosUsed);
         if (AnalyticsWrapper.playedInPreviousVisit)
         {
             AnalyticsWrapper.sendEvent(eventName + "playedInPreviousVisit:<source>");
@@ -303,7 +303,7 @@ public class TurnAnalytics : UnityEngine.MonoBehaviour
     {
         redosUsed++;
         // A redo back to an empty active moonster clears the opponent hit count for the tutorial.
-        if ((bool)((UnityEngine.Object)this.tutorialLogic) && this.tutorialLogic.activeMoonster.quantity == 0)
+        if (this.tutorialLogic && this.tutorialLogic.activeMoonster.quantity == 0)
             this.opponentHits = 0;
     }
     internal  int onChapterSuccess()
