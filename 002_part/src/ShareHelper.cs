@@ -14,7 +14,7 @@ public class ShareHelper : MonoBehaviour
     FacebookConnector facebookConnector;
     GameObject shareSpinner;
 
-    string pendingWinShareKey;
+    string pendingShareKey;
     string linkName;
     string linkCaption;
 
@@ -81,10 +81,10 @@ public class ShareHelper : MonoBehaviour
         Debug.Log("onFbLogin");
         // Finishes a share that was deferred until login succeeded. The key is cleared afterwards
         // so the same share is not posted twice.
-        if ((string.IsNullOrEmpty(pendingWinShareKey)) == false)
+        if ((string.IsNullOrEmpty(pendingShareKey)) == false)
         {
-            actualShare(pendingWinShareKey);
-            pendingWinShareKey = null;
+            actualShare(pendingShareKey);
+            pendingShareKey = null;
         }
     }
 
@@ -187,7 +187,7 @@ public class ShareHelper : MonoBehaviour
         if (PlayerPrefs.GetString("facebookConnected") == "true")
             actualShare(keyName);
         else
-            pendingWinShareKey = keyName;
+            pendingShareKey = keyName;
     }
 
     // Calculate winning share copy and image, saves it on an object and returns it
