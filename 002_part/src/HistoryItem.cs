@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 [System.Serializable]
 public class HistoryItem : MonoBehaviour {
 	public virtual void Awake() {
-		replayManager = (ReplayManager)(((ReplayManager)Object.FindObjectOfType(typeof(ReplayManager))));
+		replayManager = (ReplayManager)Object.FindObjectOfType(typeof(ReplayManager));
 	}
 
 	public virtual void Start() {
@@ -126,7 +126,7 @@ public class HistoryItem : MonoBehaviour {
 	/// </summary>
 	public virtual void playHistoryStep(HistoryStep historyStep) {
 		Moonster moonsterOwner = replayManager.getMoonsterByPlayerNumber(historyStep.playerNumber);
-		ReplayPlayer stepReplayPlayer = (ReplayPlayer)(((ReplayPlayer)(moonsterOwner.GetComponent(typeof(ReplayPlayer)))));
+		ReplayPlayer stepReplayPlayer = (ReplayPlayer)moonsterOwner.GetComponent(typeof(ReplayPlayer));
 		string eventName = historyStep.eventName;
 		if (eventName == ReplayEventTypes.dragTail.ToString()) stepReplayPlayer.onReplayPull(historyStep.angle, historyStep.velocity, historyStep.originalPosition);
 		else if (eventName == ReplayEventTypes.collision.ToString()) stepReplayPlayer.onReplayCollision(historyStep.angle, historyStep.velocity, historyStep.originalPosition);

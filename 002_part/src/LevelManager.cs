@@ -6,8 +6,8 @@ using Object = UnityEngine.Object;
 [System.Serializable]
 public class LevelManager : MonoBehaviour {
 	public virtual void Start() {
-		config = (Config)(((Config)(Object.FindObjectOfType(typeof(Config)))));
-		replayManager = (ReplayManager)(((ReplayManager)(Object.FindObjectOfType(typeof(ReplayManager)))));
+		config = (Config)Object.FindObjectOfType(typeof(Config));
+		replayManager = (ReplayManager)Object.FindObjectOfType(typeof(ReplayManager));
 	}
 
 	public virtual void Update() {}

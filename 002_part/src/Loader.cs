@@ -58,14 +58,14 @@ public class Loader : MonoBehaviour {
 		}
 		// newUser wipes all prefs, including the facebookConnected flag set just above.
 		if (newUser) PlayerPrefs.DeleteAll();
-		gradient = (tk2dBaseSprite)(((tk2dBaseSprite)(GameObject.Find("Background").GetComponent(typeof(tk2dBaseSprite)))));
-		pattern = (tk2dBaseSprite)(((tk2dBaseSprite)(GameObject.Find("Pattern").GetComponent(typeof(tk2dBaseSprite)))));
+		gradient = (tk2dBaseSprite)GameObject.Find("Background").GetComponent(typeof(tk2dBaseSprite));
+		pattern = (tk2dBaseSprite)GameObject.Find("Pattern").GetComponent(typeof(tk2dBaseSprite));
 		if (SystemInfo.operatingSystem.StartsWith("Android OS 4.1")) {
 			Debug.Log("Some Android 4.1 devices have shader caching bugs, clearing cache");
 			Handheld.ClearShaderCache();
 		}
-		if (!((Config)(((Config)(Object.FindObjectOfType(typeof(Config))))))) Object.Instantiate((Resources.Load("Config")));
-		if (!((NativeDialogs)(((NativeDialogs)(Object.FindObjectOfType(typeof(NativeDialogs))))))) {
+		if (!((Config)Object.FindObjectOfType(typeof(Config)))) Object.Instantiate((Resources.Load("Config")));
+		if (!((NativeDialogs)Object.FindObjectOfType(typeof(NativeDialogs)))) {
 			GameObject ND = new GameObject("NativeDialogs");
 			ND.AddComponent(typeof(NativeDialogs));
 			Object.DontDestroyOnLoad(ND);
@@ -77,7 +77,7 @@ public class Loader : MonoBehaviour {
 	/// again, and so repeats the crash check.
 	/// </summary>
 	public virtual void OnApplicationPause(bool isPaused) {
-		if (!isPaused && pattern && !((Config)(((Config)(Object.FindObjectOfType(typeof(Config))))))) {
+		if (!isPaused && pattern && !((Config)Object.FindObjectOfType(typeof(Config)))) {
 			Debug.Log("Resumed after reset");
 			Start();
 		}
