@@ -25,7 +25,7 @@ public class KeepInViewport : MonoBehaviour
         {
             ok_margins=new Vector2(30,30);
         }
-        return (Vector2)Camera.main.ScreenToWorldPoint((Vector3)ok_margins);
+        return (Vector2)Camera.main.ScreenToWorldPoint(ok_margins);
     }
     
     public virtual Vector2 getTopRight()

@@ -38,7 +38,7 @@ public class LevelUpScreen : MonoBehaviour {
 		userProfileBar = GameObject.FindObjectOfType(typeof(UserProfileBar)) as UserProfileBar;
 		moonster = GameObject.FindObjectOfType(typeof(MoonsterAppearance)) as MoonsterAppearance;
 		actionButton = GameObject.Find("NextButton").GetComponent(typeof(FenralinButton)) as FenralinButton;
-		spinner = GameObject.Find("Spinner").gameObject as GameObject;
+		spinner = GameObject.Find("Spinner").gameObject;
 		messageBanner = GameObject.FindObjectOfType(typeof(MessageBanner)) as MessageBanner;
 		rays = GameObject.Find("Rays");
 		lastLevelIcon = GameObject.Find("LastLevelIcon");

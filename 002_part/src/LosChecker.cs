@@ -78,7 +78,7 @@ public class LosChecker : MonoBehaviour {
 		tk2dSprite sprite = (tk2dSprite)moonster.GetComponent(typeof(tk2dSprite));
 		// The sphere radius is half the sprite width, so the cast sweeps the player's full body
 		// rather than a thin line.
-		float radius = ((tk2dBaseSprite)sprite).GetBounds().extents.x;
+		float radius = sprite.GetBounds().extents.x;
 		
 		// The mask is per player, so the cast sees only what this player's body would collide
 		// with.

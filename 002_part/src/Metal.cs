@@ -45,7 +45,7 @@ public class Metal : MonoBehaviour {
 				// increment grows until the pull finishes at 1 and starts over once the target is
 				// dropped; e.g. speed 4 adds 0.04 a step, which takes 25 steps.
 				if(increment <= 1) {
-					increment += speed/(float)100;
+					increment += speed/100f;
 					transform.position = Vector3.Lerp(transform.position,magnetizedTarget.transform.position,increment);
 				}
 			}

@@ -123,11 +123,11 @@ public class Mine : MonoBehaviour
             if (moonster.quantity < gemDamage)
                 damage = moonster.quantity;
             else
-                damage = (int) gemDamage;
+                damage = gemDamage;
 
             Debug.Log("damage = " + damage);
 
-            if (!(bool)moonster.shield)
+            if (!moonster.shield)
             {
                 // The push adds boostIntensity along the current direction of travel; a creature
                 // at rest has a zero normalized velocity and gets no push.

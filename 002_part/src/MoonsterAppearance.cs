@@ -121,7 +121,7 @@ public class MoonsterAppearance : MonoBehaviour {
       secondaryBodyColor = json["secondaryBodyColor"].AsColor32;
       primaryTextureColor = json["primaryTextureColor"].AsColor32;
       secondaryTextureColor = json["secondaryTextureColor"].AsColor32;
-      textureName = (string) json["textureName"];
+      textureName = json["textureName"];
 
       // A texture name of egg puts the creature in egg form and skips colour and texture updates.
       if ( textureName == "egg" ) {
