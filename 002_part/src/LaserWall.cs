@@ -56,7 +56,7 @@ public class LaserWall : MonoBehaviour {
 	
 	public virtual IEnumerator OnTriggerEnter(Collider other) {
 		Moonster moonster = (Moonster)other.GetComponent(typeof(Moonster));
-		int damage = new int();
+		int damage = 0;
 		// isHitting blocks further hits until the whole sequence ends, shock time plus half a
 		// second.
 		if(moonster && !isHitting) {

@@ -108,7 +108,7 @@ public class Mine : MonoBehaviour
         (Moonster)collision.collider.GetComponent(typeof(Moonster));
 
         // Starts at zero, so a hit on a shielded creature or one with no gems takes nothing.
-        int damage = new int();
+        int damage = 0;
 
         //if a moonster was collided with and this relates to another players
         //moonster then show the hit effect and update the quantities.
