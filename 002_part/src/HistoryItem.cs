@@ -37,7 +37,7 @@ public class HistoryItem : MonoBehaviour {
 	}
 
 	public virtual void FixedUpdate() {
-		bool somestepsaredone = false;
+		bool someStepsAreWaiting = false;
 		if (isPlaying && !done)
 		{
 			// When no step moved the replay distance last frame, it advances by the manager's
@@ -76,13 +76,13 @@ public class HistoryItem : MonoBehaviour {
 					}
 					else
 					{
-						// Despite its name, this flag means at least one step is still waiting.
+						// This flag means at least one step is still waiting.
 						// When none is waiting, the replay ends.
-						somestepsaredone = true;
+						someStepsAreWaiting = true;
 					}
 				}
 			}
-			if (!somestepsaredone)
+			if (!someStepsAreWaiting)
 			{
 				done = true;
 				Debug.Log("replay of " + gameObject.name + " is done");
@@ -185,10 +185,10 @@ public class HistoryItem : MonoBehaviour {
 		state.transform.parent = transform;
 		state.gameObject.name = "InitialState";
 		state.load(json["initialState"].AsObject);
-		foreach (SimpleJSON.JSONNode list_json in json["steps"].Children)
+		foreach (SimpleJSON.JSONNode stepJson in json["steps"].Children)
 		{
 			step = createStepObject();
-			step.load(list_json.AsObject);
+			step.load(stepJson.AsObject);
 		}
 		allHistorySteps = GetComponentsInChildren(typeof(HistoryStep));
 	}
