@@ -14,32 +14,32 @@ public class KeepInViewport : MonoBehaviour
     
     public virtual Vector2 getBottomLeft()
     {
-        Vector2 ok_margins=default(Vector2);
+        Vector2 bottomLeftMargin=default(Vector2);
         // Margins are used only when exactly two are given: bottom-left then top-right, in screen
         // pixels; otherwise 30 px on each side.
         if (margins != null && Extensions.get_length(margins) == 2)
         {
-            ok_margins=this.margins[0];
+            bottomLeftMargin=this.margins[0];
         }
         else
         {
-            ok_margins=new Vector2(30,30);
+            bottomLeftMargin=new Vector2(30,30);
         }
-        return (Vector2)Camera.main.ScreenToWorldPoint(ok_margins);
+        return (Vector2)Camera.main.ScreenToWorldPoint(bottomLeftMargin);
     }
     
     public virtual Vector2 getTopRight()
     {
-        Vector2 ok_margins=default(Vector2);
+        Vector2 topRightMargin=default(Vector2);
         if (margins != null && Extensions.get_length(margins) == 2)
         {
-            ok_margins=this.margins[1];
+            topRightMargin=this.margins[1];
         }
         else
         {
-            ok_margins=new Vector2(30,30);
+            topRightMargin=new Vector2(30,30);
         }
-        return (Vector2)Camera.main.ScreenToWorldPoint(new Vector2(Screen.width,Screen.height)-ok_margins);
+        return (Vector2)Camera.main.ScreenToWorldPoint(new Vector2(Screen.width,Screen.height)-topRightMargin);
     }
     
     public virtual bool isInViewPort()

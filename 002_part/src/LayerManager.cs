@@ -14,9 +14,9 @@ public class LayerManager : MonoBehaviour {
 
 	public static void recursiveSetLayer(Transform transform, int layer) {
 		transform.gameObject.layer = layer;
-		foreach (Transform transform2 in transform)
+		foreach (Transform child in transform)
 		{
-			recursiveSetLayer(transform2, layer);
+			recursiveSetLayer(child, layer);
 		}
 	}
 

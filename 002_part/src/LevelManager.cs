@@ -34,8 +34,8 @@ public class LevelManager : MonoBehaviour {
 			// emptied. Its effect depends on the order in which items are iterated.
 			if (contentItem.HasKey("disallowArena") && arenasAvailable.Count > 1)
 			{
-				int _disallowArena = arenasAvailable.IndexOf(contentItem["disallowArena"].AsInt);
-				if (_disallowArena >= 0) arenasAvailable.RemoveAt(_disallowArena);
+				int disallowedIndex = arenasAvailable.IndexOf(contentItem["disallowArena"].AsInt);
+				if (disallowedIndex >= 0) arenasAvailable.RemoveAt(disallowedIndex);
 			}
 		});
 		// If no item allows an arena, Count is 0 and indexing here throws.

@@ -149,8 +149,8 @@ public class LevelUpScreen : MonoBehaviour {
 	}
 	
 	public virtual void setHeaderSize(){
-		float headerPercentN;
-		float headerPercentT;
+		float extraWidth;
+		float extraHeight;
 		float nativeWidthToUse;
 		float nativeHeightToUse;
 		
@@ -164,15 +164,15 @@ public class LevelUpScreen : MonoBehaviour {
 		{
 			// With native 640x960 and target 750x1334, height used is 1334*(640/750) ≈ 1138.
 			nativeHeightToUse = TargetHeight*(nativeWidth/TargetWidth);
-			headerPercentT = nativeHeightToUse-nativeHeight;
+			extraHeight = nativeHeightToUse-nativeHeight;
 			nativeWidthToUse = nativeWidth;
 			header.visibleSize = new Vector3(nativeWidthToUse, header.visibleSize.y, header.visibleSize.z);
 		}
 		else
 		{
 			nativeWidthToUse = TargetWidth*(nativeHeight/TargetHeight);
-			headerPercentN = nativeWidthToUse-nativeWidth;
-			header.visibleSize = new Vector3(header.visibleSize.x + headerPercentN, header.visibleSize.y, header.visibleSize.z);
+			extraWidth = nativeWidthToUse-nativeWidth;
+			header.visibleSize = new Vector3(header.visibleSize.x + extraWidth, header.visibleSize.y, header.visibleSize.z);
 		}
 	}
 	

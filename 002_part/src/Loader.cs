@@ -11,7 +11,7 @@ public class Loader : MonoBehaviour {
 	public virtual void checkIfLastRunCrashe() {
 		string levelEntered = null;
 		string leavingLevel = null;
-		string levelOnLose = null;
+		string playingLevel = null;
 		string deviceInfo = "SystemInfo.deviceModel:" + SystemInfo.deviceModel + "SystemInfo.deviceName:" + SystemInfo.deviceName + ", SystemInfo.graphicsMemorySize:" + SystemInfo.graphicsMemorySize + ", SystemInfo.operatingSystem:" + SystemInfo.operatingSystem + ", SystemInfo.systemMemorySize:" + SystemInfo.systemMemorySize + ", SystemInfo.processorType:" + SystemInfo.processorType + ", SystemInfo.processorCount:" + SystemInfo.processorCount + ", SystemInfo.graphicsShaderLevel:" + SystemInfo.graphicsShaderLevel;
 		Debug.Log("deviceInfo: " + deviceInfo);
 		// A load-in-progress crash takes precedence over a crash during play. Each case sends a
@@ -25,11 +25,11 @@ public class Loader : MonoBehaviour {
 			Debug.LogError("There was an assumed crash, loading level = " + levelEntered + ", leaving the level = " + leavingLevel);
 		}
 		else if (PlayerPrefs.HasKey("playing_level")) {
-			levelOnLose = (PlayerPrefs.GetString("playing_level"));
-			AnalyticsWrapper.sendEvent("assumedCrash:levelPlaying:" + levelOnLose + ":lastEvent-" + AnalyticsWrapper.getLastEventName() + ":" + SystemInfo.operatingSystem + ":" + SystemInfo.systemMemorySize + ":" + SystemInfo.deviceModel);
-			deviceInfo += ", assumedCrash:levelPlaying:" + levelOnLose + ":lastEvent-" + AnalyticsWrapper.getLastEventName();
+			playingLevel = (PlayerPrefs.GetString("playing_level"));
+			AnalyticsWrapper.sendEvent("assumedCrash:levelPlaying:" + playingLevel + ":lastEvent-" + AnalyticsWrapper.getLastEventName() + ":" + SystemInfo.operatingSystem + ":" + SystemInfo.systemMemorySize + ":" + SystemInfo.deviceModel);
+			deviceInfo += ", assumedCrash:levelPlaying:" + playingLevel + ":lastEvent-" + AnalyticsWrapper.getLastEventName();
 			AnalyticsWrapper.sendEvent(GA_Error.SeverityType.critical, deviceInfo);
-			Debug.LogError("There was an assumed crash, playing level = " + levelOnLose);
+			Debug.LogError("There was an assumed crash, playing level = " + playingLevel);
 		}
 		else {
 			AnalyticsWrapper.sendEvent("noCrash" + ":" + SystemInfo.operatingSystem + ":" + SystemInfo.systemMemorySize + ":" + SystemInfo.deviceModel);
