@@ -200,9 +200,9 @@ public class Mine : MonoBehaviour
                 angleRandom
             );
 
-        Vector3 holoVector = gem.transform.right * distanceRandom;
+        Vector3 scatterOffset = gem.transform.right * distanceRandom;
 
-        Vector3 finalPosition = gem.transform.position + holoVector;
+        Vector3 finalPosition = gem.transform.position + scatterOffset;
 
         Holoville.HOTween.HOTween.To(gem.transform, 1,
             new Holoville.HOTween.TweenParms().Prop("position", finalPosition)

@@ -119,22 +119,22 @@ public class MineDepot : MonoBehaviour
 
     public virtual void OnTriggerEnter(Collider other)
     {
-        MineDeployer moonster = (MineDeployer)other.GetComponent(typeof(MineDeployer));
+        MineDeployer deployer = (MineDeployer)other.GetComponent(typeof(MineDeployer));
 
-        if (moonster)
+        if (deployer)
         {
             // Only the latest depot entered is kept; leaving another one does not clear it.
-            moonster.nearbyDepot = this;
+            deployer.nearbyDepot = this;
         }
     }
 
     public virtual void OnTriggerExit(Collider other)
     {
-        MineDeployer moonster = (MineDeployer)other.GetComponent(typeof(MineDeployer));
+        MineDeployer deployer = (MineDeployer)other.GetComponent(typeof(MineDeployer));
 
-        if (moonster && moonster.nearbyDepot == this)
+        if (deployer && deployer.nearbyDepot == this)
         {
-            moonster.nearbyDepot = null;
+            deployer.nearbyDepot = null;
         }
     }
 

@@ -33,9 +33,9 @@ public class ModalPopup : MonoBehaviour {
 
     // opacity is a percentage, so 40 becomes an alpha of 0.4; values above 100 give an alpha above
     // 1.
-    var f = opacity / 100;
+    var alpha = opacity / 100;
     var color = modalBackground.color;
-    color.a = f;
+    color.a = alpha;
     modalBackground.color = color;
 
     EventManager.subscribe("closePopup", onCloseButton, this);

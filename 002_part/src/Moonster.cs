@@ -572,18 +572,18 @@ public class Moonster : MonoBehaviour {
 	private ReplayRecorder replayRecorder;
 	private Magnet magnet;
 	private Vector3 storedVelocity;
-	private Vector3 storedAngularPosition;
+	private Vector3 storedAngularVelocity;
 	public virtual IEnumerator pause() {
 		// Waits for a physics step so the velocity that is saved includes the forces from the
 		// current step.
 		yield return new WaitForFixedUpdate();
 		storedVelocity = rigidbody.velocity;
-		storedAngularPosition = rigidbody.angularVelocity;
+		storedAngularVelocity = rigidbody.angularVelocity;
 		stop ();
 	}
 	public virtual void resume() {
 		rigidbody.velocity = storedVelocity;
-		rigidbody.angularVelocity = storedAngularPosition;
+		rigidbody.angularVelocity = storedAngularVelocity;
 	}
 
 	public virtual TrailRenderer addTrail () {
@@ -684,8 +684,8 @@ public class Moonster : MonoBehaviour {
 	public virtual void activateCocoonIfUnlocked () {
 		// Whether the force field is unlocked depends on this player's own level, not on the local
 		// user.
-		int returnLevel = replayManager.getCurrentLevelByPlayerNumber (playerNumber);
-		if (ContentManager.isContentItemUnlockedAtLevel ("powerup_ForceField", returnLevel))
+		int playerLevel = replayManager.getCurrentLevelByPlayerNumber (playerNumber);
+		if (ContentManager.isContentItemUnlockedAtLevel ("powerup_ForceField", playerLevel))
 			StartCoroutine (setCocooned (true));
 	}
 
