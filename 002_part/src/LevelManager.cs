@@ -6,8 +6,8 @@ using Object = UnityEngine.Object;
 [System.Serializable]
 public class LevelManager : MonoBehaviour {
 	public virtual void Start() {
-		config = (Config)(((Config)(Object.FindObjectOfType(typeof(Config)))));
-		replayManager = (ReplayManager)(((ReplayManager)(Object.FindObjectOfType(typeof(ReplayManager)))));
+		config = (Config)Object.FindObjectOfType(typeof(Config));
+		replayManager = (ReplayManager)Object.FindObjectOfType(typeof(ReplayManager));
 	}
 
 	public virtual void Update() {}
@@ -34,8 +34,8 @@ public class LevelManager : MonoBehaviour {
 			// emptied. Its effect depends on the order in which items are iterated.
 			if (contentItem.HasKey("disallowArena") && arenasAvailable.Count > 1)
 			{
-				int _disallowArena = arenasAvailable.IndexOf(contentItem["disallowArena"].AsInt);
-				if (_disallowArena >= 0) arenasAvailable.RemoveAt(_disallowArena);
+				int disallowedIndex = arenasAvailable.IndexOf(contentItem["disallowArena"].AsInt);
+				if (disallowedIndex >= 0) arenasAvailable.RemoveAt(disallowedIndex);
 			}
 		});
 		// If no item allows an arena, Count is 0 and indexing here throws.

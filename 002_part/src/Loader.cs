@@ -11,7 +11,7 @@ public class Loader : MonoBehaviour {
 	public virtual void checkIfLastRunCrashe() {
 		string levelEntered = null;
 		string leavingLevel = null;
-		string levelOnLose = null;
+		string playingLevel = null;
 		string deviceInfo = "SystemInfo.deviceModel:" + SystemInfo.deviceModel + "SystemInfo.deviceName:" + SystemInfo.deviceName + ", SystemInfo.graphicsMemorySize:" + SystemInfo.graphicsMemorySize + ", SystemInfo.operatingSystem:" + SystemInfo.operatingSystem + ", SystemInfo.systemMemorySize:" + SystemInfo.systemMemorySize + ", SystemInfo.processorType:" + SystemInfo.processorType + ", SystemInfo.processorCount:" + SystemInfo.processorCount + ", SystemInfo.graphicsShaderLevel:" + SystemInfo.graphicsShaderLevel;
 		Debug.Log("deviceInfo: " + deviceInfo);
 		// A load-in-progress crash takes precedence over a crash during play. Each case sends a
@@ -25,11 +25,11 @@ public class Loader : MonoBehaviour {
 			Debug.LogError("There was an assumed crash, loading level = " + levelEntered + ", leaving the level = " + leavingLevel);
 		}
 		else if (PlayerPrefs.HasKey("playing_level")) {
-			levelOnLose = (PlayerPrefs.GetString("playing_level"));
-			AnalyticsWrapper.sendEvent("assumedCrash:levelPlaying:" + levelOnLose + ":lastEvent-" + AnalyticsWrapper.getLastEventName() + ":" + SystemInfo.operatingSystem + ":" + SystemInfo.systemMemorySize + ":" + SystemInfo.deviceModel);
-			deviceInfo += ", assumedCrash:levelPlaying:" + levelOnLose + ":lastEvent-" + AnalyticsWrapper.getLastEventName();
+			playingLevel = (PlayerPrefs.GetString("playing_level"));
+			AnalyticsWrapper.sendEvent("assumedCrash:levelPlaying:" + playingLevel + ":lastEvent-" + AnalyticsWrapper.getLastEventName() + ":" + SystemInfo.operatingSystem + ":" + SystemInfo.systemMemorySize + ":" + SystemInfo.deviceModel);
+			deviceInfo += ", assumedCrash:levelPlaying:" + playingLevel + ":lastEvent-" + AnalyticsWrapper.getLastEventName();
 			AnalyticsWrapper.sendEvent(GA_Error.SeverityType.critical, deviceInfo);
-			Debug.LogError("There was an assumed crash, playing level = " + levelOnLose);
+			Debug.LogError("There was an assumed crash, playing level = " + playingLevel);
 		}
 		else {
 			AnalyticsWrapper.sendEvent("noCrash" + ":" + SystemInfo.operatingSystem + ":" + SystemInfo.systemMemorySize + ":" + SystemInfo.deviceModel);
@@ -58,14 +58,14 @@ public class Loader : MonoBehaviour {
 		}
 		// newUser wipes all prefs, including the facebookConnected flag set just above.
 		if (newUser) PlayerPrefs.DeleteAll();
-		gradient = (tk2dBaseSprite)(((tk2dBaseSprite)(GameObject.Find("Background").GetComponent(typeof(tk2dBaseSprite)))));
-		pattern = (tk2dBaseSprite)(((tk2dBaseSprite)(GameObject.Find("Pattern").GetComponent(typeof(tk2dBaseSprite)))));
+		gradient = (tk2dBaseSprite)GameObject.Find("Background").GetComponent(typeof(tk2dBaseSprite));
+		pattern = (tk2dBaseSprite)GameObject.Find("Pattern").GetComponent(typeof(tk2dBaseSprite));
 		if (SystemInfo.operatingSystem.StartsWith("Android OS 4.1")) {
 			Debug.Log("Some Android 4.1 devices have shader caching bugs, clearing cache");
 			Handheld.ClearShaderCache();
 		}
-		if (!((Config)(((Config)(Object.FindObjectOfType(typeof(Config))))))) Object.Instantiate((Resources.Load("Config")));
-		if (!((NativeDialogs)(((NativeDialogs)(Object.FindObjectOfType(typeof(NativeDialogs))))))) {
+		if (!((Config)Object.FindObjectOfType(typeof(Config)))) Object.Instantiate((Resources.Load("Config")));
+		if (!((NativeDialogs)Object.FindObjectOfType(typeof(NativeDialogs)))) {
 			GameObject ND = new GameObject("NativeDialogs");
 			ND.AddComponent(typeof(NativeDialogs));
 			Object.DontDestroyOnLoad(ND);
@@ -77,7 +77,7 @@ public class Loader : MonoBehaviour {
 	/// again, and so repeats the crash check.
 	/// </summary>
 	public virtual void OnApplicationPause(bool isPaused) {
-		if (!isPaused && pattern && !((Config)(((Config)(Object.FindObjectOfType(typeof(Config))))))) {
+		if (!isPaused && pattern && !((Config)Object.FindObjectOfType(typeof(Config)))) {
 			Debug.Log("Resumed after reset");
 			Start();
 		}

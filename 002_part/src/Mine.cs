@@ -108,7 +108,7 @@ public class Mine : MonoBehaviour
         (Moonster)collision.collider.GetComponent(typeof(Moonster));
 
         // Starts at zero, so a hit on a shielded creature or one with no gems takes nothing.
-        int damage = new int();
+        int damage = 0;
 
         //if a moonster was collided with and this relates to another players
         //moonster then show the hit effect and update the quantities.
@@ -123,11 +123,11 @@ public class Mine : MonoBehaviour
             if (moonster.quantity < gemDamage)
                 damage = moonster.quantity;
             else
-                damage = (int) gemDamage;
+                damage = gemDamage;
 
             Debug.Log("damage = " + damage);
 
-            if (!(bool)moonster.shield)
+            if (!moonster.shield)
             {
                 // The push adds boostIntensity along the current direction of travel; a creature
                 // at rest has a zero normalized velocity and gets no push.
@@ -200,9 +200,9 @@ public class Mine : MonoBehaviour
                 angleRandom
             );
 
-        Vector3 holoVector = gem.transform.right * distanceRandom;
+        Vector3 scatterOffset = gem.transform.right * distanceRandom;
 
-        Vector3 finalPosition = gem.transform.position + holoVector;
+        Vector3 finalPosition = gem.transform.position + scatterOffset;
 
         Holoville.HOTween.HOTween.To(gem.transform, 1,
             new Holoville.HOTween.TweenParms().Prop("position", finalPosition)
