@@ -112,10 +112,10 @@ public class TurnLogic : MonoBehaviour
             Moonster[] moonsters = allMoonsters;
             for (int count = moonsters.Length; i < count; i++)
             {
-                Moonster clone = moonsters[i] as Moonster;
-                if (clone.playerNumber == currentPlayerNumber)
+                Moonster moonster = moonsters[i];
+                if (moonster.playerNumber == currentPlayerNumber)
                 {
-                    currentPlayer = clone;
+                    currentPlayer = moonster;
                     currentPlayer.setCurrentPlayer(true);
                     break;
                 }
@@ -177,7 +177,7 @@ public class TurnLogic : MonoBehaviour
         Teleport[] teleports = this.replayManager.allTeleports;
         for (int count = teleports.Length; i < count; i++)
         {
-            Teleport teleport = teleports[i] as Teleport;
+            Teleport teleport = teleports[i];
             teleport.isActive=true;
             teleport.updateIsActive();
         }
@@ -189,7 +189,7 @@ public class TurnLogic : MonoBehaviour
         MineDepot[] mineDepots = this.replayManager.allMineDepots;
         for (int count = mineDepots.Length; i < count; i++)
         {
-            MineDepot mine_depot = mineDepots[i] as MineDepot;
+            MineDepot mine_depot = mineDepots[i];
             // Every depot starts the turn disabled.
             mine_depot.setIsEnabled(false);
         }
@@ -201,7 +201,7 @@ public class TurnLogic : MonoBehaviour
         ExtraPull[] extra_pulls=((ExtraPull[])(UnityEngine.Object.FindObjectsOfType(typeof(ExtraPull))));
         for (int count = extra_pulls.Length; i < count; i++)
         {
-            ExtraPull extra_pull = extra_pulls[i] as ExtraPull;
+            ExtraPull extra_pull = extra_pulls[i];
             // Extra pulls granted as powerups are left untouched; only board pickups are made
             // available again.
             if (!extra_pull.isPowerup)
@@ -237,7 +237,7 @@ public class TurnLogic : MonoBehaviour
         FinishLine[] lines = this.finishLines;
         for (int count = lines.Length; i < count; i++)
         {
-            FinishLine finish_line = lines[i] as FinishLine;
+            FinishLine finish_line = lines[i];
             finish_line.updateDoorsState();
         }
     }
@@ -289,7 +289,7 @@ public class TurnLogic : MonoBehaviour
         }
         if (this.loaderGraphic)
         {
-            ((GameObject)this.loaderGraphic.gameObject).SetActive(false);
+            this.loaderGraphic.gameObject.SetActive(false);
         }
     }
     
@@ -364,7 +364,7 @@ public class TurnLogic : MonoBehaviour
         Gem[] gems = this.replayManager.allGems;
         for (int count = gems.Length; i < count; i++)
         {
-            Gem gem =gems[i] as Gem;
+            Gem gem =gems[i];
             gem.onMultiplyActivated();
         }
     }
@@ -400,7 +400,7 @@ public class TurnLogic : MonoBehaviour
         NativeDialogs.Instance.ShowMessageBox(string.Empty,"Are you sure you want to leave the game? Your turn will not be saved",options,false,delegate(string buttonName)
         {
             TimeManager.setWaitingFor("confirmation", false);
-            Debug.Log(Boo.Lang.Runtime.RuntimeServices.op_Addition(Boo.Lang.Runtime.RuntimeServices.op_Addition("pressed the ", buttonName), " button"));
+            Debug.Log("pressed the " + buttonName + " button");
             if (buttonName == "Leave")
             {
                 Debug.Log("Leave Game");
