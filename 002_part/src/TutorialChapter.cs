@@ -223,7 +223,7 @@ public class TutorialChapter : MonoBehaviour {
 			// Intermediate chapters report the attempt count; the last chapter (no next name)
 			// sends the flagged event instead.
 			if(!string.IsNullOrEmpty(nextChapterName)) {
-				AnalyticsWrapper.sendEvent(eventName, (float)attempts);
+				AnalyticsWrapper.sendEvent(eventName, attempts);
 			} else {
 				AnalyticsWrapper.sendEvent(eventName, JSON.Parse("{\"sendToMixpanel\": true}").AsObject);
 			}
@@ -337,7 +337,7 @@ public class TutorialChapterFinishLine : TutorialChapter {
 				// Stashing counts as a win and triggers the collection of 250 gems.
 				EventManager.subscribe("stashing", delegate() { //Force a win, used by coaching to get the approval mechanic working.
 					didStash = true;
-					EventManager.trigger("gemsCollectedInTurn", (float)250);
+					EventManager.trigger("gemsCollectedInTurn", 250f);
 				}, this);
 				targetFinishLine();
 			}

@@ -39,12 +39,12 @@ public class TutorialRedoOverview : MonoBehaviour
 		this.config.modalPopupActive = true;
 		HOTween.To(this.zoomAndPan.cameraComponent, this.config.camera_motion_zoom_time, new TweenParms().Prop("ZoomFactor", this.config.camera_motion_zoom));
 
-		this.redoButtonCallout = (TutorialCallout) ((GameObject) Object.Instantiate((Object) Resources.Load("TutorialCallout") as GameObject)).GetComponent(typeof(TutorialCallout));
+		this.redoButtonCallout = (TutorialCallout) ((GameObject) Object.Instantiate(Resources.Load("TutorialCallout") as GameObject)).GetComponent(typeof(TutorialCallout));
 		// Callouts are set up in coroutines so their positioning runs one frame after
 		// instantiation.
 		this.StartCoroutine(this.setupRedoButtonCallout());
 
-		this.pullBarCallout =  (TutorialCallout) ((GameObject) Object.Instantiate((Object) Resources.Load("TutorialCallout") as GameObject)).GetComponent(typeof(TutorialCallout));
+		this.pullBarCallout =  (TutorialCallout) ((GameObject) Object.Instantiate(Resources.Load("TutorialCallout") as GameObject)).GetComponent(typeof(TutorialCallout));
 		this.StartCoroutine(this.setupPullBarCallout());
 	}
 
