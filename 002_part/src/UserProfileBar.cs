@@ -205,14 +205,14 @@ public class UserProfileBar : MonoBehaviour {
 	/// pendingXpReward, splitting animationTime at a level-up in proportion to the overflow.
 	/// </summary>
 	public virtual void updateXpBar (bool animate) {
-		int currentXp = XpManager.getXpInCurrentLevel();
-		int xpToNextLevel = (int)XpManager.xpToLevelUp();
-		int level = (int)XpManager.getCurrentLevel() + 1;
-		int xpToNextLevel2 = (int)XpManager.getXpPerLevel(level);
+		int xpInCurrentLevel = XpManager.getXpInCurrentLevel();
+		int xpToNextLevel = XpManager.xpToLevelUp();
+		int level = XpManager.getCurrentLevel() + 1;
+		int xpToLevelAfterNext = XpManager.getXpPerLevel(level);
 		float barLength = xpBar.visibleSize.x;
 
 		// Example: 250 of 500 XP gives 0.5, a 50% label and half the bar length.
-		float xpToShow = (currentXp + 0) / (float)xpToNextLevel;
+		float xpToShow = (xpInCurrentLevel + 0) / (float)xpToNextLevel;
 		float preLevelUpDuration = 0;
 		float postLevelUpDuration = 0;
 		float xpRemainder = 0;
@@ -227,12 +227,12 @@ public class UserProfileBar : MonoBehaviour {
 		if (animate) {
 			AudioSource.PlayClipAtPoint(xpSound, Camera.mainCamera.transform.position);
 			xpRays.gameObject.renderer.enabled = true;
-			currentXp += XpManager.pendingXpReward;
+			xpInCurrentLevel += XpManager.pendingXpReward;
 
-			if (currentXp >= xpToNextLevel) {
+			if (xpInCurrentLevel >= xpToNextLevel) {
 				// Example: 400 of 500 plus a 300 reward gives remainder 200, so with animationTime
 				// 1 the bar fills for 1/3 s, then refills for 2/3 s.
-				xpRemainder = currentXp - xpToNextLevel;
+				xpRemainder = xpInCurrentLevel - xpToNextLevel;
 				// pendingXpReward must be nonzero here, or this divides by zero.
 				postLevelUpDuration = animationTime * (xpRemainder / XpManager.pendingXpReward);
 				preLevelUpDuration = animationTime - postLevelUpDuration;
@@ -250,7 +250,7 @@ public class UserProfileBar : MonoBehaviour {
 			}
 			else {
 				preLevelUpDuration = animationTime;
-				xpToShow = (currentXp + 0) / (float)xpToNextLevel;
+				xpToShow = (xpInCurrentLevel + 0) / (float)xpToNextLevel;
 				newLength = xpToShow * barLength;
 			}
 			
@@ -260,11 +260,10 @@ public class UserProfileBar : MonoBehaviour {
 					// After reaching full, the bar resets to empty and grows by the overflow
 					// measured against the next level's requirement.
 					if (xpRemainder != 0 && xpRemainder > 0) {
-						int zero = 0;
 						Vector3 xpFillerOrigin = xpFiller.visibleSize;
-						xpFillerOrigin.x = zero;
+						xpFillerOrigin.x = 0;
 						xpFiller.visibleSize = xpFillerOrigin;
-						xpToShow = (xpRemainder + 0) / (float)xpToNextLevel2;
+						xpToShow = (xpRemainder + 0) / (float)xpToLevelAfterNext;
 						// Shows the next level early because XpManager still holds the old level
 						// until award runs.
 						levelLabel.text = (XpManager.getCurrentLevel() + 1).ToString();
@@ -288,7 +287,7 @@ public class UserProfileBar : MonoBehaviour {
 				// overflow share.
 				if (xpRemainder != 0 && xpRemainder > 0) {
 					this.currentXp = 0;
-					xpToShow = (xpRemainder + 0) / (float)xpToNextLevel2;
+					xpToShow = (xpRemainder + 0) / (float)xpToLevelAfterNext;
 					newXp = (int)Mathf.Floor(xpToShow * 100);
 					activeXpAnimation = HOTween.To(this, postLevelUpDuration, new TweenParms()
 						.Prop("currentXp", newXp)

@@ -37,11 +37,11 @@ public class XpManager : MonoBehaviour {
 	/// Uses the highest key not above the level, so sparse tables carry a value forward; missing
 	/// instance or table gives 500.
 	/// </summary>
-	public static int getXpPerLevel (int currentLevel) {
+	public static int getXpPerLevel (int level) {
 		int result = 0;
 
 		if (_instance && _instance.xpPerLevel != null) {
-			for (int i = 0; i <= currentLevel; i++) {
+			for (int i = 0; i <= level; i++) {
 				if (_instance.xpPerLevel.AsObject.HasKey(i.ToString())) {
 					result = _instance.xpPerLevel.AsObject[i.ToString()].AsInt;
 				}
