@@ -428,10 +428,10 @@ public class WinBackground : MonoBehaviour
 	//the labe, not the counter
 	public virtual void updateRoundsLabel()
 	{
-		int m0;
+		int gameNumber;
 		tk2dTextMesh roundCounter = (tk2dTextMesh)GameObject.Find("HeaderText").GetComponent(typeof(tk2dTextMesh));
-		m0 = LoggedInPlayerMatchScore + opponentPlayerMatchScore;
-		roundCounter.text = "GAME #" + m0;
+		gameNumber = LoggedInPlayerMatchScore + opponentPlayerMatchScore;
+		roundCounter.text = "GAME #" + gameNumber;
 		roundCounter.Commit();
 	}
 	
@@ -439,9 +439,9 @@ public class WinBackground : MonoBehaviour
 	{
 		// Capped at 99 so it fits the two digit labels. For example, 7 gives "07" and 150 gives
 		// "99".
-		int m0 = Mathf.Min((int)matchScore, 99);
+		int cappedScore = Mathf.Min((int)matchScore, 99);
 		
-		string matchNumStr = m0.ToString();
+		string matchNumStr = cappedScore.ToString();
 		if(matchNumStr.Length < 2)
 			matchNumStr = "0" + matchNumStr;
 		return matchNumStr;

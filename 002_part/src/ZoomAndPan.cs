@@ -235,11 +235,11 @@ public class ZoomAndPan : MonoBehaviour
                 {
                     tk2dCamera cameraComponent = ((tk2dCamera)(this.GetComponent(typeof(tk2dCamera))));
                     Vector3 cameraPos = cameraComponent.transform.position;
-                    float dist1 = Vector2.Distance(cameraPos, this.currentMoonster.transform.position);
+                    float distanceToMoonster = Vector2.Distance(cameraPos, this.currentMoonster.transform.position);
 
                     // Stops once the Moonster is closer than one frame's step, so the camera does
                     // not overshoot and jitter.
-                    if (dist1 < this.config.camera_autoCenterSpeed * Time.deltaTime)
+                    if (distanceToMoonster < this.config.camera_autoCenterSpeed * Time.deltaTime)
                     {
                         this.autoCenter=false;
                     }
