@@ -157,8 +157,8 @@ public partial class Gem : MonoBehaviour
  public virtual void updateQuantity() {
   // The value comes from the sprite name, for example "gem_4" gives 4, so each level gem's
   // starting sprite sets its value.
-  string quantity = sprite.GetCurrentSpriteDef().name.Replace("gem_",string.Empty);
-  updateQuantity(UnityBuiltins.parseInt(quantity));
+  string quantityText = sprite.GetCurrentSpriteDef().name.Replace("gem_",string.Empty);
+  updateQuantity(UnityBuiltins.parseInt(quantityText));
  } 
 
  public virtual void updateAnimation() {
@@ -183,8 +183,8 @@ public partial class Gem : MonoBehaviour
   SphereCollider hitbox = GetComponent(typeof(SphereCollider)) as SphereCollider;
   // The value changes only if a sprite "gem_<value>" exists. Values not listed below keep the
   // current hitbox radius.
-  var spriteUpated = sprite.SetSprite("gem_" + value);
-  if (spriteUpated) {
+  var spriteUpdated = sprite.SetSprite("gem_" + value);
+  if (spriteUpdated) {
    quantity = value;
    switch (quantity) {
     case 1:
@@ -216,7 +216,7 @@ public partial class Gem : MonoBehaviour
   return quantity;
  }
  
- public virtual void onAnimationComplete(tk2dSpriteAnimator sprite, tk2dSpriteAnimationClip clip) {
+ public virtual void onAnimationComplete(tk2dSpriteAnimator animator, tk2dSpriteAnimationClip clip) {
   if (clip.name.StartsWith(overAnimation)) {
    setDisabled();
    anim.StopAndResetFrame();
