@@ -201,7 +201,7 @@ keepInViewport.isEnabled = (shouldKeepInViewport && !_moonster.isInViewPort());
 if (label)
 {
 int     quantity  = _moonster.getQuantity();
-label.text = (quantity .ToString());
+label.text = quantity.ToString();
 label.Commit();
 }
     }
@@ -260,7 +260,7 @@ Holoville.HOTween.HOTween.To(label, animationDuration, new Holoville.HOTween.Twe
     public virtual void showPowerupCollectionAnimation(PowerupTypes powerup)
     {
 string label;
-label = ((string)(ContentManager.getContentItemTitle("powerup_" + powerup.ToString())));
+label = ContentManager.getContentItemTitle("powerup_" + powerup.ToString());
 if (powerup == PowerupTypes.Thief)
 {
 showPowerSwitchAnnouncment();
@@ -274,13 +274,13 @@ createAnnouncmentTextAnimation(label, false);
     public virtual void showFinishLineAnnouncment()
     {
 string label;
-label = ((string)("FINISH LINE OPEN!"));
+label = "FINISH LINE OPEN!";
 createAnnouncmentTextAnimation(label, true);
     }
     public virtual void showPowerSwitchAnnouncment()
     {
 string label;
-label = ((string)("FORCE FIELD DOWN!"));
+label = "FORCE FIELD DOWN!";
 createAnnouncmentTextAnimation(label, true);
     }
     public virtual void createAnnouncmentTextAnimation(string label, bool isMultiLine)
@@ -340,7 +340,7 @@ Holoville.HOTween.HOTween.To(textMesh, animationDuration, new Holoville.HOTween.
 string text;
 if (signType == CoachSignTypes.Score && !annotation.isShowing)
 {
-text = ((string)("YOUR GEMS"));
+text = "YOUR GEMS";
 annotation.show(text, false, _moonster.appearance.primaryBodyColor, false);
 }
 
@@ -358,8 +358,8 @@ if (!config.tutorial && _moonster.isCurrentPlayer)
 {
 // The overlay shrinks the current player's label to 0.4 and moves it toward the top. onHideOverlay
 // restores 0.6 and the lower offset.
-trackingHud.screenOffset = new UnityEngine.Vector3(((float)(-10)), ((float)(20)), -2.1f);
-trackingHud.initialSize = new UnityEngine.Vector3(((float)(0.4f)), ((float)(0.4f)), ((float)(1)));
+trackingHud.screenOffset = new UnityEngine.Vector3(-10f, 20f, -2.1f);
+trackingHud.initialSize = new UnityEngine.Vector3(0.4f, 0.4f, 1f);
 }
 
     }
@@ -367,8 +367,8 @@ trackingHud.initialSize = new UnityEngine.Vector3(((float)(0.4f)), ((float)(0.4f
     {
 if (!config.tutorial && _moonster.isCurrentPlayer)
 {
-trackingHud.screenOffset = new UnityEngine.Vector3(((float)(-12)), ((float)(65)), -2.1f);
-trackingHud.initialSize = new UnityEngine.Vector3(((float)(0.6f)), ((float)(0.6f)), ((float)(1)));
+trackingHud.screenOffset = new UnityEngine.Vector3(-12f, 65f, -2.1f);
+trackingHud.initialSize = new UnityEngine.Vector3(0.6f, 0.6f, 1f);
 }
 
     }

@@ -50,16 +50,16 @@ public class OverlayGrid : MonoBehaviour
             GameObject.Find("MapFrameWhite2").renderer.enabled = false;
             // The frame is resized to the camera's screen height minus 345 units, so on a screen
             // 1136 units high it becomes 791 high.
-            float frameHeight = ((tk2dCamera)((Component)Camera.main).GetComponent(typeof(tk2dCamera))).ScreenExtents.height - 345;
+            float frameHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).ScreenExtents.height - 345;
             // visibleSize is a struct copy, so it must be read, changed and assigned back for the
             // new height to apply.
-            Vector3 visibleSize = ((FenralinInteractiveObject)(tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize;
+            Vector3 visibleSize = ((tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize;
             visibleSize.y = frameHeight;
-            ((FenralinInteractiveObject)(tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize = visibleSize;
+            ((tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize = visibleSize;
             // Frame and white borders stay hidden until show() runs.
             mapFrame.renderer.enabled = false;
-            EventManager.subscribe("showOverlay", (Boo.Lang.ICallable)new CallableAction(show), this);
-            EventManager.subscribe("powerupSelectedDone", (Boo.Lang.ICallable)new CallableAction(hide), this);
+            EventManager.subscribe("showOverlay", new CallableAction(show), this);
+            EventManager.subscribe("powerupSelectedDone", new CallableAction(hide), this);
         }
     }
 

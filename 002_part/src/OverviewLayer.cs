@@ -57,7 +57,7 @@ public class OverviewLayer : MonoBehaviour{
 			//We need the tutorial logic so we can cancel animations
 			tutorialLogic = (TutorialLogic)FindObjectOfType(typeof(TutorialLogic));
 			//And the pull bar to know how many times I can pull
-			currentMoonsterPullBar = (PullBar)(((Moonster)tutorialLogic.activeMoonster).transform.parent).GetComponentInChildren(typeof(PullBar));
+			currentMoonsterPullBar = (PullBar)tutorialLogic.activeMoonster.transform.parent.GetComponentInChildren(typeof(PullBar));
 			//In tutorial mode, annotations and coach are tied together, use callbacks
 			EventManager.subscribe("showCoachSign", showAnnotations, this);
 			EventManager.subscribe("hideCoachSign", hideAnnotations, this); //Bound to "dismiss" event fired by coach itself.

@@ -40,8 +40,8 @@ public class PowerupBarItem : MonoBehaviour
         background = (tk2dSlicedSprite)GetComponent(typeof(tk2dSlicedSprite));
         // The button event name contains the power-up type, so each item reacts only to its own
         // clicks.
-        icon = (tk2dSprite)((Component)((Component)transform.Find("Icon")).GetComponent(typeof(tk2dBaseSprite)));
-        ((FenralinButton)((Component)transform.GetComponent(typeof(FenralinButton)))).eventName = RuntimeServices.op_Addition("powerupSelectorClick", powerupType.ToString());
+        icon = (tk2dSprite)transform.Find("Icon").GetComponent(typeof(tk2dBaseSprite));
+        ((FenralinButton)transform.GetComponent(typeof(FenralinButton))).eventName = "powerupSelectorClick" + powerupType.ToString();
     }
 
     public virtual void Start()
@@ -72,8 +72,8 @@ public class PowerupBarItem : MonoBehaviour
             // Stores the label's original color so deselect() can restore it after the white
             // highlight.
             labelColor = priceLabel.color;
-            EventManager.subscribe(RuntimeServices.op_Addition("powerupSelectorClick", powerupType.ToString()), (Boo.Lang.ICallable)new CallableAction(onPowerupSelectorClick), this);
-            EventManager.subscribe("powerupSelected", (Boo.Lang.ICallable)new CallableAction(deselect), this);
+            EventManager.subscribe("powerupSelectorClick" + powerupType.ToString(), new CallableAction(onPowerupSelectorClick), this);
+            EventManager.subscribe("powerupSelected", new CallableAction(deselect), this);
         }
     }
 
@@ -86,11 +86,10 @@ public class PowerupBarItem : MonoBehaviour
     /// </summary>
     public virtual void deselect()
     {
-        if ((bool)background)
+        if (background)
         {
             Color color = background.color;
-            int alpha = 0;
-            color.a = alpha;
+            color.a = 0;
             background.color = color;
             priceLabel.color = labelColor;
         }
@@ -101,11 +100,10 @@ public class PowerupBarItem : MonoBehaviour
         // Triggered before highlighting: this item's own deselect() runs on this event, so
         // reversing the order would clear the new highlight at once.
         EventManager.trigger("powerupSelected", new UnityScript.Lang.Array(new object[1] { this }));
-        if ((bool)background)
+        if (background)
         {
             Color color = background.color;
-            int alpha = 1;
-            color.a = alpha;
+            color.a = 1;
             background.color = color;
         }
         priceLabel.color = Color.white;

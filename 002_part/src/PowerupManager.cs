@@ -24,7 +24,7 @@ public class PowerupManager : UnityEngine.MonoBehaviour
     public virtual void Start()
     {
 config = (Config)UnityEngine.Object.FindObjectOfType(typeof(Config));
-if ((UnityEngine.Object)(config) == null)
+if (config == null)
 {
 // Falls back to loading the Config prefab from Resources when none is in the scene.
 config = (Config)((UnityEngine.Object.Instantiate(UnityEngine.Resources.Load("Config")) as UnityEngine.GameObject).GetComponent(typeof(Config)));
@@ -49,7 +49,7 @@ allowedPowerupPrices = (new int[powerupNames.Count]);
 allowedPowerupTypes = (new PowerupTypes[powerupNames.Count]);
 foreach (JSONNode powerupName in powerupNames)
 {
-name = ((string)powerupName.Value);
+name = powerupName.Value;
 allowedPowerupPrices[index] = ((int)(config.economySettings["allowedPowerupPrices"][index].AsInt));
 // Unknown names become None and are logged, so the list keeps its length and its indexes stay
 // aligned with prices.
@@ -75,7 +75,7 @@ return randomPowerup;
     }
     public virtual bool isAllowed(PowerupTypes powerupToTest)
     {
-return (System.Array.IndexOf(allowedPowerupTypes, powerupToTest) != (int)(-1));
+return (System.Array.IndexOf(allowedPowerupTypes, powerupToTest) != -1);
     }
     public virtual int getPowerupPrice(PowerupTypes powerupToPrice)
     {

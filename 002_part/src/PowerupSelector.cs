@@ -19,7 +19,7 @@ public class PowerupSelector : MonoBehaviour
         // Both handlers run on one release: the marker moves first, then the sound plays.
         uiItem.OnRelease += new Action(onPowerupSelected);
         uiItem.OnRelease += new Action(playSelectionSound);
-        items = ((Component)transform.parent).GetComponentsInChildren(typeof(PowerupBarItem));
+        items = transform.parent.GetComponentsInChildren(typeof(PowerupBarItem));
     }
 
     public virtual void Update()
@@ -30,7 +30,7 @@ public class PowerupSelector : MonoBehaviour
     {
         // The selector moves only along x to line up with the chosen item and keeps its own y and
         // z.
-        float x = ((Component)selectedPowerupItem).transform.position.x;
+        float x = selectedPowerupItem.transform.position.x;
         Vector3 position = transform.position;
         position.x = x;
         transform.position = position;
@@ -42,7 +42,7 @@ public class PowerupSelector : MonoBehaviour
     public virtual void playSelectionSound()
     {
         Debug.Log("Play sound!");
-        AudioSource.PlayClipAtPoint(powerupSelectedSound, ((Component)Camera.mainCamera).transform.position);
+        AudioSource.PlayClipAtPoint(powerupSelectedSound, Camera.mainCamera.transform.position);
     }
 
     public virtual void Main()

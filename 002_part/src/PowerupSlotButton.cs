@@ -28,7 +28,7 @@ public class PowerupSlotButton : MonoBehaviour
         Transform iconTransform = null;
         // Label, value and icon sit under ButtonGraphic when that child exists, otherwise directly
         // under this object.
-        if ((bool)graphicTransform)
+        if (graphicTransform)
         {
             buttonGraphic = (graphicTransform.GetComponent(typeof(tk2dSprite)) as tk2dSprite);
             labelTransform = graphicTransform.transform.Find("Label");
@@ -41,15 +41,15 @@ public class PowerupSlotButton : MonoBehaviour
             valueTransform = transform.Find("Value");
             iconTransform = transform.Find("Icon");
         }
-        if ((bool)labelTransform)
+        if (labelTransform)
         {
             buttonText = (labelTransform.GetComponent(typeof(tk2dTextMesh)) as tk2dTextMesh);
         }
-        if ((bool)valueTransform)
+        if (valueTransform)
         {
             valueText = (valueTransform.GetComponent(typeof(tk2dTextMesh)) as tk2dTextMesh);
         }
-        if ((bool)iconTransform)
+        if (iconTransform)
         {
             icon = (iconTransform.GetComponent(typeof(tk2dSprite)) as tk2dSprite);
         }
@@ -105,8 +105,8 @@ public class PowerupSlotButton : MonoBehaviour
     public virtual void setSpinButton()
     {
         // Spin buttons are turned back on when the reel stops and turned off by a skip.
-        EventManager.subscribe("spinComplete", (Boo.Lang.ICallable)new CallableAction(onSpinComplete), this);
-        EventManager.subscribe("skip", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        EventManager.subscribe("spinComplete", new CallableAction(onSpinComplete), this);
+        EventManager.subscribe("skip", new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array(false));
         action = new CallableAction(onSpinClicked);
         Config config = UnityEngine.Object.FindObjectOfType(typeof(Config)) as Config;
         // In pass-and-play spins cost nothing, whatever the economy settings say.
@@ -131,7 +131,7 @@ public class PowerupSlotButton : MonoBehaviour
             return;
         }
         setEnabled(false);
-        EventManager.subscribe("levelComplete", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        EventManager.subscribe("levelComplete", new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array(false));
     }
 
     public virtual void setPlayButton()
@@ -148,12 +148,12 @@ public class PowerupSlotButton : MonoBehaviour
         transform.position = position;
         centerLabel();
         // The Play button turns itself off on the next spin.
-        EventManager.subscribe("spin", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        EventManager.subscribe("spin", new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array(false));
     }
 
     public virtual void setSkipButton()
     {
-        EventManager.subscribe("spin", (Boo.Lang.ICallable)new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array((object)false));
+        EventManager.subscribe("spin", new CallableAction<bool>(setEnabled), this, new UnityScript.Lang.Array(false));
         action = new CallableAction(onSkipClicked);
         setEnabled(true);
     }

@@ -29,7 +29,7 @@ public class PullIndicator : MonoBehaviour
 		
 		animateToSize = originalInitialSize + new Vector3(0.5f,0.5f,0);
 		
-		activeAnimation = Holoville.HOTween.HOTween.To(trackingHud,0.5f,new Holoville.HOTween.TweenParms().Prop("initialSize",animateToSize).OnComplete((Holoville.HOTween.Core.TweenDelegate.TweenCallback)delegate() { 
+		activeAnimation = Holoville.HOTween.HOTween.To(trackingHud,0.5f,new Holoville.HOTween.TweenParms().Prop("initialSize",animateToSize).OnComplete(delegate() { 
 			activeAnimation = Holoville.HOTween.HOTween.To(trackingHud,0.5f,new Holoville.HOTween.TweenParms().Prop("initialSize",originalInitialSize).OnComplete(animate));
 		}));
 	}

@@ -41,10 +41,10 @@ public class RectangleCrater : MonoBehaviour
 				rightWall = this.transform.Find ("RightWall").GetComponent (typeof(tk2dBaseSprite)) as tk2dBaseSprite;
 				topWall = this.transform.Find ("TopWall").GetComponent (typeof(tk2dBaseSprite)) as tk2dBaseSprite;
 				bottomWall = this.transform.Find ("BottomWall").GetComponent (typeof(tk2dBaseSprite)) as tk2dBaseSprite;
-				cornerLeftBottom = this.transform.Find ("CornerLeftBottom") as Transform;
-				cornerLeftTop = this.transform.Find ("CornerLeftTop") as Transform;
-				cornerRightBottom = this.transform.Find ("CornerRightBottom") as Transform;
-				cornerRightTop = this.transform.Find ("CornerRightTop") as Transform;
+				cornerLeftBottom = this.transform.Find ("CornerLeftBottom");
+				cornerLeftTop = this.transform.Find ("CornerLeftTop");
+				cornerRightBottom = this.transform.Find ("CornerRightBottom");
+				cornerRightTop = this.transform.Find ("CornerRightTop");
 				// Collects every FinishLine in the scene, not just those under this crater.
 				finishLines = FindObjectsOfType (typeof(FinishLine)) as FinishLine[];
 				updatePosition ();

@@ -199,7 +199,7 @@ public class RedoBuyButton : MonoBehaviour
 		Vector3 animateTo = originalFingerPosition;
 		animateTo.x = animateTo.x + 50;
 		
-		fingerAnimation = Holoville.HOTween.HOTween.To(redoFinger,0.5f,new Holoville.HOTween.TweenParms().Prop("localPosition",animateTo).OnComplete((Holoville.HOTween.Core.TweenDelegate.TweenCallback)delegate() { 
+		fingerAnimation = Holoville.HOTween.HOTween.To(redoFinger,0.5f,new Holoville.HOTween.TweenParms().Prop("localPosition",animateTo).OnComplete(delegate() { 
 			 fingerAnimation = Holoville.HOTween.HOTween.To(redoFinger,0.5f,new Holoville.HOTween.TweenParms().Prop("localPosition",originalFingerPosition).OnComplete(delegate() { animateRedoFinger(); }));
 		}));
 	}
