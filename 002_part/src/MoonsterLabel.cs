@@ -212,8 +212,8 @@ label.Commit();
     public virtual void showCollectionAnimation(int score, bool subtract, bool theft)
     {
 UnityEngine.GameObject go;
-tk2dTextMesh label;
-TrackingHud trackingHud;
+tk2dTextMesh textMesh;
+TrackingHud hud;
 UnityEngine.Vector2 newPos;
 UnityEngine.Color alpha;
 float rotation;
@@ -223,67 +223,63 @@ duringAnimation = true;
 go = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(gameObject);
 // The script is removed from the clone so the copy does not subscribe to events or run Update.
 UnityEngine.Object.Destroy(go.GetComponent(typeof(MoonsterLabel)));
-label = null;
-trackingHud = ((TrackingHud)(go.GetComponent(typeof(TrackingHud))));
+textMesh = null;
+hud = ((TrackingHud)(go.GetComponent(typeof(TrackingHud))));
 newPos = new UnityEngine.Vector2();
 alpha = new UnityEngine.Color(1f, 1f, 1f, 0f);
 // The clone is re-parented under the same parent at the same local position, so it starts exactly
 // on the label.
 go.transform.parent = transform.parent;
 go.transform.localPosition = transform.localPosition;
-label = ((tk2dTextMesh)(go.GetComponent(typeof(tk2dTextMesh))));
+textMesh = ((tk2dTextMesh)(go.GetComponent(typeof(tk2dTextMesh))));
 if (subtract)
 {
-label.text = "-" + score;
+textMesh.text = "-" + score;
 }
 else
 {
-label.text = "+" + score;
+textMesh.text = "+" + score;
 }
-label.Commit();
-newPos = trackingHud.worldOffset;
+textMesh.Commit();
+newPos = hud.worldOffset;
 // Copies the label's z rotation so the floating text tilts the same way.
 rotation = gameObject.transform.localEulerAngles.z;
-angles = trackingHud.gameObject.transform.localEulerAngles;
+angles = hud.gameObject.transform.localEulerAngles;
 angles.z = rotation;
-trackingHud.gameObject.transform.localEulerAngles = angles;
+hud.gameObject.transform.localEulerAngles = angles;
 // For example, an offset of (0, 40) with animationOffset 50 tweens to (0, 90).
 newPos.y += animationOffset;
-label.gameObject.renderer.enabled = true;
-Holoville.HOTween.HOTween.To(trackingHud, animationDuration, new Holoville.HOTween.TweenParms().Prop("worldOffset", newPos).Ease(animationMovementEase).OnComplete(new Holoville.HOTween.Core.TweenDelegate.TweenCallback(() =>
+textMesh.gameObject.renderer.enabled = true;
+Holoville.HOTween.HOTween.To(hud, animationDuration, new Holoville.HOTween.TweenParms().Prop("worldOffset", newPos).Ease(animationMovementEase).OnComplete(new Holoville.HOTween.Core.TweenDelegate.TweenCallback(() =>
 {
 UnityEngine.Object.Destroy(go);
 duringAnimation = false;
 })));
-Holoville.HOTween.HOTween.To(label, animationDuration, new Holoville.HOTween.TweenParms().Prop("color", alpha).Ease(animationAlphaEase));
+Holoville.HOTween.HOTween.To(textMesh, animationDuration, new Holoville.HOTween.TweenParms().Prop("color", alpha).Ease(animationAlphaEase));
     }
     public virtual void showPowerupCollectionAnimation(PowerupTypes powerup)
     {
-string label;
-label = ContentManager.getContentItemTitle("powerup_" + powerup.ToString());
+string title;
+title = ContentManager.getContentItemTitle("powerup_" + powerup.ToString());
 if (powerup == PowerupTypes.Thief)
 {
 showPowerSwitchAnnouncment();
 }
 else
 {
-createAnnouncmentTextAnimation(label, false);
+createAnnouncmentTextAnimation(title, false);
 }
 
     }
     public virtual void showFinishLineAnnouncment()
     {
-string label;
-label = "FINISH LINE OPEN!";
-createAnnouncmentTextAnimation(label, true);
+createAnnouncmentTextAnimation("FINISH LINE OPEN!", true);
     }
     public virtual void showPowerSwitchAnnouncment()
     {
-string label;
-label = "FORCE FIELD DOWN!";
-createAnnouncmentTextAnimation(label, true);
+createAnnouncmentTextAnimation("FORCE FIELD DOWN!", true);
     }
-    public virtual void createAnnouncmentTextAnimation(string label, bool isMultiLine)
+    public virtual void createAnnouncmentTextAnimation(string text, bool isMultiLine)
     {
 UnityEngine.GameObject go;
 tk2dTextMesh textMesh;
@@ -308,7 +304,7 @@ hud.initialSize = new UnityEngine.Vector3(0.3f, 0.3f, 1f);
 go.transform.parent = transform.parent;
 go.transform.localPosition = transform.localPosition;
 textMesh = ((tk2dTextMesh)(go.GetComponent(typeof(tk2dTextMesh))));
-textMesh.text = label;
+textMesh.text = text;
 // Multi-line text grows to 0.7 scale and single-line text to 0.8, so longer messages stay smaller.
 if (isMultiLine)
 {
@@ -337,11 +333,9 @@ Holoville.HOTween.HOTween.To(textMesh, animationDuration, new Holoville.HOTween.
     }
     public virtual void showAnnotation(CoachSignTypes signType)
     {
-string text;
 if (signType == CoachSignTypes.Score && !annotation.isShowing)
 {
-text = "YOUR GEMS";
-annotation.show(text, false, _moonster.appearance.primaryBodyColor, false);
+annotation.show("YOUR GEMS", false, _moonster.appearance.primaryBodyColor, false);
 }
 
     }
