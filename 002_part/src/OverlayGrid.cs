@@ -65,9 +65,8 @@ public class OverlayGrid : MonoBehaviour
 
     public virtual void Start()
     {
-        // Reused for each copy; it shadows the component's own gameObject property inside this
-        // method.
-        GameObject gameObject = null;
+        // Reused for each copy.
+        GameObject gridLine = null;
         verticals = GameObject.Find("Verticals");
         horizontals = GameObject.Find("Horizontals");
         originalVertical = verticals.transform.Find("GridLine");
@@ -78,49 +77,45 @@ public class OverlayGrid : MonoBehaviour
         float nextY = originalVertical.localPosition.y;
         for (int i = 0; i < verticalCount; i++)
         {
-            gameObject = (GameObject)UnityEngine.Object.Instantiate(originalVertical.gameObject);
-            gameObject.transform.parent = verticals.transform;
+            gridLine = (GameObject)UnityEngine.Object.Instantiate(originalVertical.gameObject);
+            gridLine.transform.parent = verticals.transform;
             // Each copy sits one horizontalGap to the right of the previous one: from x 10 with a
             // gap of 40, copies go to 50, 90, 130.
             float x = (nextX += horizontalGap);
-            Vector3 localPosition = gameObject.transform.localPosition;
+            Vector3 localPosition = gridLine.transform.localPosition;
             localPosition.x = x;
-            gameObject.transform.localPosition = localPosition;
-            int y = 0;
-            Vector3 localPosition2 = gameObject.transform.localPosition;
-            localPosition2.y = y;
-            gameObject.transform.localPosition = localPosition2;
+            gridLine.transform.localPosition = localPosition;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.y = 0;
+            gridLine.transform.localPosition = localPosition;
             // z of -1 places the lines one unit nearer the camera than the template.
-            int z = -1;
-            Vector3 localPosition3 = gameObject.transform.localPosition;
-            localPosition3.z = z;
-            gameObject.transform.localPosition = localPosition3;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.z = -1;
+            gridLine.transform.localPosition = localPosition;
             // Read back from the transform so the next step starts from the position actually
             // stored.
-            nextX = gameObject.transform.localPosition.x;
+            nextX = gridLine.transform.localPosition.x;
             // Names repeat between the two groups ("GridLine0" exists under both parents), so look
             // lines up through their parent.
-            gameObject.name = RuntimeServices.op_Addition("GridLine", i);
+            gridLine.name = RuntimeServices.op_Addition("GridLine", i);
         }
         for (int j = 0; j < horizontalCount; j++)
         {
-            gameObject = (GameObject)UnityEngine.Object.Instantiate(originalHorizontal.gameObject);
-            gameObject.transform.parent = horizontals.transform;
+            gridLine = (GameObject)UnityEngine.Object.Instantiate(originalHorizontal.gameObject);
+            gridLine.transform.parent = horizontals.transform;
             // Rows step downward by verticalGap from the starting y.
-            float y2 = (nextY -= verticalGap);
-            Vector3 localPosition4 = gameObject.transform.localPosition;
-            localPosition4.y = y2;
-            gameObject.transform.localPosition = localPosition4;
-            int x2 = 0;
-            Vector3 localPosition5 = gameObject.transform.localPosition;
-            localPosition5.x = x2;
-            gameObject.transform.localPosition = localPosition5;
-            int depth = -1;
-            Vector3 localPosition6 = gameObject.transform.localPosition;
-            localPosition6.z = depth;
-            gameObject.transform.localPosition = localPosition6;
-            nextY = gameObject.transform.localPosition.y;
-            gameObject.name = RuntimeServices.op_Addition("GridLine", j);
+            float y = (nextY -= verticalGap);
+            Vector3 localPosition = gridLine.transform.localPosition;
+            localPosition.y = y;
+            gridLine.transform.localPosition = localPosition;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.x = 0;
+            gridLine.transform.localPosition = localPosition;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.z = -1;
+            gridLine.transform.localPosition = localPosition;
+            nextY = gridLine.transform.localPosition.y;
+            gridLine.name = RuntimeServices.op_Addition("GridLine", j);
         }
     }
 
