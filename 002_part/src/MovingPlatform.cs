@@ -49,8 +49,8 @@ colorGhost();
     public virtual void startMovment()
     {
 // The target is read at each outbound leg, so moving the ghost changes later trips.
-UnityEngine.Vector3 restorePos = ghost.transform.localPosition;
-activeTween = Holoville.HOTween.HOTween.To(movingElement.transform, startMovmentTime, new Holoville.HOTween.TweenParms().Prop("localPosition", restorePos).Delay(startMovmentDelay).Ease(startMovmentEasing).OnComplete(new Holoville.HOTween.Core.TweenDelegate.TweenCallback(returnMovment)));
+UnityEngine.Vector3 targetPos = ghost.transform.localPosition;
+activeTween = Holoville.HOTween.HOTween.To(movingElement.transform, startMovmentTime, new Holoville.HOTween.TweenParms().Prop("localPosition", targetPos).Delay(startMovmentDelay).Ease(startMovmentEasing).OnComplete(new Holoville.HOTween.Core.TweenDelegate.TweenCallback(returnMovment)));
     }
     public virtual void returnMovment()
     {
