@@ -121,12 +121,12 @@ public class PlayerHud : MonoBehaviour {
 		// appearance has loaded.
 		backgroundSprite.color = _moonster.appearance.primaryBodyColor;
 
-		var pd = (UserData) GetComponent(typeof(UserData));
-		pd.fbUserId = replayManager.getFbUserIdByPlayerNumber(this.playerNumber);		
+		var userData = (UserData) GetComponent(typeof(UserData));
+		userData.fbUserId = replayManager.getFbUserIdByPlayerNumber(this.playerNumber);		
 		// The two placeholder ids and an empty id have no picture to fetch, so only real user ids
 		// start the image download.
-		if (pd.fbUserId != null && pd.fbUserId != String.Empty && pd.fbUserId != "loggedInPlayer" && pd.fbUserId != "rival") {
-			StartCoroutine(((FacebookConnector) FindObjectOfType(typeof(FacebookConnector))).displayPlayerImage(pd.fbUserId, transform, new Vector3(1,1,1), this));
+		if (userData.fbUserId != null && userData.fbUserId != String.Empty && userData.fbUserId != "loggedInPlayer" && userData.fbUserId != "rival") {
+			StartCoroutine(((FacebookConnector) FindObjectOfType(typeof(FacebookConnector))).displayPlayerImage(userData.fbUserId, transform, new Vector3(1,1,1), this));
 		}
 	}
 	
