@@ -17,15 +17,15 @@ public class ReplayHud : MonoBehaviour
 
 	public virtual void Start ()
 	{
-	  float oldScreenWidth;
-	  float oldScreenHeight;
-	  float oldtargetWidth;
-	  float oldtargetHeight;
-	  float oldNewHeight;
-	  float oldDifHeight;
-	  float oldCalcHeight;
-	  float oldNewWidth;
-	  float oldDifWidth;
+	  float nativeWidth;
+	  float nativeHeight;
+	  float targetWidth;
+	  float targetHeight;
+	  float newHeight;
+	  float heightDifference;
+	  float calculatedHeight;
+	  float newWidth;
+	  float widthDifference;
 	  Vector3 size;
 	  Vector3 holderPosition;
 	  
@@ -41,46 +41,46 @@ public class ReplayHud : MonoBehaviour
 		playerImagePlaceholder = (tk2dBaseSprite)header.transform.Find("PlayerImagePlaceholder").GetComponent(typeof(tk2dBaseSprite));
 		buttonHolder = header.transform.Find("ButtonHolder");
 		
-		oldScreenWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
-		oldScreenHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
-		oldtargetWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
-		oldtargetHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
+		nativeWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionWidth;
+		nativeHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).nativeResolutionHeight;
+		targetWidth = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.x;
+		targetHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).TargetResolution.y;
 					
 		// Screens taller than 3:2 keep the native width and stretch the shade's height; wider ones
 		// stretch its width instead.
-		if ((oldtargetHeight / oldtargetWidth) > 1.5f) {
+		if ((targetHeight / targetWidth) > 1.5f) {
 			// Height the native width would need at the target aspect, e.g. a 640 by 1136 target
 			// with a native width of 640 gives 1136.
-			oldNewHeight = ((oldtargetHeight * oldScreenWidth) / oldtargetWidth);
-			oldDifHeight = oldNewHeight - oldScreenHeight;
-			oldCalcHeight = oldScreenHeight + oldDifHeight;
+			newHeight = ((targetHeight * nativeWidth) / targetWidth);
+			heightDifference = newHeight - nativeHeight;
+			calculatedHeight = nativeHeight + heightDifference;
 			size = replayShadowSprite.visibleSize;
-			size.y = oldCalcHeight;
+			size.y = calculatedHeight;
 			replayShadowSprite.visibleSize = size;
 			size = replayShadowSprite.visibleSize;
-			size.x = oldScreenWidth;
+			size.x = nativeWidth;
 			replayShadowSprite.visibleSize = size;
 			size = header.visibleSize;
-			size.x = oldScreenWidth;
+			size.x = nativeWidth;
 			header.visibleSize = size;
 			
 		} else {
 			// Width the native height would need at the target aspect, e.g. a 1024 by 768 target
 			// with a native height of 960 gives 1280.
-			oldNewWidth = ((oldtargetWidth * oldScreenHeight) / oldtargetHeight);
-			oldDifWidth = oldNewWidth - oldScreenWidth;
+			newWidth = ((targetWidth * nativeHeight) / targetHeight);
+			widthDifference = newWidth - nativeWidth;
 			size = replayShadowSprite.visibleSize;
 			// This width is set again three lines down, so the last assignment decides it.
-			size.x = replayShadowSprite.visibleSize.x + oldDifWidth;
+			size.x = replayShadowSprite.visibleSize.x + widthDifference;
 			replayShadowSprite.visibleSize = size;
 			size = replayShadowSprite.visibleSize;
-			size.y = oldScreenHeight;
+			size.y = nativeHeight;
 			replayShadowSprite.visibleSize = size;
 			size = replayShadowSprite.visibleSize;
-			size.x = oldScreenWidth + oldDifWidth;
+			size.x = nativeWidth + widthDifference;
 			replayShadowSprite.visibleSize = size;
 			size = header.visibleSize;
-			size.x = oldScreenWidth + oldDifWidth;
+			size.x = nativeWidth + widthDifference;
 			header.visibleSize = size;
 		}
 		
