@@ -200,8 +200,7 @@ keepInViewport.isEnabled = (shouldKeepInViewport && !_moonster.isInViewPort());
     {
 if (label)
 {
-int     quantity  = _moonster.getQuantity();
-label.text = quantity.ToString();
+label.text = _moonster.getQuantity().ToString();
 label.Commit();
 }
     }
