@@ -97,7 +97,7 @@ public class OverlayGrid : MonoBehaviour
             nextX = gridLine.transform.localPosition.x;
             // Names repeat between the two groups ("GridLine0" exists under both parents), so look
             // lines up through their parent.
-            gridLine.name = RuntimeServices.op_Addition("GridLine", i);
+            gridLine.name = "GridLine" + i;
         }
         for (int j = 0; j < horizontalCount; j++)
         {
@@ -115,7 +115,7 @@ public class OverlayGrid : MonoBehaviour
             localPosition.z = -1;
             gridLine.transform.localPosition = localPosition;
             nextY = gridLine.transform.localPosition.y;
-            gridLine.name = RuntimeServices.op_Addition("GridLine", j);
+            gridLine.name = "GridLine" + j;
         }
     }
 
