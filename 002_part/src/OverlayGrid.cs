@@ -50,24 +50,23 @@ public class OverlayGrid : MonoBehaviour
             GameObject.Find("MapFrameWhite2").renderer.enabled = false;
             // The frame is resized to the camera's screen height minus 345 units, so on a screen
             // 1136 units high it becomes 791 high.
-            float frameHeight = ((tk2dCamera)((Component)Camera.main).GetComponent(typeof(tk2dCamera))).ScreenExtents.height - 345;
+            float frameHeight = ((tk2dCamera)Camera.main.GetComponent(typeof(tk2dCamera))).ScreenExtents.height - 345;
             // visibleSize is a struct copy, so it must be read, changed and assigned back for the
             // new height to apply.
-            Vector3 visibleSize = ((FenralinInteractiveObject)(tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize;
+            Vector3 visibleSize = ((tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize;
             visibleSize.y = frameHeight;
-            ((FenralinInteractiveObject)(tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize = visibleSize;
+            ((tk2dBaseSprite)mapFrame.GetComponent(typeof(tk2dBaseSprite))).visibleSize = visibleSize;
             // Frame and white borders stay hidden until show() runs.
             mapFrame.renderer.enabled = false;
-            EventManager.subscribe("showOverlay", (Boo.Lang.ICallable)new CallableAction(show), this);
-            EventManager.subscribe("powerupSelectedDone", (Boo.Lang.ICallable)new CallableAction(hide), this);
+            EventManager.subscribe("showOverlay", new CallableAction(show), this);
+            EventManager.subscribe("powerupSelectedDone", new CallableAction(hide), this);
         }
     }
 
     public virtual void Start()
     {
-        // Reused for each copy; it shadows the component's own gameObject property inside this
-        // method.
-        GameObject gameObject = null;
+        // Reused for each copy.
+        GameObject gridLine = null;
         verticals = GameObject.Find("Verticals");
         horizontals = GameObject.Find("Horizontals");
         originalVertical = verticals.transform.Find("GridLine");
@@ -78,49 +77,45 @@ public class OverlayGrid : MonoBehaviour
         float nextY = originalVertical.localPosition.y;
         for (int i = 0; i < verticalCount; i++)
         {
-            gameObject = (GameObject)UnityEngine.Object.Instantiate(originalVertical.gameObject);
-            gameObject.transform.parent = verticals.transform;
+            gridLine = (GameObject)UnityEngine.Object.Instantiate(originalVertical.gameObject);
+            gridLine.transform.parent = verticals.transform;
             // Each copy sits one horizontalGap to the right of the previous one: from x 10 with a
             // gap of 40, copies go to 50, 90, 130.
             float x = (nextX += horizontalGap);
-            Vector3 localPosition = gameObject.transform.localPosition;
+            Vector3 localPosition = gridLine.transform.localPosition;
             localPosition.x = x;
-            gameObject.transform.localPosition = localPosition;
-            int y = 0;
-            Vector3 localPosition2 = gameObject.transform.localPosition;
-            localPosition2.y = y;
-            gameObject.transform.localPosition = localPosition2;
+            gridLine.transform.localPosition = localPosition;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.y = 0;
+            gridLine.transform.localPosition = localPosition;
             // z of -1 places the lines one unit nearer the camera than the template.
-            int z = -1;
-            Vector3 localPosition3 = gameObject.transform.localPosition;
-            localPosition3.z = z;
-            gameObject.transform.localPosition = localPosition3;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.z = -1;
+            gridLine.transform.localPosition = localPosition;
             // Read back from the transform so the next step starts from the position actually
             // stored.
-            nextX = gameObject.transform.localPosition.x;
+            nextX = gridLine.transform.localPosition.x;
             // Names repeat between the two groups ("GridLine0" exists under both parents), so look
             // lines up through their parent.
-            gameObject.name = RuntimeServices.op_Addition("GridLine", i);
+            gridLine.name = "GridLine" + i;
         }
         for (int j = 0; j < horizontalCount; j++)
         {
-            gameObject = (GameObject)UnityEngine.Object.Instantiate(originalHorizontal.gameObject);
-            gameObject.transform.parent = horizontals.transform;
+            gridLine = (GameObject)UnityEngine.Object.Instantiate(originalHorizontal.gameObject);
+            gridLine.transform.parent = horizontals.transform;
             // Rows step downward by verticalGap from the starting y.
-            float y2 = (nextY -= verticalGap);
-            Vector3 localPosition4 = gameObject.transform.localPosition;
-            localPosition4.y = y2;
-            gameObject.transform.localPosition = localPosition4;
-            int x2 = 0;
-            Vector3 localPosition5 = gameObject.transform.localPosition;
-            localPosition5.x = x2;
-            gameObject.transform.localPosition = localPosition5;
-            int depth = -1;
-            Vector3 localPosition6 = gameObject.transform.localPosition;
-            localPosition6.z = depth;
-            gameObject.transform.localPosition = localPosition6;
-            nextY = gameObject.transform.localPosition.y;
-            gameObject.name = RuntimeServices.op_Addition("GridLine", j);
+            float y = (nextY -= verticalGap);
+            Vector3 localPosition = gridLine.transform.localPosition;
+            localPosition.y = y;
+            gridLine.transform.localPosition = localPosition;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.x = 0;
+            gridLine.transform.localPosition = localPosition;
+            localPosition = gridLine.transform.localPosition;
+            localPosition.z = -1;
+            gridLine.transform.localPosition = localPosition;
+            nextY = gridLine.transform.localPosition.y;
+            gridLine.name = "GridLine" + j;
         }
     }
 
