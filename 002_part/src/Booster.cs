@@ -113,7 +113,7 @@ public class Booster : MonoBehaviour
 
 
         // Only live play is recorded, so replayed boosts don't add steps to the recording.
-        if ((bool) replayRecorder && !replayManager.isPlaying)
+        if (replayRecorder && !replayManager.isPlaying)
             replayRecorder.createStep(ReplayEventTypes.boost, forceToAdd);
     }
 

@@ -812,7 +812,7 @@ public class ComparisonScreen : MonoBehaviour
     public virtual void setupSuggestionPanel()
     {
         // The panel is created only once. Later calls reuse it and leave the action button alone.
-        if (!(bool)suggestionPanel)
+        if (!suggestionPanel)
         {
             actionButton.hide();
             suggestionPanel = SuggestionLogic.setupSuggestionPanel();

@@ -58,7 +58,7 @@ public class PowerupBarItem : MonoBehaviour
         {
             // Pass-and-play makes every power-up cost 0, which the label then shows as "FREE".
             price = ((!config.passAndPlay) ? powerupManager.getPowerupPrice(powerupType) : 0);
-            priceLabel = (tk2dTextMesh)((Component)transform.Find("Price")).GetComponent(typeof(tk2dTextMesh));
+            priceLabel = (tk2dTextMesh)transform.Find("Price").GetComponent(typeof(tk2dTextMesh));
             // A price of zero or below shows as "FREE".
             if (price > 0)
             {
